@@ -1,0 +1,71 @@
+using System;
+using System.Windows.Forms;
+using System.Text;
+using System.IO;
+using System.Runtime.InteropServices;
+using System.Timers;
+
+using pelrevan;
+using BriteFen;
+using Excel = Microsoft.Office.Interop.Excel.Application;
+
+
+namespace testprogram.datalog
+{
+	public class Datalog : IDisposable
+	{
+		private StreamWriter m_DlogWriter;
+		private string m_FileName;
+		public Datalog(string p_FileName)
+		{
+			this.m_FileName = p_FileName;
+		}
+		public Datalog()
+		{
+		}
+		private void DisposeManagedResources()
+		{
+		}
+		public void setFileName(string p_FileName)
+		{
+			this.m_FileName = p_FileName;
+		}
+		[return: MarshalAs(UnmanagedType.U1)]
+		public bool Open()
+		{
+			Exception ex = null;
+			try
+			{
+				// The file is opened in append mode and written as ASCII, so characters outside
+				// ASCII are written as '?'.
+				this.m_DlogWriter = new StreamWriter(this.m_FileName, true, Encoding.ASCII);
+			}
+			catch (Exception ex2)
+			{
+				ex = ex2;
+				MessageBox.Show(ex.Message, "P-Tool: Error in opening datalog file", MessageBoxButtons.OK, MessageBoxIcon.Hand);
+				return false;
+			}
+			return true;
+		}
+		public string FileName
+		{
+			get
+			{
+				return this.m_FileName;
+			}
+		}
+		protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
+		{
+			if (disposing)
+			{
+				this.DisposeManagedResources();
+			}
+		}
+		public void Dispose()
+		{
+			this.Dispose(true);
+			GC.SuppressFinalize(this);
+		}
+	}
+}
