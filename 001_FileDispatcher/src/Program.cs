@@ -321,7 +321,7 @@ namespace File_Dispatcher
         #region Deal with CSV
         /// <summary>
         /// Every .csv file in the working directory is copied to the result folder and then
-        /// deleted.
+        /// deleted; when that folder is the working directory itself, the file stays.
         /// </summary>
         public static int HandleCSVFile(DateAndTimeStruct dt, ReadINI IniFile, String[] args)
         {
@@ -330,7 +330,6 @@ namespace File_Dispatcher
             foreach (FileInfo tmp in CsvFile)
             {
                 HandleMainStoreFileProcess(tmp, dt, IniFile, "CSV", args);
-                DeleteCSVFile(tmp);
             }
             return 0;
         }
@@ -504,6 +503,7 @@ namespace File_Dispatcher
                     String strfi_Name_Without_FileType = strfi_Name.Substring(0, strfi_Name.LastIndexOf("."));
 
                     fi.CopyTo(p_Path + @"\" + fi.Name, true);
+                    DeleteCSVFile(fi);
                 }
             }
         }

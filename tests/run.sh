@@ -1,0 +1,25 @@
+#!/bin/bash
+# Builds both programs and the tests, runs every test under Mono (and Xvfb for the forms),
+# and prints "N passed, N failed"; exits non-zero on any failure.
+set -e
+cd "$(dirname "$0")/.."
+export MONO_IOMAP=all
+dotnet build tests/Tests.csproj -c Release -nologo -v q
+OUT=tests/bin/Release/net48
+RUNNER=$(ls ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe)
+if [ -z "$DISPLAY" ]; then
+  Xvfb :97 -screen 0 1280x1024x24 >/dev/null 2>&1 &
+  XVFB=$!
+  trap 'kill $XVFB' EXIT
+  export DISPLAY=:97
+  sleep 1
+fi
+set +e
+mono "$RUNNER" "$OUT/Tests.dll" -noshadow -xml "$OUT/results.xml"
+set -e
+PASSED=$(grep -o '<assembly [^>]*' "$OUT/results.xml" | grep -o ' passed="[0-9]*"' | grep -o '[0-9]*')
+FAILED=$(grep -o '<assembly [^>]*' "$OUT/results.xml" | grep -o ' failed="[0-9]*"' | grep -o '[0-9]*')
+ERRORS=$(grep -o '<assembly [^>]*' "$OUT/results.xml" | grep -o ' errors="[0-9]*"' | grep -o '[0-9]*')
+FAILED=$((FAILED + ERRORS))
+echo "$PASSED passed, $FAILED failed"
+[ "$FAILED" -eq 0 ] && [ "$PASSED" -gt 0 ]
