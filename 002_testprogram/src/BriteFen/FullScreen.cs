@@ -327,6 +327,14 @@ namespace BriteFen
 
 
         /// <summary>
+        /// Wipes what was drawn on the touch panel back to its background colour.
+        /// </summary>
+        public void clearScreen()
+        {
+            trackedTouchesGfx.Clear(TrackedTouches.BackColor);
+        }
+
+        /// <summary>
         /// Reached from the reset button and, through AcceptButton, from the Enter key.
         /// </summary>
         private void button_reset_Click(object sender, System.EventArgs e)

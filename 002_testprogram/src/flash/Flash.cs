@@ -1,6 +1,7 @@
 using System;
 using System.Windows.Forms;
 using UsbHid;
+using ctlibrary2.flash;
 
 namespace flash
 {

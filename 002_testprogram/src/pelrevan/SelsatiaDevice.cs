@@ -9,6 +9,7 @@ using BriteFen;
 using flash;
 using parameters;
 using UsbHid;
+using ctlibrary2.flash;
 
 namespace pelrevan
 {
@@ -35,6 +36,7 @@ namespace pelrevan
             // Ten touches per report over a 20-touch maximum means a full frame may span two
             // packets.
             this.m_NTouchPerReport = 10u;
+            this.m_NBytesTouch = 5;
             this.m_TouchesContainer = new TouchesContainer(this.m_nTouchesMax);
             this.m_AlgoVersion = 0;
             this.m_ProtocolVersion = 0;
