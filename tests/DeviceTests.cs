@@ -11,20 +11,21 @@ using Xunit;
 /// <summary>SelsatiaDevice and Flash as the program joins them, over the controller's stand-in.</summary>
 public class DeviceTests : IDisposable
 {
-    private readonly VirtualController m_Controller = new VirtualController();
+    private readonly Rig m_Rig = new Rig(false);
+    private readonly VirtualController m_Controller;
     private readonly SelsatiaDevice m_Device;
 
     public DeviceTests()
     {
-        HidBus.Plug(m_Controller);
-        m_Device = new SelsatiaDevice();
-        Assert.True(m_Device.m_HidTouch.attachUsbDevice(m_Controller.Vid, m_Controller.Pid));
-        Assert.True(m_Device.m_HidCustom.attachUsbDevice(m_Controller.Vid, m_Controller.Pid));
+        m_Controller = m_Rig.Controller;
+        m_Device = m_Rig.Device;
+        Assert.True(m_Device.m_HidTouch.isDeviceAttached());
+        Assert.True(m_Device.m_HidCustom.isDeviceAttached());
     }
 
     public void Dispose()
     {
-        m_Device.Dispose();
+        m_Rig.Dispose();
     }
 
     [Fact]

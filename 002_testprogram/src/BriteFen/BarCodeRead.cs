@@ -10,7 +10,7 @@ namespace BriteFen
     /// </summary>
     public class BarCodeRead : Form
     {
-        String sBarCodeText;
+        String sBarCodeText = "";
         int m_BarCodeLength;
         int m_UseCountdown;
         const int m_iCountDown = 30;

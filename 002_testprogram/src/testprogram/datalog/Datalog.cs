@@ -7,7 +7,6 @@ using System.Timers;
 
 using pelrevan;
 using BriteFen;
-using Excel = Microsoft.Office.Interop.Excel.Application;
 
 
 namespace testprogram.datalog
@@ -47,6 +46,20 @@ namespace testprogram.datalog
 				return false;
 			}
 			return true;
+		}
+		/// <summary>Appends one line to the opened datalog.</summary>
+		public void Write(string p_Text)
+		{
+			this.m_DlogWriter.WriteLine(p_Text);
+		}
+		/// <summary>Flushes and closes the datalog; a second call does nothing.</summary>
+		public void Close()
+		{
+			if (this.m_DlogWriter != null)
+			{
+				this.m_DlogWriter.Close();
+				this.m_DlogWriter = null;
+			}
 		}
 		public string FileName
 		{

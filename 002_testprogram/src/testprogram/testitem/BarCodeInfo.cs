@@ -5,7 +5,6 @@ using System.Windows.Forms;
 
 using pelrevan;
 using BriteFen;
-using Excel = Microsoft.Office.Interop.Excel.Application;
 
 
 namespace testprogram.testitem
@@ -14,6 +13,7 @@ namespace testprogram.testitem
 	{
 		public int m_BarCodeLength;
 		public int m_UseCountdown;
+		public string m_BarCode;
 		public BarCodeInfo(TestItem p_TestItem) : base(p_TestItem)
 		{
 			try

@@ -174,9 +174,9 @@ namespace testprogram.testitem
 
             SetProgress(1, 100);
 
-            // CheckModel returning true means the device could not be opened, so case 1 is the
+            // CheckModel above 0 means the device is not open or not supported, so case 1 is the
             // failure path.
-            switch (CheckModel() ? 1 : 0)
+            switch (CheckModel() > 0 ? 1 : 0)
             {
                 case 1:
                     m_ErrorCode = 1001;
