@@ -209,7 +209,11 @@ namespace HidStandIn
         public readonly HashSet<int> OpenCs = new HashSet<int>();
         public readonly HashSet<int> OpenCd = new HashSet<int>();
         public readonly List<int[]> ShortedCs = new List<int[]>();
+        public readonly List<int[]> ShortedCd = new List<int[]>();
         public readonly Dictionary<int, int> NoisyCells = new Dictionary<int, int>();
+        public readonly Dictionary<int, int> CellOffset = new Dictionary<int, int>();
+        public readonly ushort[] CdSelect = { 0xFFFF, 0xFFFF, 0xFFFF, 0xFFFF, 0xFFFF, 0xFFFF };
+        public readonly ushort[] CsSelect = { 0xFFFF, 0xFFFF, 0xFFFF, 0xFFFF, 0xFFFF, 0xFFFF };
 
         private readonly object m_Lock = new object();
         private readonly Random m_Random = new Random(1);
@@ -278,13 +282,35 @@ namespace HidStandIn
             }
         }
 
-        /// <summary>The raw value of one cell (x = CS column, y = CD row).</summary>
+        private static bool Enabled(ushort[] select, int pin)
+        {
+            return pin / 16 >= select.Length || ((select[pin / 16] >> (pin % 16)) & 1) != 0;
+        }
+
+        /// <summary>
+        /// The raw value of one cell (x = CS column, y = CD row). A disabled pin reads almost 0;
+        /// a line shorted to a disabled one is pulled down with it; shorted CS lines disturb each
+        /// other row by row, shorted CD lines both sink to 60 %; an open line reads about 150.
+        /// </summary>
         public int Cell(int x, int y)
         {
-            if (OpenCs.Contains(x) || OpenCd.Contains(y)) return 150 + m_Random.Next(-Noise, Noise + 1);
+            if (!Enabled(CsSelect, x) || !Enabled(CdSelect, y)) return 20;
             int value = Baseline + (x * 7 + y * 5) % 40;
             foreach (int[] pair in ShortedCs)
-                if (pair[0] == x || pair[1] == x) value = Baseline * 6 / 10;
+            {
+                if (pair[0] != x && pair[1] != x) continue;
+                if (!Enabled(CsSelect, pair[0] + pair[1] - x)) return 60;
+                value = Baseline * (y % 2 == 0 ? 13 : 7) / 10;
+            }
+            foreach (int[] pair in ShortedCd)
+            {
+                if (pair[0] != y && pair[1] != y) continue;
+                if (!Enabled(CdSelect, pair[0] + pair[1] - y)) return 60;
+                value = Baseline * 6 / 10;
+            }
+            if (OpenCs.Contains(x) || OpenCd.Contains(y)) value = 150;
+            int offset;
+            if (CellOffset.TryGetValue(y * Width + x, out offset)) value += offset;
             int amplitude;
             if (!NoisyCells.TryGetValue(y * Width + x, out amplitude)) amplitude = Noise;
             return value + m_Random.Next(-amplitude, amplitude + 1);
@@ -353,9 +379,11 @@ namespace HidStandIn
             }
         }
 
-        /// <summary>0/1 scanning on/off, 5 stream, 16 image source, 7 soft reset.</summary>
+        /// <summary>0/1 scanning on/off, 5 stream, 16 image source, 7 soft reset, 20-25 CD and 26-31 CS pin select.</summary>
         private void Command(byte cmd, ushort val)
         {
+            if (cmd >= 20 && cmd < 26) CdSelect[cmd - 20] = val;
+            if (cmd >= 26 && cmd < 32) CsSelect[cmd - 26] = val;
             switch (cmd)
             {
                 case 0: Scanning = true; break;

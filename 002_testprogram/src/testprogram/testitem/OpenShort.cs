@@ -5,7 +5,7 @@ using BriteFen;
 
 namespace testprogram.testitem
 {
-    public class OpenShort : TestItem
+    public partial class OpenShort : TestItem
     {
         #region Variables
         public System.Windows.Forms.Panel m_BarTouches;

@@ -1,8 +1,6 @@
 using System.Drawing;
 using System.Media;
 using System.Windows.Forms;
-using eExcel = Microsoft.Office.Interop.Excel;
-using Excel = Microsoft.Office.Interop.Excel;
 
 using System.Windows.Forms;
 using System.Drawing;
@@ -14,7 +12,7 @@ namespace testprogram.testitem
     /// Short-check test item. Each constructor sets the subtype's defaults through SetupDesc, and
     /// if that throws it disposes the base before the exception leaves the constructor.
     /// </summary>
-    public class ShortCheck : TestItem
+    public partial class ShortCheck : TestItem
     {
         #region Variable
         public bool m_UseDP = false;

@@ -282,6 +282,95 @@ namespace testprogram.testitem
         }
         #endregion
 
+        #region Raw frames
+        /// <summary>
+        /// Reads p_Frames raw frames from the debug stream (index y * FrameWidth + x, y the CD
+        /// line, x the CS line); null when the device stops sending.
+        /// </summary>
+        protected ushort[][] ReadRawFrames(int p_Frames)
+        {
+            bool wasOpen = m_SelsatiaDevice.DebugInterfaceOpen;
+            m_SelsatiaDevice.ControllerStartDebugInterface();
+            ushort[][] frames = new ushort[Math.Max(p_Frames, 1)][];
+            for (int i = 0; i < frames.Length && frames != null; i++)
+            {
+                if (!m_SelsatiaDevice.updateImageData())
+                {
+                    frames = null;
+                    break;
+                }
+                frames[i] = new ushort[m_SelsatiaDevice.FrameWidth * m_SelsatiaDevice.FrameHeight];
+                m_SelsatiaDevice.ControllerGetImg(frames[i], false);
+            }
+            if (!wasOpen)
+            {
+                m_SelsatiaDevice.ControllerStopDebugInterface();
+            }
+            if (frames == null)
+            {
+                m_Result = 999;
+                m_ErrorCode = 1002;
+                m_ErrorMsg = "Read Raw Data Error";
+            }
+            return frames;
+        }
+
+        /// <summary>The cell by cell average of the frames.</summary>
+        protected static double[] AverageFrames(ushort[][] p_Frames)
+        {
+            double[] average = new double[p_Frames[0].Length];
+            foreach (ushort[] frame in p_Frames)
+            {
+                for (int i = 0; i < average.Length; i++)
+                {
+                    average[i] += frame[i] / (double)p_Frames.Length;
+                }
+            }
+            return average;
+        }
+
+        /// <summary>
+        /// Reads the ';'-separated numbers of StrValue into p_Fields, in order; a missing field
+        /// keeps its value. A field that is not a number fails the item with error 1004.
+        /// </summary>
+        protected bool ParseStrValue(int[] p_Fields)
+        {
+            string[] parts = m_StrValue.Split(';');
+            for (int i = 0; i < parts.Length && i < p_Fields.Length; i++)
+            {
+                if (!int.TryParse(parts[i], out p_Fields[i]))
+                {
+                    m_Result = 999;
+                    m_ErrorCode = 1004;
+                    m_ErrorMsg = "Parameter Error";
+                    return false;
+                }
+            }
+            return true;
+        }
+
+        /// <summary>
+        /// Writes a frame as CSV (one row per CD line) beside the log, where FileDispatcher
+        /// collects the *.csv files after the run.
+        /// </summary>
+        protected void SaveRawCsv(string p_Kind, double[] p_Values, int p_Width)
+        {
+            string name = p_Kind + "_" + DateTime.Now.ToString("yyyyMMdd_HHmmss_fff") + ".csv";
+            using (System.IO.StreamWriter writer = new System.IO.StreamWriter(name))
+            {
+                for (int row = 0; row * p_Width < p_Values.Length; row++)
+                {
+                    string[] cells = new string[p_Width];
+                    for (int x = 0; x < p_Width; x++)
+                    {
+                        cells[x] = p_Values[row * p_Width + x].ToString("0.##", System.Globalization.CultureInfo.InvariantCulture);
+                    }
+                    writer.WriteLine(string.Join(",", cells));
+                }
+            }
+        }
+        #endregion
+
         protected void raise_EventStartRun(object value0, EventArgs value1)
         {
             EventHandler handler = EventStartRun;
