@@ -112,19 +112,6 @@ public class DeviceTests : IDisposable
         Assert.InRange(z, 1900, 2100);
     }
 
-    /// <summary>Firmware bytes, then sections [end][start][type], then [n][family][10 56 19 26].</summary>
-    private static byte[] FirmwareFile(int size, byte family)
-    {
-        var bytes = new List<byte>();
-        var random = new Random(7);
-        for (int i = 0; i < size; i++) bytes.Add((byte)random.Next(256));
-        bytes.AddRange(BitConverter.GetBytes((uint)(size - 1)));
-        bytes.AddRange(BitConverter.GetBytes(0u));
-        bytes.Add(1);
-        bytes.AddRange(new byte[] { 1, family, 0x10, 0x56, 0x19, 0x26 });
-        return bytes.ToArray();
-    }
-
     private int Load(Flash flash, byte[] file)
     {
         for (uint i = 0; i < file.Length; i++) flash.FillFlashBuffer(i, file[i]);
@@ -136,7 +123,7 @@ public class DeviceTests : IDisposable
     {
         m_Device.readDeviceID();
         Flash flash = m_Device.m_Flash;
-        byte[] file = FirmwareFile(6000, 2);
+        byte[] file = Rig.Firmware(6000, 2);
         Assert.Equal(0, Load(flash, file));
         Assert.Equal(6000u, flash.GetFirmwareSize());
 
@@ -159,7 +146,7 @@ public class DeviceTests : IDisposable
     {
         m_Device.readDeviceID();
 
-        Assert.Equal(6, Load(m_Device.m_Flash, FirmwareFile(100, 1)));
+        Assert.Equal(6, Load(m_Device.m_Flash, Rig.Firmware(100, 1)));
     }
 
     [Fact]

@@ -6,7 +6,8 @@ namespace ctlibrary2.flash
 {
     public enum SetupConfigOpCode
     {
-        SetupConfigOpCodePFlashRead = 0
+        SetupConfigOpCodePFlashRead = 0,
+        SetupConfigOpCodePFlashWrite = 1
     }
 
     public enum SetupConfigErrCode
@@ -102,6 +103,11 @@ namespace flash
 
         /// <summary>The parameter area as last read by PFlashOperation.</summary>
         private byte[] m_PFlashData;
+
+        public byte[] PFlashData
+        {
+            get { return this.m_PFlashData; }
+        }
 
         /// <summary>One step of the 16-bit signature register: shift with feedback, then add the input.</summary>
         public uint MISR(uint crc, uint input)
@@ -311,17 +317,37 @@ namespace flash
 
         /// <summary>
         /// Parameter-flash operations. Read fetches the parameter area (0x3A000, 16 KB); an area
-        /// that is all 0xFF holds no parameters (SetupConfigErrCodeConfigNull).
+        /// that is all 0xFF holds no parameters (SetupConfigErrCodeConfigNull). Write erases the
+        /// area's first sector and programs the loaded buffer (FillFlashBuffer) there, then reads
+        /// it back.
         /// </summary>
         public unsafe int PFlashOperation(ctlibrary2.flash.SetupConfigOpCode p_Operation, usbHidCommunication hHidComm1, usbHidCommunication hHidComm2, string p_ControllerType)
         {
-            if (p_ControllerType != "S" || p_Operation != ctlibrary2.flash.SetupConfigOpCode.SetupConfigOpCodePFlashRead)
+            if (p_ControllerType != "S")
             {
                 return -1;
             }
             if (this.UnlockFlash(hHidComm1) != 0)
             {
                 return ErrorCommunication;
+            }
+            if (p_Operation == ctlibrary2.flash.SetupConfigOpCode.SetupConfigOpCodePFlashWrite)
+            {
+                this.firmwareSize = this.m_FileSize;
+                bool written = this.SF_Erase_Chip(hHidComm1, 1, false) && this.SF_Program_Chip(hHidComm1, 1, true);
+                this.LockFlash(hHidComm1);
+                if (!written || this.PFlashOperation(ctlibrary2.flash.SetupConfigOpCode.SetupConfigOpCodePFlashRead, hHidComm1, hHidComm2, p_ControllerType) > 1)
+                {
+                    return ErrorCommunication;
+                }
+                for (uint i = 0; i < this.m_FileSize; i++)
+                {
+                    if (this.m_PFlashData[i] != this.flashBuffer[i])
+                    {
+                        return ErrorChecksum;
+                    }
+                }
+                return 0;
             }
             byte[] area = new byte[ParameterSize];
             bool read;
