@@ -8,11 +8,13 @@ dotnet build tests/Tests.csproj -c Release -nologo -v q
 OUT=tests/bin/Release/net48
 RUNNER=$(ls ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe)
 if [ -z "$DISPLAY" ]; then
-  Xvfb :97 -screen 0 1280x1024x24 >/dev/null 2>&1 &
+  N=97
+  while [ -e /tmp/.X$N-lock ] || [ -e /tmp/.X11-unix/X$N ]; do N=$((N + 1)); done
+  Xvfb :$N -screen 0 1280x1024x24 -nolisten tcp >/dev/null 2>&1 &
   XVFB=$!
   trap 'kill $XVFB' EXIT
-  export DISPLAY=:97
-  sleep 1
+  export DISPLAY=:$N
+  for i in $(seq 50); do [ -e /tmp/.X11-unix/X$N ] && break; sleep 0.2; done
 fi
 set +e
 mono "$RUNNER" "$OUT/Tests.dll" -noshadow -xml "$OUT/results.xml"

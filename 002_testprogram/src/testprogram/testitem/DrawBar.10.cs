@@ -1,5 +1,4 @@
 using System;
-using testprogram.TestItem;
 using testprogram;
 using System.Drawing;
 using System.Windows.Forms;
@@ -197,7 +196,7 @@ namespace testprogram.testitem
 
                 //右点交点pointMiddleRight
                 m_middleRightX = (int)(-(m_b2 - m_b4) / (m_a2 - m_a4));
-                m_middleRightY = (int)(m_a1 * m_middleRightX + m_b2);
+                m_middleRightY = (int)(m_a2 * m_middleRightX + m_b2);
 
 
                 m_pointMiddleRight = new Point(m_middleRightX, m_middleRightY);
@@ -437,7 +436,7 @@ namespace testprogram.testitem
 
                     //右点交点pointMiddleRight
                     m_middleRightX = (int)(-(m_b2 - m_b4) / (m_a2 - m_a4));
-                    m_middleRightY = (int)(m_a1 * m_middleRightX + m_b2);
+                    m_middleRightY = (int)(m_a2 * m_middleRightX + m_b2);
                     m_pointMiddleRight = new Point(m_middleRightX, m_middleRightY);
                     #region buttom-up rotate
                     // The arrow length here is a quarter of the full screen width, not of the
@@ -621,7 +620,7 @@ namespace testprogram.testitem
 
                     //右点交点pointMiddleRight
                     m_middleRightX = (int)(-(m_b2 - m_b4) / (m_a2 - m_a4));
-                    m_middleRightY = (int)(m_a1 * m_middleRightX + m_b2);
+                    m_middleRightY = (int)(m_a2 * m_middleRightX + m_b2);
                     m_pointMiddleRight = new Point(m_middleRightX, m_middleRightY);
                     #region buttom-up rotate
                     // The arrows are identical to the shared layout above and do not depend on the

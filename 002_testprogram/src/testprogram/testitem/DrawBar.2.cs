@@ -270,7 +270,7 @@ namespace testprogram.testitem
                             if (m_SelsatiaDevice.m_FullScreen.IsDisposed || trackedTouchesGfx == null) return;
                             if (zimage == 0)
                             {
-                                trackedTouchesGfxCopy.FillRectangle(myColors[m_Touches.touches[idx].ID - 1], ximage, yimage, 1, 1);
+                                trackedTouchesGfxCopy.FillRectangle(myColors[(m_Touches.touches[idx].ID - 1) % 10], ximage, yimage, 1, 1);
                             }
                             else
                             {
@@ -279,7 +279,7 @@ namespace testprogram.testitem
                                     // The dot is centred on the touch point. With zimage = 6 at
                                     // (100,50), it fills the box from (97,47) to (103,53).
                                     Rectangle rectangle = new Rectangle(ximage - (zimage / 2), yimage - (zimage / 2), zimage, zimage);
-                                    trackedTouchesGfxCopy.FillEllipse(myColors[m_Touches.touches[idx].ID - 1], rectangle);
+                                    trackedTouchesGfxCopy.FillEllipse(myColors[(m_Touches.touches[idx].ID - 1) % 10], rectangle);
                                 }
                                 catch (Exception man_e)
                                 {
@@ -338,7 +338,7 @@ namespace testprogram.testitem
                                             // owned by its list. Every path that ends a stage or a
                                             // retry frees the lists node by node through
                                             // Module1.free.
-                                            coordinate* z = (coordinate*)Module1.malloc((uint)(12)); //create a structure
+                                            coordinate* z = (coordinate*)Module1.malloc((uint)sizeof(coordinate)); //create a structure
 
                                             // If allocation fails, all lists for the current type
                                             // are freed and the test is cancelled, with no retry
@@ -441,7 +441,7 @@ namespace testprogram.testitem
                                         // line through pixel centres, so it joins the single-pixel
                                         // dots without an antialiased edge.
                                         trackedTouchesGfxCopy.DrawLine(
-                                            new System.Drawing.Pen(myColors[m_Touches.touches[idx].ID - 1], Convert.ToSingle(PaintThickness)),
+                                            new System.Drawing.Pen(myColors[(m_Touches.touches[idx].ID - 1) % 10], Convert.ToSingle(PaintThickness)),
                                             (float)(Convert.ToSingle(nouse_1) + 0.5),
                                             (float)(Convert.ToSingle(nouse_0) + 0.5),
                                             (float)(Convert.ToSingle(ximage) + 0.5),
@@ -511,7 +511,7 @@ namespace testprogram.testitem
                                 // finger fails the whole attempt.
                                 for (int z = 0; z < m_NbOfFingerTest; z++)
                                 {
-                                    if (!CheckFirstPointLastPoint(m_SubType, m_TestType, z, m_DrawTestStage))
+                                    if (!CheckFirstPointLastPoint((int)m_SubType, m_TestType, z, m_DrawTestStage))
                                     {
                                         m_CheckLineInArea = false;
                                     }
@@ -571,7 +571,7 @@ namespace testprogram.testitem
 
                                     // m_CheckLineInArea starts true after each reset and is
                                     // cleared by any finger whose endpoints fail.
-                                    if (!CheckFirstPointLastPoint(m_SubType, m_TestType, z, m_DrawTestStage))
+                                    if (!CheckFirstPointLastPoint((int)m_SubType, m_TestType, z, m_DrawTestStage))
                                     {
                                         m_CheckLineInArea = false;
                                     }
@@ -635,7 +635,7 @@ namespace testprogram.testitem
                                 for (int z = 0; z < m_NbOfFingerTest; z++)
                                 {
 
-                                    if (!CheckFirstPointLastPoint(m_SubType, m_TestType, z, m_DrawTestStage))
+                                    if (!CheckFirstPointLastPoint((int)m_SubType, m_TestType, z, m_DrawTestStage))
                                     {
                                         m_CheckLineInArea = false;
                                     }
@@ -696,7 +696,7 @@ namespace testprogram.testitem
                                 for (int z = 0; z < m_NbOfFingerTest; z++)
                                 {
 
-                                    if (!CheckFirstPointLastPoint(m_SubType, m_TestType, z, m_DrawTestStage))
+                                    if (!CheckFirstPointLastPoint((int)m_SubType, m_TestType, z, m_DrawTestStage))
                                     {
                                         m_CheckLineInArea = false;
                                     }
@@ -757,7 +757,7 @@ namespace testprogram.testitem
                                 for (int z = 0; z < m_NbOfFingerTest; z++)
                                 {
 
-                                    if (!CheckFirstPointLastPoint(m_SubType, m_TestType, z, m_DrawTestStage))
+                                    if (!CheckFirstPointLastPoint((int)m_SubType, m_TestType, z, m_DrawTestStage))
                                     {
                                         m_CheckLineInArea = false;
                                     }
@@ -1213,7 +1213,7 @@ namespace testprogram.testitem
                             for (int z = 0; z < m_NbOfFingerTest; z++)
                             {
 
-                                if (!CheckFirstPointLastPoint(m_SubType, m_TestType, z, m_DrawTestStage))
+                                if (!CheckFirstPointLastPoint((int)m_SubType, m_TestType, z, m_DrawTestStage))
                                 {
                                     m_CheckLineInArea = false;
                                 }

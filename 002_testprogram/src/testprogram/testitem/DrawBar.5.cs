@@ -1,9 +1,7 @@
 using System;
-using SelsatiaTwo.cSelsatiaDevice;
 using System.Windows.Forms;
 using System.Drawing;
 using System.Drawing.Imaging;
-using Microsoft.Vbe.Interop;
 using System.Xml.Serialization;
 using testprogram.testitem;
 
@@ -163,7 +161,7 @@ namespace testprogram.testitem
                         if (null == trackedTouchesGfx) return;
                         // The colour is chosen by touch ID minus one, so IDs 1 to 20 index
                         // myColors at 0 to 19. Line 91 skips any other ID.
-                        if (zimage == 0) trackedTouchesGfxCopy.FillRectangle(myColors[m_Touches.touches[idx].ID - 1], ximage, yimage, 1, 1); // Draw
+                        if (zimage == 0) trackedTouchesGfxCopy.FillRectangle(myColors[(m_Touches.touches[idx].ID - 1) % 10], ximage, yimage, 1, 1); // Draw
                         else
                         {
                             try
@@ -171,7 +169,7 @@ namespace testprogram.testitem
                                 // The dot is centred on the touch: with zimage 6 the square starts
                                 // 3 pixels left of and above the point.
                                 Rectangle CircleBrushRectangle = new Rectangle(ximage - zimage / 2, yimage - zimage / 2, zimage, zimage);
-                                trackedTouchesGfxCopy.FillEllipse(myColors[m_Touches.touches[idx].ID - 1], CircleBrushRectangle);
+                                trackedTouchesGfxCopy.FillEllipse(myColors[(m_Touches.touches[idx].ID - 1) % 10], CircleBrushRectangle);
                             }
                             catch (Exception e)
                             {
@@ -211,7 +209,7 @@ namespace testprogram.testitem
                                         // The size passed here must equal the size of a coordinate
                                         // node. Each node is freed with Module1.free when its list
                                         // is cleared.
-                                        coordinate* current = (coordinate*)Module1.malloc(12);
+                                        coordinate* current = (coordinate*)Module1.malloc((uint)sizeof(coordinate));
                                         // If allocation fails, every list for the current test
                                         // type is freed and the test is cancelled, so no
                                         // half-built stroke is checked.
@@ -272,7 +270,7 @@ namespace testprogram.testitem
                                     trackedTouchesGfxCopy.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.None;
                                     // The 0.5 offset puts both ends on pixel centres, so the line
                                     // without smoothing lines up with the single-pixel dots.
-                                    trackedTouchesGfxCopy.DrawLine(new Pen(myColors[m_Touches.touches[idx].ID - 1], Convert.ToSingle(PaintThickness)),
+                                    trackedTouchesGfxCopy.DrawLine(new Pen(myColors[(m_Touches.touches[idx].ID - 1) % 10], Convert.ToSingle(PaintThickness)),
                                         Convert.ToSingle(oy) + 0.5f, Convert.ToSingle(ox) + 0.5f, Convert.ToSingle(ximage) + 0.5f, Convert.ToSingle(yimage) + 0.5f);
                                 }
                             }

@@ -414,14 +414,14 @@ namespace testprogram.testitem
                                 // 塗上特定的顏色
                                 if (zimage == 0)
                                 {
-                                    trackedTouchesGfxCopy.FillRectangle(myColors[m_Touches.touches[idx].ID - 1], ximage, yimage, 1, 1);
+                                    trackedTouchesGfxCopy.FillRectangle(myColors[(m_Touches.touches[idx].ID - 1) % 10], ximage, yimage, 1, 1);
                                 }
                                 else
                                 {
                                     try
                                     {
                                         rect = new Rectangle(ximage - zimage / 2, yimage - zimage / 2, zimage, zimage);
-                                        trackedTouchesGfxCopy.FillEllipse(myColors[m_Touches.touches[idx].ID - 1], rect);
+                                        trackedTouchesGfxCopy.FillEllipse(myColors[(m_Touches.touches[idx].ID - 1) % 10], rect);
                                     }
                                     catch (Exception e1)
                                     {
@@ -465,7 +465,7 @@ namespace testprogram.testitem
                                             {
                                                 // 12 bytes holds x, y and the next pointer of a
                                                 // coordinate as laid out here.
-                                                p = (coordinate*)Module1.malloc(12);
+                                                p = (coordinate*)Module1.malloc((uint)sizeof(coordinate));
 
                                                 // Out of memory ends the test: lists are freed and
                                                 // m_flagDrawCancel is set.
@@ -586,7 +586,7 @@ namespace testprogram.testitem
 
                                                 // The 0.5 offset centres the 1-pixel line on the
                                                 // pixel grid with smoothing off.
-                                                trackedTouchesGfxCopy.DrawLine(new Pen(myColors[m_Touches.touches[idx].ID - 1], (System.Convert.ToSingle(PaintThickness))),
+                                                trackedTouchesGfxCopy.DrawLine(new Pen(myColors[(m_Touches.touches[idx].ID - 1) % 10], (System.Convert.ToSingle(PaintThickness))),
                                                     (System.Convert.ToSingle(tempx) + 0.5f), (System.Convert.ToSingle(tempy) + 0.5f), (System.Convert.ToSingle(ximage) + 0.5f), (System.Convert.ToSingle(yimage) + 0.5f));
                                             }
 
@@ -845,7 +845,7 @@ namespace testprogram.testitem
                 m_SelsatiaDevice.m_FullScreen = new BriteFen.FullScreen(ScreenWidth, ScreenHeight, PaintLines, PaintThickness);
             }
 
-            trackedTouchesGfx = m_SelsatiaDevice.m_FullScreen.trackedTouchesGfx; // 告知全螢幕開啟後應使用來繪製畫面的繪圖物體
+            trackedTouchesGfx = trackedTouchesGfxCopy = m_SelsatiaDevice.m_FullScreen.trackedTouchesGfx; // 告知全螢幕開啟後應使用來繪製畫面的繪圖物體
 
             // 手動先 Show() 顯示全螢幕視窗
             if ((m_SubType == 1) || (m_SubType == 2) || (m_SubType == 3) || (m_SubType == 4))

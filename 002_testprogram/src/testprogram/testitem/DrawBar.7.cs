@@ -115,10 +115,10 @@ namespace testprogram.testitem
                         for (int ii = 0; ii < m_NbOfFingerTest; ii++)
                         {
                             coordinate* coordinates;
-                            while (*(coordinate**)((byte*)line_head + ii * 4) != null)
+                            while (*(coordinate**)((byte*)line_head + ii * sizeof(coordinate*)) != null)
                             {
-                                coordinates = *(coordinate**)((byte*)line_head + ii * 4);
-                                *(coordinate**)((byte*)line_head + ii * 4) = *(coordinate**)((byte*)coordinates + 8);
+                                coordinates = *(coordinate**)((byte*)line_head + ii * sizeof(coordinate*));
+                                *(coordinate**)((byte*)line_head + ii * sizeof(coordinate*)) = *(coordinate**)((byte*)coordinates + 8);
                                 Module1.free((void*)coordinates);
                             }
                         }
@@ -199,7 +199,7 @@ namespace testprogram.testitem
                     if (zimage == 0)
                     {
                         trackedTouchesGfxCopy.FillRectangle(
-                            myColors[m_Touches.touches[idx].ID - 1],
+                            myColors[(m_Touches.touches[idx].ID - 1) % 10],
                             ximage,
                             yimage,
                             1,
@@ -217,7 +217,7 @@ namespace testprogram.testitem
                                 zimage,
                                 zimage);
 
-                            trackedTouchesGfxCopy.FillEllipse(myColors[m_Touches.touches[idx].ID - 1], rect2);
+                            trackedTouchesGfxCopy.FillEllipse(myColors[(m_Touches.touches[idx].ID - 1) % 10], rect2);
                         }
                         catch (Exception ps)
                         {
@@ -271,7 +271,7 @@ namespace testprogram.testitem
                         {
                             // Each node is 12 bytes: x at offset 0, y at offset 4, and the next
                             // pointer at offset 8.
-                            tmp = (coordinate*)Module1.malloc(12);
+                            tmp = (coordinate*)Module1.malloc((uint)sizeof(coordinate));
 
                             // A failed allocation clears the lists for this test type and cancels
                             // the run.
@@ -285,10 +285,10 @@ namespace testprogram.testitem
                                     for (int ii = 0; ii < m_NbOfFingerTest; ii++)
                                     {
                                         coordinate* tmpnew_0;
-                                        while (*(coordinate**)((byte*)line_head + ii * 4) != null)
+                                        while (*(coordinate**)((byte*)line_head + ii * sizeof(coordinate*)) != null)
                                         {
-                                            tmpnew_0 = *(coordinate**)((byte*)line_head + ii * 4);
-                                            *(coordinate**)((byte*)line_head + ii * 4) = *(coordinate**)((byte*)tmpnew_0 + 8);
+                                            tmpnew_0 = *(coordinate**)((byte*)line_head + ii * sizeof(coordinate*));
+                                            *(coordinate**)((byte*)line_head + ii * sizeof(coordinate*)) = *(coordinate**)((byte*)tmpnew_0 + 8);
                                             Module1.free((void*)tmpnew_0);
                                         }
                                     }
@@ -313,10 +313,10 @@ namespace testprogram.testitem
 
                             // The new node is appended at the tail, so each list stays in touch
                             // order for the stage check.
-                            tmp1 = *(coordinate**)((byte*)line_head + i * 4);
-                            if (*(coordinate**)((byte*)line_head + i * 4) == null)
+                            tmp1 = *(coordinate**)((byte*)line_head + i * sizeof(coordinate*));
+                            if (*(coordinate**)((byte*)line_head + i * sizeof(coordinate*)) == null)
                             {
-                                *(coordinate**)((byte*)line_head + i * 4) = tmp;
+                                *(coordinate**)((byte*)line_head + i * sizeof(coordinate*)) = tmp;
                             }
                             else
                             {
@@ -381,7 +381,7 @@ namespace testprogram.testitem
                             // The 0.5 offset places the line on pixel centres, with anti-aliasing
                             // off.
                             trackedTouchesGfxCopy.DrawLine(
-                                new Pen(myColors[m_Touches.touches[idx].ID - 1], Convert.ToSingle(PaintThickness)),
+                                new Pen(myColors[(m_Touches.touches[idx].ID - 1) % 10], Convert.ToSingle(PaintThickness)),
                                 Convert.ToSingle(previmage) + Convert.ToSingle(0.5),
                                 Convert.ToSingle(prevyimage) + Convert.ToSingle(0.5),
                                 Convert.ToSingle(ximage) + Convert.ToSingle(0.5),
@@ -430,10 +430,10 @@ namespace testprogram.testitem
                         for (int ii = 0; ii < m_NbOfFingerTest; ii++)
                         {
                             coordinate* tmpboth;
-                            while (*(coordinate**)((byte*)line_head + ii * 4) != null)
+                            while (*(coordinate**)((byte*)line_head + ii * sizeof(coordinate*)) != null)
                             {
-                                tmpboth = *(coordinate**)((byte*)line_head + ii * 4);
-                                *(coordinate**)((byte*)line_head + ii * 4) = *(coordinate**)((byte*)tmpboth + 8);
+                                tmpboth = *(coordinate**)((byte*)line_head + ii * sizeof(coordinate*));
+                                *(coordinate**)((byte*)line_head + ii * sizeof(coordinate*)) = *(coordinate**)((byte*)tmpboth + 8);
                                 Module1.free((void*)tmpboth);
                             }
                         }
@@ -466,17 +466,16 @@ namespace testprogram.testitem
                         for (int ii = 0; ii < m_NbOfFingerTest; ii++)
                         {
                             coordinate* tmpboth0;
-                            while (*(coordinate**)((byte*)line_head + ii * 4) != null)
+                            while (*(coordinate**)((byte*)line_head + ii * sizeof(coordinate*)) != null)
                             {
-                                tmpboth0 = *(coordinate**)((byte*)line_head + ii * 4);
-                                *(coordinate**)((byte*)line_head + ii * 4) = *(coordinate**)((byte*)tmpboth0 + 8);
+                                tmpboth0 = *(coordinate**)((byte*)line_head + ii * sizeof(coordinate*));
+                                *(coordinate**)((byte*)line_head + ii * sizeof(coordinate*)) = *(coordinate**)((byte*)tmpboth0 + 8);
                                 Module1.free((void*)tmpboth0);
                             }
                         }
 
                         m_pointcount = 0;
-                        // A passed stage also increments the failure count when tolerance is in
-                        // use, so the count covers passed strokes as well.
+                        // A passed stage resets the failure count, as in the other variants.
                         m_DrawTestStage = my_retval;
                         // A result of 4 ends the test as passed before the counter is touched.
                         if (m_DrawTestStage == 4)
@@ -488,16 +487,7 @@ namespace testprogram.testitem
                             return;
                         }
 
-                        if (m_UseFailureTolerance != 0)
-                        {
-                            m_SimpleDrawStageFailCnt++;
-                        }
-
-                        if (m_SimpleDrawStageFailCnt > m_FailureTolerance)
-                        {
-                            m_flagDrawCancel = true;
-                            return;
-                        }
+                        m_SimpleDrawStageFailCnt = 0;
                         new_update_drawing_frame_with_cross_check(m_TestType, m_DrawTestStage, true);
                         m_DrawTestLineCnt++;
                         m_CheckLineInArea = true;
@@ -518,10 +508,10 @@ namespace testprogram.testitem
                         for (int ii = 0; ii < m_NbOfFingerTest; ii++)
                         {
                             coordinate* tmpboth1;
-                            while (*(coordinate**)((byte*)line_head + ii * 4) != null)
+                            while (*(coordinate**)((byte*)line_head + ii * sizeof(coordinate*)) != null)
                             {
-                                tmpboth1 = *(coordinate**)((byte*)line_head + ii * 4);
-                                *(coordinate**)((byte*)line_head + ii * 4) = *(coordinate**)((byte*)tmpboth1 + 8);
+                                tmpboth1 = *(coordinate**)((byte*)line_head + ii * sizeof(coordinate*));
+                                *(coordinate**)((byte*)line_head + ii * sizeof(coordinate*)) = *(coordinate**)((byte*)tmpboth1 + 8);
                                 Module1.free((void*)tmpboth1);
                             }
                         }
@@ -552,10 +542,10 @@ namespace testprogram.testitem
                         for (int ii = 0; ii < m_NbOfFingerTest; ii++)
                         {
                             coordinate* tmpboth2;
-                            while (*(coordinate**)((byte*)line_head + ii * 4) != null)
+                            while (*(coordinate**)((byte*)line_head + ii * sizeof(coordinate*)) != null)
                             {
-                                tmpboth2 = *(coordinate**)((byte*)line_head + ii * 4);
-                                *(coordinate**)((byte*)line_head + ii * 4) = *(coordinate**)((byte*)tmpboth2 + 8);
+                                tmpboth2 = *(coordinate**)((byte*)line_head + ii * sizeof(coordinate*));
+                                *(coordinate**)((byte*)line_head + ii * sizeof(coordinate*)) = *(coordinate**)((byte*)tmpboth2 + 8);
                                 Module1.free((void*)tmpboth2);
                             }
                         }
@@ -571,16 +561,7 @@ namespace testprogram.testitem
                             return;
                         }
 
-                        if (m_UseFailureTolerance != 0)
-                        {
-                            m_SimpleDrawStageFailCnt++;
-                        }
-
-                        if (m_SimpleDrawStageFailCnt > m_FailureTolerance)
-                        {
-                            m_flagDrawCancel = true;
-                            return;
-                        }
+                        m_SimpleDrawStageFailCnt = 0;
                         new_update_drawing_frame_with_cross_check(m_TestType, m_DrawTestStage, true);
                         m_DrawTestLineCnt++;
                         m_CheckLineInArea = true;
@@ -601,10 +582,10 @@ namespace testprogram.testitem
                         for (int ii = 0; ii < m_NbOfFingerTest; ii++)
                         {
                             coordinate* tmpboth3;
-                            while (*(coordinate**)((byte*)line_head + ii * 4) != null)
+                            while (*(coordinate**)((byte*)line_head + ii * sizeof(coordinate*)) != null)
                             {
-                                tmpboth3 = *(coordinate**)((byte*)line_head + ii * 4);
-                                *(coordinate**)((byte*)line_head + ii * 4) = *(coordinate**)((byte*)tmpboth3 + 8);
+                                tmpboth3 = *(coordinate**)((byte*)line_head + ii * sizeof(coordinate*));
+                                *(coordinate**)((byte*)line_head + ii * sizeof(coordinate*)) = *(coordinate**)((byte*)tmpboth3 + 8);
                                 Module1.free((void*)tmpboth3);
                             }
                         }
@@ -637,10 +618,10 @@ namespace testprogram.testitem
                         for (int ii = 0; ii < m_NbOfFingerTest; ii++)
                         {
                             coordinate* tmpboth4;
-                            while (*(coordinate**)((byte*)line_head + ii * 4) != null)
+                            while (*(coordinate**)((byte*)line_head + ii * sizeof(coordinate*)) != null)
                             {
-                                tmpboth4 = *(coordinate**)((byte*)line_head + ii * 4);
-                                *(coordinate**)((byte*)line_head + ii * 4) = *(coordinate**)((byte*)tmpboth4 + 8);
+                                tmpboth4 = *(coordinate**)((byte*)line_head + ii * sizeof(coordinate*));
+                                *(coordinate**)((byte*)line_head + ii * sizeof(coordinate*)) = *(coordinate**)((byte*)tmpboth4 + 8);
                                 Module1.free((void*)tmpboth4);
                             }
                         }
@@ -656,16 +637,7 @@ namespace testprogram.testitem
                             return;
                         }
 
-                        if (m_UseFailureTolerance != 0)
-                        {
-                            m_SimpleDrawStageFailCnt++;
-                        }
-
-                        if (m_SimpleDrawStageFailCnt > m_FailureTolerance)
-                        {
-                            m_flagDrawCancel = true;
-                            return;
-                        }
+                        m_SimpleDrawStageFailCnt = 0;
                         new_update_drawing_frame_with_cross_check(m_TestType, m_DrawTestStage, true);
                         m_DrawTestLineCnt++;
                         m_CheckLineInArea = true;
@@ -686,10 +658,10 @@ namespace testprogram.testitem
                         for (int ii = 0; ii < m_NbOfFingerTest; ii++)
                         {
                             coordinate* tmpboth5;
-                            while (*(coordinate**)((byte*)line_head + ii * 4) != null)
+                            while (*(coordinate**)((byte*)line_head + ii * sizeof(coordinate*)) != null)
                             {
-                                tmpboth5 = *(coordinate**)((byte*)line_head + ii * 4);
-                                *(coordinate**)((byte*)line_head + ii * 4) = *(coordinate**)((byte*)tmpboth5 + 8);
+                                tmpboth5 = *(coordinate**)((byte*)line_head + ii * sizeof(coordinate*));
+                                *(coordinate**)((byte*)line_head + ii * sizeof(coordinate*)) = *(coordinate**)((byte*)tmpboth5 + 8);
                                 Module1.free((void*)tmpboth5);
                             }
                         }
@@ -720,10 +692,10 @@ namespace testprogram.testitem
                         for (int ii = 0; ii < m_NbOfFingerTest; ii++)
                         {
                             coordinate* tmpboth6;
-                            while (*(coordinate**)((byte*)line_head + ii * 4) != null)
+                            while (*(coordinate**)((byte*)line_head + ii * sizeof(coordinate*)) != null)
                             {
-                                tmpboth6 = *(coordinate**)((byte*)line_head + ii * 4);
-                                *(coordinate**)((byte*)line_head + ii * 4) = *(coordinate**)((byte*)tmpboth6 + 8);
+                                tmpboth6 = *(coordinate**)((byte*)line_head + ii * sizeof(coordinate*));
+                                *(coordinate**)((byte*)line_head + ii * sizeof(coordinate*)) = *(coordinate**)((byte*)tmpboth6 + 8);
                                 Module1.free((void*)tmpboth6);
                             }
                         }
@@ -747,10 +719,10 @@ namespace testprogram.testitem
                 for (int ii = 0; ii < m_NbOfFingerTest; ii++)
                 {
                     coordinate* tmpboth7;
-                    while (*(coordinate**)((byte*)line_head + ii * 4) != null)
+                    while (*(coordinate**)((byte*)line_head + ii * sizeof(coordinate*)) != null)
                     {
-                        tmpboth7 = *(coordinate**)((byte*)line_head + ii * 4);
-                        *(coordinate**)((byte*)line_head + ii * 4) = *(coordinate**)((byte*)tmpboth7 + 8);
+                        tmpboth7 = *(coordinate**)((byte*)line_head + ii * sizeof(coordinate*));
+                        *(coordinate**)((byte*)line_head + ii * sizeof(coordinate*)) = *(coordinate**)((byte*)tmpboth7 + 8);
                         Module1.free((void*)tmpboth7);
                     }
                 }

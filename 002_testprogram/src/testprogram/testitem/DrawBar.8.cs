@@ -1,20 +1,9 @@
 using System.Windows.Forms;
-using ZALNOZA_PTool;
 
 namespace testprogram.testitem
 {
-    public class DrawBar:TestItem
+    public partial class DrawBar:TestItem
     {
-        public int m_PathWidth ; //测试 path 长度或者是 边框的大小
-        public int m_FrameWidth ; //测试边框长度
-        public uint m_MaxResolutionWidth;//最大分辨率宽度
-        public uint m_MaxResolutionHeight;//最大分辨率高度
-        public unsafe short* m_physicalWidth;//物理宽
-        public unsafe short* m_physicalHeight;//物理高
-        public int touchWindowWidth; //触摸屏大小
-        public int touchWindowHeight;
-        public int m_NbOfFingerTest ;//需要测试 手指的条数， 或者测试线条的条数
-        public unsafe coordinate_head* line_head;//线条 的头部结构体指针
  //boundary 1 为 物理窗口  2 为 最大分辨率
         public unsafe int check_cloclwise_one_stage(coordinate_head* Line_Head, int Stage)//针对固定位置 检测电容通不同
         {
@@ -51,7 +40,7 @@ namespace testprogram.testitem
                     // stage the previous line reached.
                     for (lineIndex = 0; lineIndex < m_NbOfFingerTest; lineIndex++)
                     {
-                        p = (coordinate*)line_head->start[lineIndex];
+                        p = (coordinate*)line_head[lineIndex];
                         if (p == null) return -1;
                         // The first point must lie inside the top-left corner zone, or the whole
                         // check fails at once.
@@ -61,7 +50,7 @@ namespace testprogram.testitem
                         }
                         // The loop stops at a point whose next is 0, so the list's last node is
                         // never tested against the zones.
-                        while (p->next != (int)0)
+                        while (p->next != null)
                         {
                             // The outer test holds when the point lies outside both vertical side
                             // bands, or above or below the outer frame limits in Y.
@@ -132,14 +121,14 @@ namespace testprogram.testitem
 
                     for (lineIndex = 0; lineIndex < m_NbOfFingerTest; lineIndex++)
                     { 
-                        q = (coordinate*)line_head->start[lineIndex];
+                        q = (coordinate*)line_head[lineIndex];
                         if (q == null) return -1;
                         // The first point must lie inside the top-right corner zone.
                         if ((q->x < touchWindowWidth - (nonCornerX + cornerX) || q->x > touchWindowWidth - nonCornerX) || (q->y < nonCornerY || q->y > cornerY + nonCornerY))
                         {
                             return -1;
                         }
-                        while (q->next != (int)0)
+                        while (q->next != null)
                         {
                             if ((((q->x > cornerX + nonCornerX) || (q->x < nonCornerX)) &&
                                  ((q->x < touchWindowWidth - (nonCornerX + cornerX)) || (q->x > touchWindowWidth - nonCornerX)))
@@ -190,14 +179,14 @@ namespace testprogram.testitem
 
                     for (lineIndex = 0; lineIndex < m_NbOfFingerTest; lineIndex++)
                     {
-                        w = (coordinate*)line_head->start[lineIndex];
+                        w = (coordinate*)line_head[lineIndex];
                         if (w == null) return -1;
                         // The first point must lie inside the bottom-right corner zone.
                         if ((w->x < touchWindowWidth - (nonCornerX + cornerX) || w->x > touchWindowWidth - nonCornerX) || (w->y < touchWindowHeight - (nonCornerY + cornerY) || w->y > touchWindowHeight - nonCornerY))
                         {
                             return -1;
                         }
-                        while (w->next != (int)0)
+                        while (w->next != null)
                         {
                             if ((((w->x > cornerX + nonCornerX) || (w->x < nonCornerX)) &&
                                  ((w->x < touchWindowWidth - (nonCornerX + cornerX)) || (w->x > touchWindowWidth - nonCornerX)))
@@ -243,14 +232,14 @@ namespace testprogram.testitem
 
                     for (lineIndex = 0; lineIndex < m_NbOfFingerTest; lineIndex++)
                     {
-                        p = (coordinate*)line_head->start[lineIndex];
+                        p = (coordinate*)line_head[lineIndex];
                         if (p == null) return -1;
                         // The first point must lie inside the bottom-left corner zone.
                         if ((p->x < nonCornerX || p->x > cornerX + nonCornerX) || (p->y < touchWindowHeight - (nonCornerY + cornerY) || p->y > touchWindowHeight - nonCornerY))
                         {
                             return -1;
                         }
-                        while (p->next != (int)0)
+                        while (p->next != null)
                         {
                             if ((((p->x > cornerX + nonCornerX) || (p->x < nonCornerX)) &&
                                  ((p->x < touchWindowWidth - (nonCornerX + cornerX)) || (p->x > touchWindowWidth - nonCornerX)))
@@ -336,20 +325,20 @@ namespace testprogram.testitem
             if (SubType == 1)//物理位置
             {
                 coordinate* finger_Start, p;
-                finger_Start = (coordinate*)line_head->start[LineIndex];
+                finger_Start = (coordinate*)line_head[LineIndex];
                 if (finger_Start == null)
                 {
                     return_value = false;
                 }
                 else
                 {
-                    p = (coordinate*)line_head->start[LineIndex];
+                    p = (coordinate*)line_head[LineIndex];
                     // BotLeft_X/Y holds the line's first point and TopRight_X/Y its last point,
                     // whatever the direction.
                     BotLeft_X = (int)p->x;
                     BotLeft_Y = (int)p->y;
                     // The last point is the node whose next is 0.
-                    while (p->next != (int)0)
+                    while (p->next != null)
                     {
                         p = (coordinate*)p->next;
                     }
@@ -399,7 +388,7 @@ namespace testprogram.testitem
                         Head_Status = false;
                         first = false; second = false; third = false; forth = false;
 
-                        p = (coordinate*)line_head->start[LineIndex];
+                        p = (coordinate*)line_head[LineIndex];
                         // The corner sequence only starts if the first point lies in the top-left
                         // zone.
                         if (BotLeft_X >= nonCornerX && BotLeft_X <= (nonCornerX + cornerX) && BotLeft_Y >= nonCornerY && BotLeft_Y <= (nonCornerY + cornerY)) //boundary 1
@@ -484,17 +473,17 @@ namespace testprogram.testitem
             {
                 coordinate* finger_Start, p;
                 int startX, startY, endX, endY;
-                finger_Start = (coordinate*)line_head->start[LineIndex];
+                finger_Start = (coordinate*)line_head[LineIndex];
                 if (finger_Start == null)
                 {
                     return_value = false;
                 }
                 else
                 {
-                    p = (coordinate*)line_head->start[LineIndex];
+                    p = (coordinate*)line_head[LineIndex];
                     startX = (int)p->x;
                     startY = (int)p->y;
-                    while (p->next != (int)0)
+                    while (p->next != null)
                     {
                         p = (coordinate*)p->next;
                     }

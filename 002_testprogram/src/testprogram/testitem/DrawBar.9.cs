@@ -306,9 +306,8 @@ namespace testprogram.testitem
             {
                 SetRichText("Start Independent Draw Test ...", true);
                 p = new System.Diagnostics.Process();
-                // The process is started with the configured name, while the existence check above
-                // uses the resolved FilePath.
-                p.StartInfo.FileName = FileName;
+                // The process is started from the resolved FilePath the existence check used.
+                p.StartInfo.FileName = FilePath;
                 // The arguments are positional and space-separated, so this order must match what
                 // the program expects. A value that contains a space would split into two
                 // arguments.
