@@ -205,6 +205,8 @@ namespace HidStandIn
         public bool WriteEnabled;
         public bool WriteProtected = true;
         public readonly byte[] Flash = new byte[FlashSize];
+        public readonly byte[] Calibration = new byte[20];
+        public bool CalibrationSet;
 
         public readonly HashSet<int> OpenCs = new HashSet<int>();
         public readonly HashSet<int> OpenCd = new HashSet<int>();
@@ -338,7 +340,7 @@ namespace HidStandIn
             }
         }
 
-        /// <summary>Feature reports: 0x0A command, 0x0B identity, 0x0C key check, 0x0D wake, 0x0E flash.</summary>
+        /// <summary>Feature reports: 0x0A command, 0x0B identity, 0x0C key check, 0x0D wake, 0x0E flash, 0x10 panel-shift calibration.</summary>
         internal bool Feature(HidHandle h, byte[] report)
         {
             lock (m_Lock)
@@ -373,13 +375,26 @@ namespace HidStandIn
                     case 0x0E:
                         h.Queue(FlashOperation(report));
                         return true;
+                    case 0x10:
+                        if (report[1] == 1)
+                        {
+                            Array.Copy(report, 2, Calibration, 0, Calibration.Length);
+                            CalibrationSet = true;
+                            return true;
+                        }
+                        byte[] calibration = new byte[65];
+                        calibration[0] = 0x10;
+                        calibration[1] = (byte)(CalibrationSet ? 1 : 0);
+                        Array.Copy(Calibration, 0, calibration, 2, Calibration.Length);
+                        h.Queue(calibration);
+                        return true;
                     default:
                         return false;
                 }
             }
         }
 
-        /// <summary>0/1 scanning on/off, 5 stream, 16 image source, 7 soft reset, 20-25 CD and 26-31 CS pin select.</summary>
+        /// <summary>0/1 scanning on/off, 5 stream, 16 image source, 7 soft reset, 8 auto calibration, 20-25 CD and 26-31 CS pin select.</summary>
         private void Command(byte cmd, ushort val)
         {
             if (cmd >= 20 && cmd < 26) CdSelect[cmd - 20] = val;
@@ -391,6 +406,20 @@ namespace HidStandIn
                 case 5: Streaming = val != 0; break;
                 case 16: if (val != 254) ImageSource = val; break;
                 case 7: SoftReset(); break;
+                case 8: AutoCalibration(val); break;
+            }
+        }
+
+        /// <summary>Auto calibration: 0 saves the current image as reference at 0x3F000, 1 erases it.</summary>
+        private void AutoCalibration(ushort mode)
+        {
+            if (mode > 1) return;
+            for (int i = 0; i < 4096; i++) Flash[0x3F000 + i] = 0xFF;
+            for (int i = 0; mode == 0 && i < Width * Height; i++)
+            {
+                int v = Cell(i % Width, i / Width);
+                Flash[0x3F000 + i * 2] = (byte)v;
+                Flash[0x3F000 + i * 2 + 1] = (byte)(v >> 8);
             }
         }
 

@@ -16,12 +16,16 @@ if [ -z "$DISPLAY" ]; then
   export DISPLAY=:$N
   for i in $(seq 50); do [ -e /tmp/.X11-unix/X$N ] && break; sleep 0.2; done
 fi
+rm -f "$OUT/results.xml"
 set +e
 mono "$RUNNER" "$OUT/Tests.dll" -noshadow -xml "$OUT/results.xml"
+RC=$?
 set -e
+if [ ! -s "$OUT/results.xml" ]; then echo "0 passed, 1 failed"; exit 1; fi
 PASSED=$(grep -o '<assembly [^>]*' "$OUT/results.xml" | grep -o ' passed="[0-9]*"' | grep -o '[0-9]*')
 FAILED=$(grep -o '<assembly [^>]*' "$OUT/results.xml" | grep -o ' failed="[0-9]*"' | grep -o '[0-9]*')
 ERRORS=$(grep -o '<assembly [^>]*' "$OUT/results.xml" | grep -o ' errors="[0-9]*"' | grep -o '[0-9]*')
 FAILED=$((FAILED + ERRORS))
+if [ "$RC" -ne 0 ] && [ "$FAILED" -eq 0 ]; then FAILED=1; fi
 echo "$PASSED passed, $FAILED failed"
 [ "$FAILED" -eq 0 ] && [ "$PASSED" -gt 0 ]

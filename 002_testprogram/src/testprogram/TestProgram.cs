@@ -131,7 +131,7 @@ namespace testprogram
 			{
 				item = (TestItem)currentItem;
 				typestr = item.GetType().ToString().ToLower();
-				if (typestr.Contains("drawbar") == true || typestr.Contains("touchpanel") == true || typestr.Contains("openshort") == true || typestr.Contains("shortcheck") == true)
+				if (typestr.Contains("drawbar") == true || typestr.Contains("touchpanel") == true || typestr.Contains("openshort") == true || typestr.Contains("shortcheck") == true || typestr.Contains("panelshift") == true)
 				{
 					if (typestr.Contains("touchpanel") == true)
 					{
@@ -1459,7 +1459,7 @@ namespace testprogram
 						int outFirst, outSecond;
 						outSecond = secondValue;
 						outFirst = firstValue;
-						mytitle = outFirst.ToString() + "," + outSecond.ToString();
+						mytitle = outFirst.ToString() + ";" + outSecond.ToString();
 						titem.setStrValue(mytitle);
 
 					}
@@ -1544,7 +1544,7 @@ namespace testprogram
 						int outFirst, outSecond;
 						outSecond = secondValue;
 						outFirst = firstValue;
-						mytitle = outFirst.ToString() + "," + outSecond.ToString();
+						mytitle = outFirst.ToString() + ";" + outSecond.ToString();
 						titem.setStrValue(mytitle);
 
 					}
@@ -1619,7 +1619,7 @@ namespace testprogram
 						int outFirst;
 						outFirst = firstValue;
 						outSecond = secondValue;
-						mytitle = outFirst.ToString() + "," + outSecond.ToString();
+						mytitle = outFirst.ToString() + ";" + outSecond.ToString();
 						titem.setStrValue(mytitle);
 
 					}

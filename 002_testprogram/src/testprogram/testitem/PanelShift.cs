@@ -6,7 +6,6 @@ using System.Windows.Forms;
 
 using pelrevan;
 using BriteFen;
-using Excel = Microsoft.Office.Interop.Excel.Application;
 
 
 namespace testprogram.testitem

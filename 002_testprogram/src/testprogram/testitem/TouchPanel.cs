@@ -301,7 +301,7 @@ namespace testprogram.testitem
 
             if (!Module1.btq) SetProgress(1, 100);
 
-            switch (CheckModel() ? 1 : 0)
+            switch (CheckModel() > 0 ? 1 : 0)
             {
                 case 1:
                     m_ErrorCode = 1001;
@@ -514,9 +514,9 @@ namespace testprogram.testitem
                 Module1.Sleep(400);
                 float ctX, ctY;
 
-                // Closing the full-screen form disposes it, and this is taken as the user
-                // cancelling.
-                if ((m_SelsatiaDevice.m_FullScreen.IsDisposed) || (trackedTouchesGfx == null))
+                // Closing the full-screen form (Esc sets m_PressEsc before its graphics are
+                // disposed) is taken as the user cancelling.
+                if ((m_SelsatiaDevice.m_FullScreen.IsDisposed) || m_SelsatiaDevice.m_FullScreen.m_PressEsc || (trackedTouchesGfx == null))
                 {
                     this.m_Console += ("User cancel action, calibration is fail." + Environment.NewLine);
                     m_Result = 999;
@@ -565,7 +565,7 @@ namespace testprogram.testitem
                 {
                     // The cancel check is repeated because the user may have closed the form after
                     // the loop ended.
-                    if ((m_SelsatiaDevice.m_FullScreen.IsDisposed) || (trackedTouchesGfx == null))
+                    if ((m_SelsatiaDevice.m_FullScreen.IsDisposed) || m_SelsatiaDevice.m_FullScreen.m_PressEsc || (trackedTouchesGfx == null))
                     {
                         this.m_Console += ("User cancel action, calibration is fail." + Environment.NewLine);
                         m_Result = 999;
