@@ -125,7 +125,7 @@ public class ItemTests : IDisposable
     {
         var item = new DeviceInfo(16, 0, "Check External Library");
         item.m_SelsatiaDevice = m_Rig.Device;
-        item.setStrValue("testprogram.dll");
+        item.setStrValue("testprogram.exe");
         item.Execute();
         Assert.Equal(t_TState.TS_Pass, item.getState());
 

@@ -1182,7 +1182,7 @@ namespace BriteFen
         {
             int i;
             string p_oldpassword = "";
-            PasswordEntry myPEntry = null;
+            PasswordForm myPEntry = null;
 
             refreshWindow(99);
 
@@ -1194,7 +1194,7 @@ namespace BriteFen
                 p_oldpassword = p_oldpassword + Convert.ToChar((sbyte)m_SelsatiaDevice.m_DefinedPSW[i]);
             }
             
-            myPEntry = new PasswordEntry();
+            myPEntry = new PasswordForm("Please enter new password", "", false);
             myPEntry.setOldPassword(p_oldpassword);
             DialogResult dlgret = myPEntry.ShowDialog();
             this.BringToFront();

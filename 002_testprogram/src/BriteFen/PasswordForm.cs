@@ -251,6 +251,24 @@ namespace BriteFen
 		private void button_ok_Click(object sender, EventArgs e)
 		{
 			this.m_EnteredPassword = this.textBox1.Text;
+			if (this.m_OldPassword != null && this.textBox_comment.Text != this.m_OldPassword)
+			{
+				this.DialogResult = DialogResult.Abort;
+			}
+		}
+
+		private string m_OldPassword;
+
+		/// <summary>
+		/// For a password change: the comment box asks for the current password, and OK ends with
+		/// DialogResult.Abort when it is not that one; the password box takes the new password.
+		/// </summary>
+		public void setOldPassword(string p_OldPassword)
+		{
+			this.m_OldPassword = p_OldPassword;
+			this.label_comment.Text = "Old password:";
+			this.textBox_comment.Multiline = false;
+			this.textBox_comment.UseSystemPasswordChar = true;
 		}
 
 		private void button_cancel_Click(object sender, EventArgs e)

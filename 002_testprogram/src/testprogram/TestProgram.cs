@@ -4,12 +4,10 @@ using System.Collections.Generic;
 using System.Windows.Forms;
 using System.Xml;
 using System.Xml.Serialization;
-using dmTest;
 using testprogram.datalog;
 using testprogram.testitem;
 using pelrevan;
 using BriteFen;
-using ACE;
 
 
 namespace testprogram
@@ -2038,10 +2036,9 @@ namespace testprogram
 				mp = new StreamWriter(str);
 
                 // The CS lines below each carry j values and the CD lines carry q values, so a CS
-                // line holds 127 comma-separated numbers and a CD line holds 79. The reader of
-                // this file must expect exactly these counts.
-                j = 127;
-                q = 79;
+                // line holds all 128 CS values and a CD line all 80 CD values.
+                j = 128;
+                q = 80;
                 if (mp != null)
                 {
                     // File layout: an [OPEN_SHORT] section holds AVG then STD lines, a [NOISE]
@@ -2066,8 +2063,8 @@ namespace testprogram
                         for (i = 0; i < j; i++)
                         {
                             getstr = os.get_CS_Golden(n, i).ToString("d");
-                            // Only the last value on a line has no trailing comma. For j = 127,
-                            // indices 0 to 125 get a comma and index 126 does not.
+                            // Only the last value on a line has no trailing comma. For j = 128,
+                            // indices 0 to 126 get a comma and index 127 does not.
                             if ((i < j - 1))
                             {
                                 getstr = getstr + ",";
@@ -2132,7 +2129,7 @@ namespace testprogram
                             for (n = 0; n < j; n++)
                             {
                                 getstr = os.get_Raw_Golden(k, n, i).ToString("d");
-                                if ((i < j - 1))
+                                if ((n < j - 1))
                                 {
                                     getstr = getstr + ",";
                                 }
