@@ -1375,7 +1375,7 @@ namespace testprogram
                         // Parameter format is "log,low,high,first,second". The low value is kept
                         // within 1..15 with 9 as the fallback, high within 0..2 with 0 as the
                         // fallback, first is at least 3, and second is at least 10. For example,
-                        // "True,20,5,1,4" gives low 9, high 0 and the string "3,10".
+                        // "True,20,5,1,4" gives low 9, high 0 and the string "3;10".
                         strings = FileName.Split(new char[] { ',' });
 
 						if (strings.Length > 0 && strings[0].Length > 0)
@@ -1396,7 +1396,7 @@ namespace testprogram
 							titem.setHighLimit(2);
 							// These defaults are replaced by the final setStrValue below, which
 							// always runs.
-							titem.setStrValue("10,100");
+							titem.setStrValue("10;100");
 						}
 
 						if (strings.Length > 1 && strings[1].Length > 0)
@@ -1415,7 +1415,7 @@ namespace testprogram
 						{
 							titem.setLowLimit(9);
 							titem.setHighLimit(2);
-							titem.setStrValue("10,100");
+							titem.setStrValue("10;100");
 						}
 
 						if (strings.Length > 2 && strings[2].Length > 0)
@@ -1430,7 +1430,7 @@ namespace testprogram
 						else
 						{
 							titem.setHighLimit(2);
-							titem.setStrValue("10,100");
+							titem.setStrValue("10;100");
 						}
 
 						firstValue = 10;
@@ -1465,7 +1465,7 @@ namespace testprogram
 					{
 						titem.setEnLog(true);
                         // Same format as above, but the low fallback is 3 and both first and
-                        // second have a floor of 10000. The defaults are "50000,30000".
+                        // second have a floor of 10000. The defaults are "50000;30000".
                         strings = FileName.Split(new char[] { ',' });
 
 						if (strings.Length > 0 && strings[0].Length > 0)
@@ -1484,7 +1484,7 @@ namespace testprogram
 							titem.setEnLog(false);
 							titem.setLowLimit(3);
 							titem.setHighLimit(2);
-							titem.setStrValue("50000,30000");
+							titem.setStrValue("50000;30000");
 						}
 
 						if (strings.Length > 1 && strings[1].Length > 0)
@@ -1501,7 +1501,7 @@ namespace testprogram
 						{
 							titem.setLowLimit(3);
 							titem.setHighLimit(2);
-							titem.setStrValue("50000,30000");
+							titem.setStrValue("50000;30000");
 						}
 
 						if (strings.Length > 2 && strings[2].Length > 0)
@@ -1516,7 +1516,7 @@ namespace testprogram
 						else
 						{
 							titem.setHighLimit(2);
-							titem.setStrValue("50000,30000");
+							titem.setStrValue("50000;30000");
 						}
 
 						firstValue = 50000;
@@ -1552,7 +1552,7 @@ namespace testprogram
 
                         // This form has no high-limit field parsed, so strings[2] is ignored.
                         // First is capped at 32 and second at 200, with no lower bound. The
-                        // defaults are "8,100".
+                        // defaults are "8;100".
                         strings = FileName.Split(new char[] { ',' });
 
 						if (strings.Length > 0 && strings[0].Length > 0)
@@ -1571,7 +1571,7 @@ namespace testprogram
 							titem.setEnLog(false);
 							titem.setLowLimit(3);
 							titem.setHighLimit(2);
-							titem.setStrValue("8,100");
+							titem.setStrValue("8;100");
 
 						}
 
@@ -1589,7 +1589,7 @@ namespace testprogram
 						{
 							titem.setLowLimit(3);
 							titem.setHighLimit(2);
-							titem.setStrValue("8,100");
+							titem.setStrValue("8;100");
 						}
 
 						firstValue = 8;
