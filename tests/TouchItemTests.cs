@@ -165,6 +165,44 @@ public class TouchItemTests : IDisposable
     }
 
     [Fact]
+    public void EdgeCornersFromTheDialogGiveTheShiftAndCancelAborts()
+    {
+        foreach (bool ok in new[] { true, false })
+        {
+            PanelShift item = Item(new PanelShift(1, 0, "Measure Edge Corner"), 0, 0, "0;0");
+            var timer = new System.Windows.Forms.Timer { Interval = 50 };
+            timer.Tick += delegate
+            {
+                foreach (Form form in Application.OpenForms)
+                {
+                    if (!(form is PSEdgeForm)) continue;
+                    timer.Stop();
+                    foreach (string name in new[] { "DX0", "DX1", "DX2", "DX3" })
+                        ((NumericUpDown)form.Controls.Find(name, true)[0]).Value = 1;
+                    (ok ? form.AcceptButton : form.CancelButton).PerformClick();
+                    return;
+                }
+            };
+            timer.Start();
+
+            item.Execute();
+
+            if (ok)
+            {
+                Assert.Equal(t_TState.TS_Pass, item.getState());
+                Assert.Equal(1.0, item.m_A00, 3);
+                Assert.InRange(item.m_B0, -196, -192);
+                Assert.InRange(item.m_B1, -1, 1);
+            }
+            else
+            {
+                Assert.Equal(t_TState.TS_Fail, item.getState());
+                Assert.Equal(2712u, item.Errorcode);
+            }
+        }
+    }
+
+    [Fact]
     public void PanelShiftWithoutTouchesTimesOut()
     {
         PanelShift item = Item(new PanelShift(0, 0, "Measure Spots"), 0, 0, "0;0");

@@ -14,7 +14,8 @@ if [ -z "$DISPLAY" ]; then
   XVFB=$!
   trap 'kill $XVFB' EXIT
   export DISPLAY=:$N
-  for i in $(seq 50); do [ -e /tmp/.X11-unix/X$N ] && break; sleep 0.2; done
+  for i in $(seq 150); do [ -e /tmp/.X11-unix/X$N ] && break; sleep 0.2; done
+  [ -e /tmp/.X11-unix/X$N ] || { echo "Xvfb did not start"; echo "0 passed, 1 failed"; exit 1; }
 fi
 rm -f "$OUT/results.xml"
 set +e

@@ -7,26 +7,24 @@ namespace testprogram.testitem
 {
     /// <summary>
     /// Asks for the four edge corners' shifts DX0..DX3, DY0..DY3 in mm (corners 0 top-left, 1
-    /// top-right, 2 bottom-right, 3 bottom-left), starting from the values of the point file, which
-    /// OK writes back. Cancel or Esc leaves m_PressEsc set.
+    /// top-right, 2 bottom-right, 3 bottom-left), starting from the values of the point file
+    /// (eight numbers in that order). Cancel or Esc leaves m_PressEsc set.
     /// </summary>
     public class PSEdgeForm : Form
     {
-        private readonly string m_PointTxtFile;
         private readonly NumericUpDown[] m_Boxes = new NumericUpDown[8];
         public bool m_PressEsc;
         public float DX0, DY0, DX1, DY1, DX2, DY2, DX3, DY3;
 
         public PSEdgeForm(string p_PointTxtFile)
         {
-            m_PointTxtFile = p_PointTxtFile;
             Text = "Edge Corner (mm)";
             ClientSize = new System.Drawing.Size(300, 200);
             StartPosition = FormStartPosition.CenterScreen;
             float[] values = new float[8];
-            if (File.Exists(m_PointTxtFile))
+            if (File.Exists(p_PointTxtFile))
             {
-                string[] words = File.ReadAllText(m_PointTxtFile).Split(new[] { ' ', ',', ';', '\r', '\n', '\t' }, StringSplitOptions.RemoveEmptyEntries);
+                string[] words = File.ReadAllText(p_PointTxtFile).Split(new[] { ' ', ',', ';', '\r', '\n', '\t' }, StringSplitOptions.RemoveEmptyEntries);
                 for (int i = 0; i < words.Length && i < 8; i++)
                 {
                     float.TryParse(words[i], NumberStyles.Float, CultureInfo.InvariantCulture, out values[i]);
@@ -58,11 +56,6 @@ namespace testprogram.testitem
                 v[i] = (float)m_Boxes[i].Value;
             }
             DX0 = v[0]; DY0 = v[1]; DX1 = v[2]; DY1 = v[3]; DX2 = v[4]; DY2 = v[5]; DX3 = v[6]; DY3 = v[7];
-            string directory = Path.GetDirectoryName(m_PointTxtFile);
-            if (directory != null && Directory.Exists(directory))
-            {
-                File.WriteAllText(m_PointTxtFile, string.Join(" ", Array.ConvertAll(v, x => x.ToString(CultureInfo.InvariantCulture))));
-            }
         }
     }
 }

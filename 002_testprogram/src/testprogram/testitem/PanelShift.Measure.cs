@@ -30,24 +30,26 @@ namespace testprogram.testitem
             m_TP_Height = m_SelsatiaDevice.Command_LCD_H_mm_x10 > 0 ? m_SelsatiaDevice.Command_LCD_H_mm_x10 / 10 : (int)(p_ScreenH / 3.779527559055);
         }
 
-        /// <summary>Counts each touch report and adds the position of its first contact.</summary>
+        /// <summary>
+        /// Adds the position of the report's first contact, then counts the report, so the sums
+        /// are complete when the capture loop sees the count.
+        /// </summary>
         public void CatchTouch(object sender, EventArgs e)
         {
-            m_TouchesReceived++;
-            if (!m_SelsatiaDevice.ControllerGetTouches(m_Touches))
+            if (m_SelsatiaDevice.ControllerGetTouches(m_Touches))
             {
-                return;
-            }
-            foreach (OneTouch touch in m_Touches.touches)
-            {
-                if (touch.ID != 0 && touch.tipsw)
+                foreach (OneTouch touch in m_Touches.touches)
                 {
-                    m_SumX += touch.xu;
-                    m_SumY += touch.yu;
-                    m_Positions++;
-                    return;
+                    if (touch.ID != 0 && touch.tipsw)
+                    {
+                        m_SumX += touch.xu;
+                        m_SumY += touch.yu;
+                        m_Positions++;
+                        break;
+                    }
                 }
             }
+            m_TouchesReceived++;
         }
 
         /// <summary>Spot targets in device units: mode 0 three, 1 five, 2 nine, 4 the four corners.</summary>
