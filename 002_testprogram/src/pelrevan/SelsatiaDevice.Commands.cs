@@ -77,7 +77,7 @@ namespace pelrevan
         /// Sends a feature report and returns the input report answering it (same report id), or
         /// null when none comes.
         /// </summary>
-        private unsafe byte[] Request(usbHidCommunication hid, byte[] request)
+        public unsafe byte[] Request(usbHidCommunication hid, byte[] request)
         {
             if (hid == null || !hid.hid_set_feature(request))
             {

@@ -64,14 +64,6 @@ namespace testprogram.testitem
             return Array.ConvertAll(spots, s => new Point((int)(s[0] * 32767), (int)(s[1] * 32767)));
         }
 
-        private int Fail(uint p_ErrorCode, string p_ErrorMsg)
-        {
-            m_ErrorCode = p_ErrorCode;
-            m_ErrorMsg = p_ErrorMsg;
-            m_Console += p_ErrorMsg + Environment.NewLine;
-            return 999;
-        }
-
         /// <summary>Captures every spot, fits A and B, shows them and writes them to the device.</summary>
         public int MeasureSpot()
         {
@@ -161,22 +153,10 @@ namespace testprogram.testitem
         /// Reads the calibration back and turns it into the four corners' shifts in mm: a corner
         /// the touch panel reports at M is shown at T = A*M + B, so M = A^-1 (T - B).
         /// </summary>
-        public unsafe int InverseEdge()
+        public int InverseEdge()
         {
-            byte[] reply = new byte[m_SelsatiaDevice.m_HidTouch.getInBufLen()];
-            bool answered = m_SelsatiaDevice.m_HidTouch.hid_set_feature(new byte[] { CalibrationReportId, 0 });
-            for (int tries = 0; answered && tries < 10; tries++)
-            {
-                fixed (byte* p = reply)
-                {
-                    answered = m_SelsatiaDevice.m_HidTouch.read_bytes(p, (ushort)reply.Length);
-                }
-                if (reply[0] == CalibrationReportId)
-                {
-                    break;
-                }
-            }
-            if (!answered || reply[0] != CalibrationReportId || reply[1] != 1)
+            byte[] reply = m_SelsatiaDevice.Request(m_SelsatiaDevice.m_HidTouch, new byte[] { CalibrationReportId, 0 });
+            if (reply == null || reply[1] != 1)
             {
                 return Fail(2723, "No Calibration In Device");
             }

@@ -39,14 +39,6 @@ namespace testprogram.testitem
             return (m_BINFilePath == null || m_BINFilePath.Length == 0) ? "" : Module1.AppendCurrentPath(m_BINFilePath);
         }
 
-        private int Fail(uint p_ErrorCode, string p_ErrorMsg)
-        {
-            m_ErrorCode = p_ErrorCode;
-            m_ErrorMsg = p_ErrorMsg;
-            m_Console += p_ErrorMsg + Environment.NewLine;
-            return 999;
-        }
-
         /// <summary>Loads the firmware file into the flash buffer and parses its trailer; 0 when usable.</summary>
         private int LoadFirmware()
         {

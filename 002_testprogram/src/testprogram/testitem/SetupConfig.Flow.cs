@@ -27,14 +27,6 @@ namespace testprogram.testitem
             }
         }
 
-        private int Fail(uint p_ErrorCode, string p_ErrorMsg)
-        {
-            m_ErrorCode = p_ErrorCode;
-            m_ErrorMsg = p_ErrorMsg;
-            m_Console += p_ErrorMsg + Environment.NewLine;
-            return 999;
-        }
-
         /// <summary>Raw-data parameters (types 26 and 42) are the cal/cfg data that UpdateAll = false leaves out.</summary>
         private static bool IsRawData(HeadedParameter p_Parameter)
         {

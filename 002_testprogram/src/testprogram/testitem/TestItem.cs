@@ -282,6 +282,15 @@ namespace testprogram.testitem
         }
         #endregion
 
+        /// <summary>Sets the error code and message, adds the message to the console, and gives the fail result 999.</summary>
+        protected int Fail(uint p_ErrorCode, string p_ErrorMsg)
+        {
+            m_ErrorCode = p_ErrorCode;
+            m_ErrorMsg = p_ErrorMsg;
+            m_Console += p_ErrorMsg + Environment.NewLine;
+            return 999;
+        }
+
         #region Raw frames
         /// <summary>
         /// Reads p_Frames raw frames from the debug stream (index y * FrameWidth + x, y the CD

@@ -15,14 +15,6 @@ namespace testprogram.testitem
         private const uint MaskAddress = 0x3E000;
         private static ushort[] s_GlobalReference;
 
-        private int Fail(uint p_ErrorCode, string p_ErrorMsg)
-        {
-            m_ErrorCode = p_ErrorCode;
-            m_ErrorMsg = p_ErrorMsg;
-            m_Console += p_ErrorMsg + Environment.NewLine;
-            return 999;
-        }
-
         private int Cells
         {
             get { return m_SelsatiaDevice.FrameWidth * m_SelsatiaDevice.FrameHeight; }
