@@ -182,12 +182,25 @@ public class DrawBarTests : IDisposable
     [Fact]
     public void IndependentDrawWithoutItsProgramFails1934()
     {
-        DrawBar item = Item(5, 5, 5, null);
+        DrawBar item = Item(5, 5, 5, "Missing.exe;2;30;30;60;3;3;3");
 
         item.Execute();
 
         Assert.Equal(t_TState.TS_Fail, item.getState());
         Assert.Equal(1934u, item.Errorcode);
         Assert.Contains("File does not exists.", item.getLogContent());
+    }
+
+    [Fact]
+    public void IndependentDrawTakesItsProgramsVerdict()
+    {
+        DrawBar item = Item(5, 5, 5, null);
+        item.Execute();
+        Assert.Equal(t_TState.TS_Pass, item.getState());
+
+        DrawBar noTime = Item(5, 5, 5, "Draw.exe;2;30;30;0;3;3;3");
+        noTime.Execute();
+        Assert.Equal(t_TState.TS_Fail, noTime.getState());
+        Assert.Equal(1933u, noTime.Errorcode);
     }
 }

@@ -91,20 +91,9 @@ public class FlashItemTests : IDisposable
     }
 
     [Fact]
-    public void ConfigProgrammedThenComparedAndAChangedValueFound()
+    public void ConfigProgramWithoutParametersFails1808()
     {
         Assert.Equal(1808u, Run(new SetupConfig(0, 0, "Program Flash (XMLS)"), "0").Errorcode);
-        LoadParameters();
-
-        Assert.Equal(t_TState.TS_Pass, Run(new SetupConfig(0, 0, "Program Flash (XMLS)"), "0").getState());
-        Assert.Equal(new byte[] { 2, 3, 0, 16, 0, 2, 1, 0xF4 }, new ArraySegment<byte>(m_Rig.Controller.Flash, 0x3A000, 8));
-        Assert.Equal(t_TState.TS_Pass, Run(new SetupConfig(1, 0, "Compare Flash (XMLS)"), "0;0;0").getState());
-
-        m_Rig.Device.m_HeadedParameters.m_Parameters[16].Value = "400";
-        SetupConfig compare = Run(new SetupConfig(1, 0, "Compare Flash (XMLS)"), "0;0;0");
-        Assert.Equal(t_TState.TS_Fail, compare.getState());
-        Assert.Equal(1811u, compare.Errorcode);
-        Assert.Contains("Threshold (16) = 0x01F4, expected 400", compare.getConsole());
     }
 
     [Fact]

@@ -330,4 +330,44 @@ public class StartTests : IDisposable
             Assert.Equal("DUT (VID=0xFFF0, PID=0x0001) is connected !", Box(window, "textBox_Status"));
         }
     }
+
+    private static string Parameter(int p_Id, string p_Name, int p_Type, int p_Length, string p_Value)
+    {
+        return "<Parameter><Id>" + p_Id + "</Id><Name>" + p_Name + "</Name><Type>" + p_Type + "</Type><Length>" + p_Length + "</Length><Value>" + p_Value + "</Value></Parameter>";
+    }
+
+    [Fact]
+    public void XmlsParametersLoadedAtConnectAreProgrammedThenCompared()
+    {
+        string xmls = Module1.AppendCurrentPath("panel.xml");
+        File.WriteAllText(xmls, "<Xmls><Firmware><FirmwareName>S</FirmwareName></Firmware><Parameters>" + Parameter(40, "Touch threshold", 1, 1, "9")
+            + Parameter(41, "Gain", 1, 1, "33") + Parameter(42, "Rate", 3, 2, "500") + "</Parameters></Xmls>");
+        File.WriteAllText(Module1.AppendCurrentPath("config.ini"), "[Test]\r\nXMLFile=panel.xml\r\n");
+        using (var rig = new Rig(false))
+        using (var window = new MainForm())
+        {
+            rig.Device.m_HidTouch.detachUsbDevice();
+            rig.Device.m_HidCustom.detachUsbDevice();
+            window.Show();
+            Click(window, "StartAlgo");
+            TestProgram program = Field<TestProgram>(window, "m_TestProgram");
+            Assert.True(program.loadProgram(ProgramFile(Item("SetupConfig", "Program Flash (XMLS)", 0, "0") + Item("SetupConfig", "Compare Flash (XMLS)", 1, "0;0;0"))));
+            program.DefProgress(m_Progress, m_Console);
+            program.StartLot("");
+
+            program.Execute(true);
+
+            Assert.Equal(tPState.PS_StatePass, program.getState());
+            Assert.Equal(new byte[] { 2, 1, 0, 40, 0, 1, 9, 2, 1, 0, 41, 0, 1, 33, 2, 3, 0, 42, 0, 2, 1, 0xF4 }, new ArraySegment<byte>(rig.Controller.Flash, 0x3A000, 22));
+
+            TestItem compare = program.getTestItem(1);
+            rig.Controller.Flash[0x3A000 + 13] = 34;
+            compare.Execute();
+
+            Assert.Equal(1811u, compare.Errorcode);
+            Assert.Contains("Gain (41) = 34, expected 33", compare.getConsole());
+            Assert.DoesNotContain("Rate", compare.getConsole());
+        }
+        File.Delete(xmls);
+    }
 }

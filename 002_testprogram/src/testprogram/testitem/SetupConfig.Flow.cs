@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using parameters;
 
 namespace testprogram.testitem
@@ -117,7 +118,13 @@ namespace testprogram.testitem
             {
                 return 999;
             }
+            // Each loaded id reads back in its own type, length and form (decimal or hex); the
+            // parse marks the ones it found UpToDate.
             HeadedParameters inFlash = new HeadedParameters();
+            foreach (KeyValuePair<ushort, HeadedParameter> entry in m_SelsatiaDevice.m_HeadedParameters.m_Parameters)
+            {
+                inFlash.m_Parameters.Add(entry.Key, new HeadedParameter { ParamType = entry.Value.ParamType, Length = entry.Value.Length, Value = entry.Value.AsHexa ? "0x" : "" });
+            }
             inFlash.ParseBuffer(m_SelsatiaDevice.m_Flash.PFlashData);
             int result = 100;
             foreach (KeyValuePair<ushort, HeadedParameter> entry in m_SelsatiaDevice.m_HeadedParameters.m_Parameters)
@@ -126,11 +133,11 @@ namespace testprogram.testitem
                 {
                     continue;
                 }
-                HeadedParameter stored;
-                if (!inFlash.m_Parameters.TryGetValue(entry.Key, out stored)
-                    || !string.Equals(stored.Value, entry.Value.Value, StringComparison.OrdinalIgnoreCase))
+                bool ok = true;
+                HeadedParameter stored = inFlash.m_Parameters[entry.Key];
+                if (!stored.UpToDate || !inFlash.PacketizeOne(entry.Key, ref ok).SequenceEqual(m_SelsatiaDevice.m_HeadedParameters.PacketizeOne(entry.Key, ref ok)))
                 {
-                    m_Console += entry.Value.Name + " (" + entry.Key + ") = " + (stored == null ? "missing" : stored.Value) + ", expected " + entry.Value.Value + Environment.NewLine;
+                    m_Console += entry.Value.Name + " (" + entry.Key + ") = " + (stored.UpToDate ? stored.Value : "missing") + ", expected " + entry.Value.Value + Environment.NewLine;
                     result = Fail(1811, "Parameters Mismatch");
                 }
             }
