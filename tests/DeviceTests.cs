@@ -92,6 +92,9 @@ public class DeviceTests : IDisposable
         Assert.True(WaitTouches(touches));
         Assert.Equal(12, touches.nTotal);
         Assert.Equal(12000, touches.touches[11].xu);
+        var five = new pelrevan.TouchesContainer(5);
+        five.Assign(touches);
+        Assert.Equal(12000, five.touches[11].xu);
     }
 
     [Fact]

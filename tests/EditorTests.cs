@@ -106,7 +106,7 @@ public class EditorTests : IDisposable
         Insert(39);
         using (var picker = new PTool_ItemList(m_Program))
         {
-            picker.setPosition(5);
+            picker.setPosition(150);
             picker.Show();
             var list = (ListBox)picker.Controls.Find("listBox1", true)[0];
             list.SelectedIndex = 1;
@@ -114,5 +114,9 @@ public class EditorTests : IDisposable
         }
         Assert.IsType<DeviceInfo>(m_Program.getTestItem(0));
         Assert.IsType<BarCodeInfo>(m_Program.getTestItem(1));
+
+        m_Program.removeTestItem(0);
+        m_Program.addAfterTestItem(0, new BarCodeInfo(0, 0, "Get BarCode"));
+        Assert.Equal(1, m_Program.getItemCount());
     }
 }

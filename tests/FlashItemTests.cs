@@ -108,6 +108,30 @@ public class FlashItemTests : IDisposable
     }
 
     [Fact]
+    public void RecordsThatDoNotSuitTheirTypeAreSkippedOrRefused()
+    {
+        HeadedParameters list = m_Rig.Device.m_HeadedParameters;
+        list.m_Parameters.Add(20, new HeadedParameter { ParamType = 9, Length = 2, Value = "0x0001" });
+        list.ParseBuffer(new byte[] { 2, 1, 0, 16, 0, 2, 0, 5, 2, 1, 0, 17, 0, 1, 7, 2, 9, 0, 20, 0, 2, 0, 0 });
+        Assert.False(list.m_Parameters.ContainsKey(16));
+        Assert.Equal("0x07", list.m_Parameters[17].Value);
+        bool ok = true;
+        Assert.Equal(new byte[] { 2, 9, 0, 20, 0, 2, 0, 0 }, list.PacketizeOne(20, ref ok));
+
+        foreach (HeadedParameter bad in new[] {
+            new HeadedParameter { ParamType = 26, Length = 6, Value = "ABC" },
+            new HeadedParameter { ParamType = 1, Length = 1, Value = "0xZZ" },
+            new HeadedParameter { ParamType = 10, Length = 2, Value = "0xAB" } })
+        {
+            list.m_Parameters[21] = bad;
+            ok = true;
+            list.PacketizeOne(21, ref ok);
+            Assert.False(ok);
+        }
+        Assert.Equal(1809u, Run(new SetupConfig(0, 0, "Program Flash (XMLS)"), "0").Errorcode);
+    }
+
+    [Fact]
     public void CompareOfAnEmptyParameterAreaFails1806()
     {
         LoadParameters();

@@ -55,6 +55,22 @@ public class RawItemTests : IDisposable
     }
 
     [Fact]
+    public void OpenShortShowsItsMatrixOnEveryRun()
+    {
+        using (var form = new System.Windows.Forms.Form())
+        {
+            var panel = new System.Windows.Forms.Panel { Width = 200, Height = 100 };
+            form.Controls.Add(panel);
+            form.Show();
+            var item = new OpenShort(0, 0, "Open");
+            item.m_SelsatiaDevice = m_Rig.Device;
+            item.PrepareEnv(panel, form, null, 320, 240);
+            Passes(Run(item, 1500, 2500, "4;0;1;0;0"));
+            Passes(Run(item, 1500, 2500, "4;0;1;0;0"));
+        }
+    }
+
+    [Fact]
     public void OpenShortGoldenMeasuresAverageAndDeviation()
     {
         var item = new OpenShort(0, 1, "", m_Rig.Device);

@@ -49,6 +49,18 @@ public class TouchItemTests : IDisposable
     }
 
     [Fact]
+    public void FullScreenDrawsACrossAtTheEdgeAndEscClosesItWhenCancelIsHidden()
+    {
+        foreach (BriteFen.FullScreen screen in new[] { new BriteFen.FullScreen(200, 150, false, false, 3), new BriteFen.FullScreen(200, 150, false) })
+        {
+            screen.Show();
+            screen.drawCross(new System.Drawing.Point(0, 0));
+            screen.CancelButton.PerformClick();
+            Assert.True(screen.IsDisposed);
+        }
+    }
+
+    [Fact]
     public void CalibrationSavesTheReferenceImage()
     {
         TouchPanel item = Item(new TouchPanel(0, 0, "Calibration"), 1, 0, null);

@@ -65,9 +65,9 @@ namespace BriteFen
             trackedTouchesGfx.PixelOffsetMode = System.Drawing.Drawing2D.PixelOffsetMode.Half;
             trackedTouchesGfx.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.AntiAlias;
             // A visible Cancel button sets m_CloseOnEsc to false, so Cancel raises EventCatchEsc
-            // instead of closing the form. When hidden, m_CloseOnEsc keeps its field default of
-            // false.
+            // instead of closing the form. When hidden, Esc closes the form.
             button_escape.Top = -50;
+            m_CloseOnEsc = true;
             if (p_CancelVisible)
             {
                 button_escape.Top = 0;
@@ -178,6 +178,8 @@ namespace BriteFen
             trackedTouchesGfx.PixelOffsetMode = System.Drawing.Drawing2D.PixelOffsetMode.Half;
             // Integer division truncates the odd half pixel before the value is narrowed to Int16.
             button_escape.Left = Convert.ToInt16(this.Width / 2 - button_escape.Width / 2);
+            button_escape.Top = -50;
+            m_CloseOnEsc = true;
             if (p_CancelVisible)
             {
                 button_escape.Top = 0;
@@ -208,6 +210,7 @@ namespace BriteFen
                 {
                     components.Dispose();
                 }
+                trackedTouchesGfx.Dispose();
             }
             base.Dispose(disposing);
         }
@@ -353,7 +356,7 @@ namespace BriteFen
                 // i.e. when we've called from MfgTool
                 m_PressEsc = true;
                 // The panel graphics are disposed before Close because they were created by hand
-                // with CreateGraphics. Dispose(bool) does not release them.
+                // with CreateGraphics; Dispose(bool) releases them on every other path.
                 trackedTouchesGfx.Dispose();
                 this.Close();
             }
@@ -377,8 +380,8 @@ namespace BriteFen
             trackedTouchesGfx.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.None;
             r = 40;
 
-            // The pen, brush and font are created on every call and drawn straight onto the
-            // panel's surface. Nothing is kept, so a repaint of the panel can erase the
+            // The pen, brush and font are created on every call, drawn straight onto the panel's
+            // surface and disposed. Nothing is kept, so a repaint of the panel can erase the
             // crosshairs.
             aPen = new System.Drawing.Pen(Brushes.White);
             aPen.Width = 1.0F;
@@ -388,17 +391,17 @@ namespace BriteFen
             // Touch coordinates arrive on a 0..32767 scale and are mapped to panel pixels. With a
             // 1920-wide panel, X 16384 gives 16384*1920/32767 = 960, so the horizontal arm runs
             // from 930 to 990.
-            aPoint[0].X = Convert.ToUInt16(p_Cross.X * TrackedTouches.Width / 32767 - (r / 2 + 10));
-            aPoint[0].Y = Convert.ToUInt16(p_Cross.Y * TrackedTouches.Height / 32767);
+            aPoint[0].X = Convert.ToInt32(p_Cross.X * TrackedTouches.Width / 32767 - (r / 2 + 10));
+            aPoint[0].Y = Convert.ToInt32(p_Cross.Y * TrackedTouches.Height / 32767);
 
-            aPoint[1].X = Convert.ToUInt16(p_Cross.X * TrackedTouches.Width / 32767 + r / 2 + 10);
-            aPoint[1].Y = Convert.ToUInt16(p_Cross.Y * TrackedTouches.Height / 32767);
+            aPoint[1].X = Convert.ToInt32(p_Cross.X * TrackedTouches.Width / 32767 + r / 2 + 10);
+            aPoint[1].Y = Convert.ToInt32(p_Cross.Y * TrackedTouches.Height / 32767);
 
-            aPoint[2].X = Convert.ToUInt16(p_Cross.X * TrackedTouches.Width / 32767);
-            aPoint[2].Y = Convert.ToUInt16(p_Cross.Y * TrackedTouches.Height / 32767 - (r / 2 + 10));
+            aPoint[2].X = Convert.ToInt32(p_Cross.X * TrackedTouches.Width / 32767);
+            aPoint[2].Y = Convert.ToInt32(p_Cross.Y * TrackedTouches.Height / 32767 - (r / 2 + 10));
 
-            aPoint[3].X = Convert.ToUInt16(p_Cross.X * TrackedTouches.Width / 32767);
-            aPoint[3].Y = Convert.ToUInt16(p_Cross.Y * TrackedTouches.Height / 32767 + r / 2 + 10);
+            aPoint[3].X = Convert.ToInt32(p_Cross.X * TrackedTouches.Width / 32767);
+            aPoint[3].Y = Convert.ToInt32(p_Cross.Y * TrackedTouches.Height / 32767 + r / 2 + 10);
 
             trackedTouchesGfx.DrawLine(aPen, aPoint[2], aPoint[3]);
             trackedTouchesGfx.DrawLine(aPen, aPoint[0], aPoint[1]);
@@ -416,6 +419,7 @@ namespace BriteFen
             int y = aPoint[0].Y;
             int x = aPoint[2].X;
             trackedTouchesGfx.DrawString("(" + x.ToString() +  ", " +  y.ToString() +  ")", aFont, aBrush, Convert.ToSingle (aPoint[1].X), Convert.ToSingle(aPoint[3].Y));
+            aPen.Dispose(); aFont.Dispose(); aBrush.Dispose();
 
         }
 

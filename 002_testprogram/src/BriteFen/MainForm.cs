@@ -1725,8 +1725,10 @@ namespace BriteFen
                         }
 
                         // When updating, the values are matched to the existing entries by
-                        // position, not by name. The bound check stops extra nodes from going past
-                        // the array.
+                        // position, not by name, so the nodes the build discarded are skipped
+                        // here too. The bound check stops extra nodes from going past the array.
+                        UInt16.TryParse(Node.ChildNodes[7].InnerText, out RawSize);
+                        if (((type == 1 || type == 0) && RawSize % 2 == 1) || (type == 4 && RawSize < 8)) continue;
                         if (m_SelsatiaDevice.ProtocolVersion == 1 && RandomAccessParametersSize < m_SelsatiaDevice.RandomAccessParameters.Length)
                         {
                             m_SelsatiaDevice.RandomAccessParameters[RandomAccessParametersSize].Value = Value.ToString();

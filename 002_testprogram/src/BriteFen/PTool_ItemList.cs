@@ -280,6 +280,7 @@ namespace BriteFen
             // 
             this.numericUpDown_position.Enabled = false;
             this.numericUpDown_position.Location = new System.Drawing.Point(202, 7);
+            this.numericUpDown_position.Maximum = int.MaxValue;
             this.numericUpDown_position.Name = "numericUpDown_position";
             this.numericUpDown_position.ReadOnly = true;
             this.numericUpDown_position.Size = new System.Drawing.Size(55, 20);
@@ -616,8 +617,8 @@ namespace BriteFen
 		public void setPosition(int p_Position)
 		{
 			// NumericUpDown throws ArgumentOutOfRangeException when Value falls outside
-			// Minimum..Maximum. This control keeps the designer defaults of 0 and 100, so
-			// positions above 100 or below 0 fail here.
+			// Minimum..Maximum. The control's range is 0 to int.MaxValue, so only positions below
+			// 0 fail here.
 			Decimal tempPos = (Decimal)p_Position;
 
 			numericUpDown_position.Value = tempPos;

@@ -592,11 +592,11 @@ namespace flash
             uint num = 0u;
             uint num3 = m_FileSize;
             //
-            //  Get overall file checksum
+            //  Get overall file checksum, always from the file's own buffer
             //
             for (uint num2 = 0; num2 < num3; num2++)
             {
-                uint input = (uint)flashBuffer[num2];
+                uint input = (uint)this.flashBuffer[num2];
                 num = MISR(num, input & 255);
             }
             m_ComputedFileChecksum = num;
@@ -934,7 +934,7 @@ namespace flash
                     num4 = ((uint)((int)(*(sbyte*)((void*)((ulong)ptr2 + 5))) & 255) |
                                  (uint)((int)(*(sbyte*)((void*)((ulong)ptr2 + 6))) & 255) << 8);
                     num2++;
-                } while (num3 != 65534u && (num4 != expectedCmdId && num2 < 400));
+                } while ((num3 != 65534u || num4 != expectedCmdId) && num2 < 400);
                 if (num2 < 400)
                 {
                     Module1.memcpy(this.sDev2HostLegacy, ptr, 41u);

@@ -99,6 +99,7 @@ namespace parameters
                     case 1:
                         if (vDataLen != 1)
                         {
+                            i += vDataLen;
                             continue;
                         }
                         if (vAsHexa == true)
@@ -115,6 +116,7 @@ namespace parameters
                     case 2:
                         if (vDataLen != 1)
                         {
+                            i += vDataLen;
                             continue;
                         }
                         if (vAsHexa == true)
@@ -133,6 +135,7 @@ namespace parameters
                     case 3:
                         if (vDataLen != 2)
                         {
+                            i += vDataLen;
                             continue;
                         }
                         UInt16 vUi16tmp = (UInt16)(((UInt32)(buf[i]) << 8) + buf[i + 1]);
@@ -150,6 +153,7 @@ namespace parameters
                     case 4:
                         if (vDataLen != 2)
                         {
+                            i += vDataLen;
                             continue;
                         }
                         // Big-endian signed: FF FE gives -2, and "0xFFFE" in hex form.
@@ -168,6 +172,7 @@ namespace parameters
                     case 5:
                         if (vDataLen != 4)
                         {
+                            i += vDataLen;
                             continue;
                         }
                         UInt32 tmp1 = ((UInt32)(buf[i]) << 24) + (((UInt32)(buf[i + 1])) << 16) + (((UInt32)(buf[i + 2])) << 8) + buf[i + 3];
@@ -185,6 +190,7 @@ namespace parameters
                     case 6:
                         if (vDataLen != 4)
                         {
+                            i += vDataLen;
                             continue;
                         }
                         // The shift into bit 31 wraps to a negative value, so FF FF FF FF gives
@@ -218,20 +224,21 @@ namespace parameters
                     case 9:
                         if (vDataLen != 2)
                         {
+                            i += vDataLen;
                             continue;
                         }
-                        // Any non-zero 16-bit value is true; hex form always shows "0x01" or
-                        // "0x00".
+                        // Any non-zero 16-bit value is true; hex form always shows "0x0001" or
+                        // "0x0000".
                         Boolean vBit = Convert.ToBoolean(((Int32)(buf[i]) << 8) + buf[i + 1]);
                         if (vAsHexa == true)
                         {
                             if (vBit ==  true)
                             {
-                                Value = "0x01";
+                                Value = "0x0001";
                             }
                             else
                             {
-                                Value = "0x00";
+                                Value = "0x0000";
                             }
                         }
                         else
@@ -375,6 +382,7 @@ namespace parameters
                 buf[1] = 0x1;
                 if (currentParm.AsHexa == true)
                 {
+                    oResulStat = true;
                     for (int i = 0; i < currentParm.Length; i++)
                     {
                         Byte vByteToSend;
@@ -387,7 +395,6 @@ namespace parameters
                         }
                         buf[bi++] = vByteToSend;
                     }
-                    oResulStat = true;
                 }
                 else
                 {
@@ -402,6 +409,7 @@ namespace parameters
                 buf[1] = 0x2;
                 if (currentParm.AsHexa == true)
                 {
+                    oResulStat = true;
                     for (int i = 0; i < currentParm.Length; i++)
                     {
                         if (Byte.TryParse(currentParm.Value.Substring((i * 2) + 2, 2), System.Globalization.NumberStyles.HexNumber, null, out vByteToBeSent) == false)
@@ -410,7 +418,6 @@ namespace parameters
                         }
                         buf[bi++] = vByteToBeSent;
                     }
-                    oResulStat = true;
                 }
                 else
                 {
@@ -424,6 +431,7 @@ namespace parameters
                 buf[1] = 0x3;
                 if (currentParm.AsHexa == true)
                 {
+                    oResulStat = true;
                     for (int i = 0; i < currentParm.Length; i++)
                     {
                         if (Byte.TryParse(currentParm.Value.Substring((i * 2) + 2, 2), System.Globalization.NumberStyles.HexNumber, null, out vByteToBeSent1) == false)
@@ -432,7 +440,6 @@ namespace parameters
                         }
                         buf[bi++] = vByteToBeSent1;
                     }
-                    oResulStat = true;
                 }
                 else
                 {
@@ -447,6 +454,7 @@ namespace parameters
                 buf[1] = 0x4;
                 if (currentParm.AsHexa == true)
                 {
+                    oResulStat = true;
                     for (int i = 0; i < currentParm.Length; i++)
                     {
                         if (Byte.TryParse(currentParm.Value.Substring((i * 2) + 2, 2), System.Globalization.NumberStyles.HexNumber, null, out vByteToBeSent2) == false)
@@ -455,7 +463,6 @@ namespace parameters
                         }
                         buf[bi++] = vByteToBeSent2;
                     }
-                    oResulStat = true;
                 }
                 else
                 {
@@ -470,6 +477,7 @@ namespace parameters
                 buf[1] = 0x5;
                 if (currentParm.AsHexa == true)
                 {
+                    oResulStat = true;
                     for (int i = 0; i < currentParm.Length; i++)
                     {
                         if (Byte.TryParse(currentParm.Value.Substring((i * 2) + 2, 2), System.Globalization.NumberStyles.HexNumber, null, out vByteToBeSent3) == false)
@@ -478,7 +486,6 @@ namespace parameters
                         }
                         buf[bi++] = vByteToBeSent3;
                     }
-                    oResulStat = true;
                 }
                 else
                 {
@@ -495,6 +502,7 @@ namespace parameters
                 buf[1] = 0x6;
                 if (currentParm.AsHexa == true)
                 {
+                    oResulStat = true;
                     for (int i = 0; i < currentParm.Length; i++)
                     {
                         if (Byte.TryParse(currentParm.Value.Substring((i * 2) + 2, 2), System.Globalization.NumberStyles.HexNumber, null, out vByteToBeSent4) == false)
@@ -503,7 +511,6 @@ namespace parameters
                         }
                         buf[bi++] = vByteToBeSent4;
                     }
-                    oResulStat = true;
                 }
                 else
                 {
@@ -566,10 +573,12 @@ namespace parameters
                     oResulStat = false;
                     return buf;
                 }
-                if (currentParm.Value.Length - 2 < currentParm.Length)
+                if (currentParm.Value.Length - 2 < currentParm.Length * 2)
                 {
                     oResulStat = false;
+                    return buf;
                 }
+                oResulStat = true;
                 for (int i = 0; i < currentParm.Length; i++)
                 {
                     if (Byte.TryParse(currentParm.Value.Substring((i * 2) + 2, 2), System.Globalization.NumberStyles.HexNumber, null, out vArrayByte) == false)
@@ -578,7 +587,6 @@ namespace parameters
                     }
                     buf[bi++] = vArrayByte;
                 }
-                oResulStat = true;
             }
             else if (currentParm.ParamType == 26)
             {
@@ -598,9 +606,8 @@ namespace parameters
                 if (enc.GetByteCount(currentParm.Value) > (currentParm.Length - 2))
                 {
                     oResulStat = false;
+                    return buf;
                 }
-                // GetBytes throws if the encoded text does not fit after the 8-byte header and
-                // prefix.
                 int NbCharConverted = enc.GetBytes(currentParm.Value, 0, currentParm.Value.Length, buf, bi);
                 oResulStat = true;
                 return buf;
@@ -613,6 +620,7 @@ namespace parameters
                     oResulStat = false;
                     return buf;
                 }
+                oResulStat = true;
                 for (int i = 0; i < currentParm.Length; i++)
                 {
                     Byte BufferValue;
@@ -622,7 +630,6 @@ namespace parameters
                     }
                     buf[bi++] = (Byte)BufferValue;
                 }
-                oResulStat = true;
             }
             return buf;
         }

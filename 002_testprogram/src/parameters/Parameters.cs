@@ -20,19 +20,21 @@ namespace parameters
         bool m_Modified = false;
         #region Release native configuration
         /// <summary>
-        /// The native list and map are destroyed only when their pointers are non-null, so a
-        /// Parameters whose configuration was never built can be disposed.
+        /// The native list and map are destroyed only when their pointers are non-null, and the
+        /// pointers are cleared, so a Parameters can be disposed twice or before it was built.
         /// </summary>
         unsafe void ReleaseConfiguration()
         {
             if (configuration != null)
             {
                 destroy_configuration(configuration, 1u);
+                configuration = null;
             }
 
             if (configuration_map != null)
             {
                 destroy_configuration_map(configuration_map, 1u);
+                configuration_map = null;
             }
         }
         #endregion

@@ -130,13 +130,15 @@ namespace pelrevan
 
         /// <summary>
         /// Copies field by field into this object's own array, so the two containers do not share
-        /// OneTouch storage afterwards. The loop runs up to the source's nMax over both arrays.
+        /// OneTouch storage afterwards. The loop runs up to the source's nMax over both arrays; this
+        /// array grows to that size first.
         /// </summary>
         public void Assign(TouchesContainer p_TouchesContainer)
         {
             m_nTotal = p_TouchesContainer.m_nTotal;
             m_TimeStamp       = p_TouchesContainer.m_TimeStamp;
             m_nMax            = p_TouchesContainer.m_nMax;
+            if (m_Touches.Length < m_nMax) Array.Resize(ref m_Touches, m_nMax);
             for (int i = 0; i < m_nMax; i++) {
                 m_Touches[i].ID       = p_TouchesContainer.m_Touches[i].ID;
                 m_Touches[i].t        = p_TouchesContainer.m_Touches[i].t;

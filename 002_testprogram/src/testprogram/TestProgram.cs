@@ -432,7 +432,7 @@ namespace testprogram
 			{
 				dItem = getTestItem(p_Position);
 				findedNode = m_TestList.Find(dItem);
-				if (findedNode.Value != null)
+				if (findedNode != null)
 				{
 					m_TestList.AddAfter(findedNode, p_BarCodeInfo);
 
@@ -459,7 +459,7 @@ namespace testprogram
 			{
 				dItem = getTestItem(p_Position);
 				findedNode = m_TestList.Find(dItem);
-				if (findedNode.Value != null)
+				if (findedNode != null)
 				{
 					m_TestList.AddAfter(findedNode, p_ShortCheck);
 				}
@@ -486,7 +486,7 @@ namespace testprogram
 			{
 				dItem = getTestItem(p_Position);
 				findedNode = m_TestList.Find(dItem);
-				if (findedNode.Value != null)
+				if (findedNode != null)
 				{
 					m_TestList.AddAfter(findedNode, p_PanelShift);
 				}
@@ -511,7 +511,7 @@ namespace testprogram
 			{
 				dItem = getTestItem(p_Position);
 				findedNode = m_TestList.Find(dItem);
-				if (findedNode.Value != null)
+				if (findedNode != null)
 				{
 					m_TestList.AddAfter(findedNode, p_TouchPanel);
 				}
@@ -535,7 +535,7 @@ namespace testprogram
 			{
 				dItem = getTestItem(p_Position);
 				findedNode = m_TestList.Find(dItem);
-				if (findedNode.Value != null)
+				if (findedNode != null)
 				{
 					m_TestList.AddAfter(findedNode, p_ConnepelreVan);
 				}
@@ -560,7 +560,7 @@ namespace testprogram
 			{
 				dItem = getTestItem(p_Position);
 				findedNode = m_TestList.Find(dItem);
-				if (findedNode.Value != null)
+				if (findedNode != null)
 				{
 					m_TestList.AddAfter(findedNode, p_DrawBar);
 				}
@@ -584,7 +584,7 @@ namespace testprogram
 			{
 				dItem = getTestItem(p_Position);
 				findedNode = m_TestList.Find(dItem);
-				if (findedNode.Value != null)
+				if (findedNode != null)
 				{
 					m_TestList.AddAfter(findedNode, p_LineToLine);
 				}
@@ -609,7 +609,7 @@ namespace testprogram
 			{
 				dItem = getTestItem(p_Position);
 				findedNode = m_TestList.Find(dItem);
-				if (findedNode.Value != null)
+				if (findedNode != null)
 				{
 					m_TestList.AddAfter(findedNode, p_OpenShort);
 				}
@@ -637,7 +637,7 @@ namespace testprogram
 			{
 				dItem = getTestItem(p_Position);
 				findedNode = m_TestList.Find(dItem);
-				if (findedNode.Value != null)
+				if (findedNode != null)
 				{
 					m_TestList.AddAfter(findedNode, p_SetupConfig);
 				}
@@ -660,7 +660,7 @@ namespace testprogram
 			{
 				dItem = getTestItem(p_Position);
 				findedNode = m_TestList.Find(dItem);
-				if (findedNode.Value != null)
+				if (findedNode != null)
 				{
 					m_TestList.AddAfter(findedNode, p_ProgFlash);
 				}
@@ -684,7 +684,7 @@ namespace testprogram
 			{
 				dItem = getTestItem(p_Position);
 				findedNode = m_TestList.Find(dItem);
-				if (findedNode.Value != null)
+				if (findedNode != null)
 				{
 					m_TestList.AddAfter(findedNode, p_NoiseTest);
 				}
@@ -708,7 +708,7 @@ namespace testprogram
             {
                 dItem = getTestItem(p_Position);
                 findedNode = m_TestList.Find(dItem);
-                if (findedNode.Value != null)
+                if (findedNode != null)
                 {
                     m_TestList.AddAfter(findedNode, p_DeviceInfo);
                 }
@@ -733,7 +733,7 @@ namespace testprogram
 			{
 				dItem = getTestItem(p_Position);
 				findedNode = m_TestList.Find(dItem);
-				if (findedNode.Value != null)
+				if (findedNode != null)
 				{
 					m_TestList.AddAfter(findedNode, p_Testitem);
 				}
@@ -762,7 +762,7 @@ namespace testprogram
 			{
 				dItem = getTestItem(p_Position);
 				findedNode = m_TestList.Find(dItem);
-				if (findedNode.Value != null)
+				if (findedNode != null)
 				{
 					m_TestList.AddBefore(findedNode, p_BarCodeInfo);
 
@@ -790,7 +790,7 @@ namespace testprogram
 			{
 				dItem = getTestItem(p_Position);
 				findedNode = m_TestList.Find(dItem);
-				if (findedNode.Value != null)
+				if (findedNode != null)
 				{
 					m_TestList.AddBefore(findedNode, p_ShortCheck);
 				}
@@ -815,7 +815,7 @@ namespace testprogram
 			{
 				dItem = getTestItem(p_Position);
 				findedNode = m_TestList.Find(dItem);
-				if (findedNode.Value != null)
+				if (findedNode != null)
 				{
 					m_TestList.AddBefore(findedNode, p_PanelShift);
 				}
@@ -841,7 +841,7 @@ namespace testprogram
 			{
 				dItem = getTestItem(p_Position);
 				findedNode = m_TestList.Find(dItem);
-				if (findedNode.Value != null)
+				if (findedNode != null)
 				{
 					m_TestList.AddBefore(findedNode, p_TouchPanel);
 				}
@@ -866,7 +866,7 @@ namespace testprogram
 			{
 				dItem = getTestItem(p_Position);
 				findedNode = m_TestList.Find(dItem);
-				if (findedNode.Value != null)
+				if (findedNode != null)
 				{
 					m_TestList.AddBefore(findedNode, p_ConnepelreVan);
 				}
@@ -890,7 +890,7 @@ namespace testprogram
 			{
 				dItem = getTestItem(p_Position);
 				findedNode = m_TestList.Find(dItem);
-				if (findedNode.Value != null)
+				if (findedNode != null)
 				{
 					m_TestList.AddBefore(findedNode, p_DrawBar);
 				}
@@ -914,7 +914,7 @@ namespace testprogram
 			{
 				dItem = getTestItem(p_Position);
 				findedNode = m_TestList.Find(dItem);
-				if (findedNode.Value != null)
+				if (findedNode != null)
 				{
 					m_TestList.AddBefore(findedNode, p_LineToLine);
 				}
@@ -939,7 +939,7 @@ namespace testprogram
 			{
 				dItem = getTestItem(p_Position);
 				findedNode = m_TestList.Find(dItem);
-				if (findedNode.Value != null)
+				if (findedNode != null)
 				{
 					m_TestList.AddBefore(findedNode, p_OpenShort);
 				}
@@ -962,7 +962,7 @@ namespace testprogram
 			{
 				dItem = getTestItem(p_Position);
 				findedNode = m_TestList.Find(dItem);
-				if (findedNode.Value != null)
+				if (findedNode != null)
 				{
 					m_TestList.AddBefore(findedNode, p_SetupConfig);
 				}
@@ -987,7 +987,7 @@ namespace testprogram
 			{
 				dItem = getTestItem(p_Position);
 				findedNode = m_TestList.Find(dItem);
-				if (findedNode.Value != null)
+				if (findedNode != null)
 				{
 					m_TestList.AddBefore(findedNode, p_ProgFlash);
 				}
@@ -1011,7 +1011,7 @@ namespace testprogram
 			{
 				dItem = getTestItem(p_Position);
 				findedNode = m_TestList.Find(dItem);
-				if (findedNode.Value != null)
+				if (findedNode != null)
 				{
 					m_TestList.AddBefore(findedNode, p_NoiseTest);
 				}
@@ -1036,7 +1036,7 @@ namespace testprogram
             {
                 dItem = getTestItem(p_Position);
                 findedNode = m_TestList.Find(dItem);
-                if (findedNode.Value != null)
+                if (findedNode != null)
                 {
                     m_TestList.AddBefore(findedNode, p_DeviceInfo);
                 }
@@ -1061,7 +1061,7 @@ namespace testprogram
 			{
 				dItem = getTestItem(p_Position);
 				findedNode = m_TestList.Find(dItem);
-				if (findedNode.Value != null)
+				if (findedNode != null)
 				{
 					m_TestList.AddBefore(findedNode, p_Testitem);
 				}

@@ -24,6 +24,7 @@ namespace testprogram.datalog
 		}
 		private void DisposeManagedResources()
 		{
+			this.Close();
 		}
 		public void setFileName(string p_FileName)
 		{

@@ -113,11 +113,10 @@ namespace testprogram.testitem
                                 m_pointcount = 0;
                                 m_MaxTouches = 0;
                                 m_IniTime = Module1.coa(0);
-                                // Frame traces are kept per finger in line_head, and the cross
-                                // trace in the single list crossline. Only the list for the
-                                // current type is freed here. Type 2 also uses line_head but is
-                                // not cleared on timeout.
-                                if (m_TestType == 0)
+                                // Frame traces are kept per finger in line_head (types 0 and 2),
+                                // and the cross trace in the single list crossline. Only the list
+                                // for the current type is freed here.
+                                if (m_TestType == 0 || m_TestType == 2)
                                 {
                                     for (int i = 0; i < m_NbOfFingerTest; i++)
                                     {

@@ -35,11 +35,11 @@ namespace testprogram.testitem
             {
                 case 0:     //Top Left 转到 Top Right 到  bot right
                     return_value = 10;
-                    cornerStatus = 0;
-                    // cornerStatus is not reset between lines, so each line continues from the
-                    // stage the previous line reached.
+                    // cornerStatus starts again for each line, so no line inherits the stage an
+                    // earlier line reached.
                     for (lineIndex = 0; lineIndex < m_NbOfFingerTest; lineIndex++)
                     {
+                        cornerStatus = 0;
                         p = (coordinate*)line_head[lineIndex];
                         if (p == null) return -1;
                         // The first point must lie inside the top-left corner zone, or the whole
@@ -117,10 +117,10 @@ namespace testprogram.testitem
                     return_value = 10;
                     // This stage starts counting at 1, so reaching the bottom-left corner yields 3
                     // and getting back to top-left yields 4.
-                    cornerStatus = 1;
 
                     for (lineIndex = 0; lineIndex < m_NbOfFingerTest; lineIndex++)
                     { 
+                        cornerStatus = 1;
                         q = (coordinate*)line_head[lineIndex];
                         if (q == null) return -1;
                         // The first point must lie inside the top-right corner zone.
@@ -175,10 +175,10 @@ namespace testprogram.testitem
                 case 2:  //Bot right  => bot left => Top left
                     w = null;
                     return_value = 10;
-                    cornerStatus = 2;
 
                     for (lineIndex = 0; lineIndex < m_NbOfFingerTest; lineIndex++)
                     {
+                        cornerStatus = 2;
                         w = (coordinate*)line_head[lineIndex];
                         if (w == null) return -1;
                         // The first point must lie inside the bottom-right corner zone.
@@ -228,10 +228,10 @@ namespace testprogram.testitem
                 case 3:  //Bot left ==> top left =>top right 
                     p = null;
                     return_value = 10;
-                    cornerStatus = 3;
 
                     for (lineIndex = 0; lineIndex < m_NbOfFingerTest; lineIndex++)
                     {
+                        cornerStatus = 3;
                         p = (coordinate*)line_head[lineIndex];
                         if (p == null) return -1;
                         // The first point must lie inside the bottom-left corner zone.

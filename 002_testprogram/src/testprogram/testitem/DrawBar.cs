@@ -806,10 +806,10 @@ namespace testprogram.testitem {
                 }
             }
 
-            // Counts the fingers down in this frame. Only the first nTotal slots are scanned, and
-            // never past nMax, so a bad nTotal cannot index past the array.
+            // Counts the fingers down in this frame. Every slot up to nMax is scanned, as in the
+            // drawing loop, because live touches need not sit in the first nTotal slots.
             realcount = 0;
-            for (idx = 0; idx < m_Touches.nTotal; idx += 1)
+            for (idx = 0; idx < m_Touches.nMax; idx += 1)
             {
                 if (idx < m_Touches.nMax)
                 {

@@ -321,8 +321,8 @@ namespace testprogram.testitem
                 m_SelsatiaDevice.m_FullScreen = new BriteFen.FullScreen(this.ScreenWidth, this.ScreenHeight, true, 3);
             }
             // The Graphics created in PrepareEnv from BarTouches is disposed before the field is
-            // switched to the full-screen form's Graphics.
-            if (trackedTouchesGfx != null) { trackedTouchesGfx.Dispose(); }
+            // switched to the full-screen form's Graphics, which stays the form's own.
+            if (trackedTouchesGfx != null && trackedTouchesGfx != m_SelsatiaDevice.m_FullScreen.trackedTouchesGfx) { trackedTouchesGfx.Dispose(); }
             trackedTouchesGfx = m_SelsatiaDevice.m_FullScreen.trackedTouchesGfx;
             m_SelsatiaDevice.m_FullScreen.Show();
 

@@ -199,10 +199,10 @@ namespace testprogram.testitem
 			switch (result)
 			{
 			case 0:
-				// The flag is cleared and then read back, and the debug interface is stopped at
-				// the end only when that read-back is false.
-				this.m_SelsatiaDevice.DebugInterfaceOpen = false;
+				// The flag is read and then cleared, and the debug interface is stopped at the end
+				// only when it was not open before.
 				bool r = this.m_SelsatiaDevice.DebugInterfaceOpen;
+				this.m_SelsatiaDevice.DebugInterfaceOpen = false;
 				this.m_SelsatiaDevice.ControllerStartDebugInterface();
 				this.raise_EventStartRun(this, EventArgs.Empty);
 				if (this.m_SubType == 2u)

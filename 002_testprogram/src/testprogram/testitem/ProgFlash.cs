@@ -276,10 +276,10 @@ namespace testprogram.testitem
                 return;
             }
 
-            // The flag is cleared and then read back into IsOpened. The stop call at the end
+            // IsOpened keeps the flag from before it is cleared, and the stop call at the end
             // depends on that captured value.
-            m_SelsatiaDevice.DebugInterfaceOpen = false;
             var IsOpened = m_SelsatiaDevice.DebugInterfaceOpen;
+            m_SelsatiaDevice.DebugInterfaceOpen = false;
             // The debug interface must be running before the start event and before any flash
             // operation below.
             m_SelsatiaDevice.ControllerStartDebugInterface();

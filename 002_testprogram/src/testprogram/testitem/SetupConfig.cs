@@ -154,10 +154,10 @@ namespace testprogram.testitem
     int Err = 0;
     // Starts at 100, and each error branch below overwrites it with 999.
     m_Result = 100.0d;
-    // Captures the debug interface flag right after clearing it, in the same way as
+    // Captures the debug interface flag just before clearing it, in the same way as
     // OldWayToExecute.
-    m_SelsatiaDevice.DebugInterfaceOpen = false;
     var IsOpened = m_SelsatiaDevice.DebugInterfaceOpen;
+    m_SelsatiaDevice.DebugInterfaceOpen = false;
     m_SelsatiaDevice.ControllerStartDebugInterface();
     // Touch stays disabled for the whole flash read and is enabled again at the end on every path.
     MOD_DisableTouch();
@@ -360,10 +360,10 @@ namespace testprogram.testitem
             return;
         }
 
-        // IsOpened is captured right after the flag is cleared, and it alone decides whether the
+        // IsOpened is captured just before the flag is cleared, and it alone decides whether the
         // interface is stopped at the end.
-        m_SelsatiaDevice.DebugInterfaceOpen = false;
         var IsOpened = m_SelsatiaDevice.DebugInterfaceOpen;
+        m_SelsatiaDevice.DebugInterfaceOpen = false;
         m_SelsatiaDevice.ControllerStartDebugInterface();
 
         // Do Device Debug Interface Start ... Add

@@ -386,8 +386,8 @@ namespace testprogram.testitem
                 m_SelsatiaDevice.m_FullScreen = new BriteFen.FullScreen(ScreenWidth, ScreenHeight, true, 3);
             }
             // Releases the graphics made in PrepareEnv before taking the full-screen form's own
-            // graphics, so the old handle is not leaked.
-            if (trackedTouchesGfx != null)
+            // graphics, so the old handle is not leaked; the form's own is left to the form.
+            if (trackedTouchesGfx != null && trackedTouchesGfx != m_SelsatiaDevice.m_FullScreen.trackedTouchesGfx)
             {
                 trackedTouchesGfx.Dispose();
                 trackedTouchesGfx = null;
