@@ -144,19 +144,25 @@ internal partial class Module1
 		IntPtr buffer = Marshal.StringToHGlobalAnsi(Input);
 		sbyte* ptr = (sbyte*)buffer.ToPointer();
 		int length = Input.Length;
+		int dots = 0;
+		int digits = 0;
 		for (int i = 0; i < length; i++)
 		{
 			if (isdigit(ptr[i]) == 0)
 			{
-				if (ptr[i] != 46 && (i != 0 || ptr[i] != 45))
+				if ((ptr[i] != 46 || ++dots > 1) && (i != 0 || ptr[i] != 45))
 				{
 					Marshal.FreeHGlobal(new IntPtr((void*)ptr));
 					return false;
 				}
 			}
+			else
+			{
+				digits++;
+			}
 		}
 		Marshal.FreeHGlobal(new IntPtr((void*)ptr));
-		return true;
+		return digits > 0;
 	}
 
 	internal static unsafe char* netStr2Char(string ns)
@@ -453,6 +459,7 @@ internal partial class Module1
 		}
 		catch (Exception ex)
 		{
+			inputStream.Close();
 			throw new Exception("Failed to create/open filestream with error: " + ex.Message);
 		}
 		BinaryWriter writer = new BinaryWriter(outputStream);

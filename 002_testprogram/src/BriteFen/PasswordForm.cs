@@ -298,6 +298,7 @@ namespace BriteFen
 			array2 = new byte[text.Length + text2.Length];
 			array2 = aSCIIEncoding.GetBytes(text3);
 			array = sHA.ComputeHash(array2);
+			sHA.Dispose();
 			string text4 = null;
 			for (int i = 0; i < array.Length; i++)
 			{

@@ -531,6 +531,7 @@ namespace flash
             n2 = n3 * 28u;
             if (n2 > 1044480u || n3 > 1044480u)
             {
+                Module1.cok(ptr); Module1.cok(array); Module1.cok(array2); Module1.cok(array3); Module1.cok(ptr2); Module1.cok(array4); Module1.cok(ptr5);
                 return false;
             }
             while (flag && (isComSuccess || isBusy))
@@ -579,6 +580,7 @@ namespace flash
                     num6 = 0;
                 }
             }
+            Module1.cok(ptr); Module1.cok(array); Module1.cok(array2); Module1.cok(array3); Module1.cok(ptr2); Module1.cok(array4); Module1.cok(ptr5);
             if (ptr3 != null)
             {
                 Module1.cok(ptr3);

@@ -83,7 +83,7 @@ namespace pelrevan
 
         /// <summary>
         /// Disposes the owned HID, parameter and flash objects and drops the buffer references.
-        /// Palm water data and m_HidParams are not touched here.
+        /// Palm water data is not touched here.
         /// </summary>
         private void ReleaseResources()
         {
@@ -95,6 +95,11 @@ namespace pelrevan
             if (this.m_HidCustom != null)
             {
                 ((IDisposable)this.m_HidCustom).Dispose();
+            }
+
+            if (this.m_HidParams != null)
+            {
+                ((IDisposable)this.m_HidParams).Dispose();
             }
 
             if (this.m_Parameters != null)
@@ -2876,7 +2881,7 @@ namespace pelrevan
 
         /// <summary>
         /// Reads pages 24 to 31 between unlock and lock. It returns false if any of the three steps
-        /// fails. A failed read returns without relocking the flash.
+        /// fails. A failed read relocks the flash before it returns.
         /// </summary>
         public unsafe bool GetPlatformIDFromFlash(sbyte* buffer)
         {
@@ -2889,6 +2894,7 @@ namespace pelrevan
                 pageRead = this.m_Flash.EP0_SF_PageRead(this.m_HidTouch, 24u, 31u, buffer);
                 if (!pageRead)
                 {
+                    this.m_Flash.LockFlash(this.m_HidTouch);
                     return false;
                 }
 

@@ -1713,9 +1713,10 @@ namespace testprogram
 			xmlwriter = null;
 			Module1.ConsoleShow("TestProgram::saveProgram()");
 			myxml = new XmlDocument();
-			// The program name is inserted into the root attribute by string concatenation, so a
-			// name containing quotes or '<' makes LoadXml throw.
-			myxml.LoadXml("<?xml version=\"1.0\" encoding=\"utf-8\"?>" + "<TestProgram name=\"" + getProgramName() + "\"></TestProgram>");
+			// The program name is set as the root attribute through the DOM, which escapes quotes
+			// and '<'.
+			myxml.LoadXml("<?xml version=\"1.0\" encoding=\"utf-8\"?>" + "<TestProgram name=\"\"></TestProgram>");
+			myxml.DocumentElement.SetAttribute("name", getProgramName());
 			mynode = myxml.DocumentElement;
 			therootnode = myxml.CreateElement("Title");
 			foreach (TestItem currentItem in m_TestList)
@@ -1979,8 +1980,7 @@ namespace testprogram
 
 
 			// When CheckModel returns a positive value, the method returns false before any golden
-			// data is taken or written. On this path ns and os are not disposed, and
-			// m_ProgramState stays PS_StateRun.
+			// data is taken or written, and m_ProgramState stays PS_StateRun.
 			if (ns.CheckModel() > 0)
 			{
 				myBool = true;
@@ -1992,6 +1992,8 @@ namespace testprogram
 
 			if (myBool)
 			{
+				((IDisposable)(ns)).Dispose();
+				((IDisposable)(os)).Dispose();
 				return false;
 			}
 			else if (ns.NoiseGolden() == false)
@@ -2000,6 +2002,7 @@ namespace testprogram
                 {
                     ((IDisposable)(ns)).Dispose();
                 }
+                ((IDisposable)(os)).Dispose();
                 return false;
             }
             else

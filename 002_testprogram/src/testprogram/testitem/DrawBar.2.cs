@@ -113,10 +113,11 @@ namespace testprogram.testitem
                                 m_pointcount = 0;
                                 m_MaxTouches = 0;
                                 m_IniTime = Module1.coa(0);
-                                // Frame traces are kept per finger in line_head (types 0 and 2),
-                                // and the cross trace in the single list crossline. Only the list
-                                // for the current type is freed here.
-                                if (m_TestType == 0 || m_TestType == 2)
+                                // Frame traces are kept per finger in line_head, and the cross
+                                // trace in the single list crossline. Only the list for the
+                                // current type is freed here. Type 2 also uses line_head but is
+                                // not cleared on timeout.
+                                if (m_TestType == 0)
                                 {
                                     for (int i = 0; i < m_NbOfFingerTest; i++)
                                     {
@@ -439,8 +440,9 @@ namespace testprogram.testitem
                                         // SmoothingMode.None and the half-pixel shift place the
                                         // line through pixel centres, so it joins the single-pixel
                                         // dots without an antialiased edge.
+                                        using (System.Drawing.Pen segmentPen = new System.Drawing.Pen(myColors[(m_Touches.touches[idx].ID - 1) % 10], Convert.ToSingle(PaintThickness)))
                                         trackedTouchesGfxCopy.DrawLine(
-                                            new System.Drawing.Pen(myColors[(m_Touches.touches[idx].ID - 1) % 10], Convert.ToSingle(PaintThickness)),
+                                            segmentPen,
                                             (float)(Convert.ToSingle(nouse_1) + 0.5),
                                             (float)(Convert.ToSingle(nouse_0) + 0.5),
                                             (float)(Convert.ToSingle(ximage) + 0.5),

@@ -258,6 +258,7 @@ namespace testprogram.testitem {
                 point_right_2 = null;
                 point_inline = null;
                 point_down_3 = null;
+                font_stage.Dispose(); StrFormat.Dispose(); White_brush.Dispose();
                 /*****************FRAME  End  ***********************************************************************/
             } else if (TestType == 1) {
                 /*Cross only two stage*/
@@ -362,6 +363,7 @@ namespace testprogram.testitem {
                     default:
                         break;
                 }
+                font_red_dot.Dispose(); StrFormat.Dispose(); White_brush.Dispose();
             } else if (TestType == 2) {
                 /*four corners with arrows*/
                 path_length = touchWindowWidth - m_horizontalFrameWidth * 2;
@@ -456,7 +458,9 @@ namespace testprogram.testitem {
                 RectangleF Rec_4 = new RectangleF(m_horizontalFrameWidth, touchWindowHeight - m_verticalFrameWidth - m_verticalPathWidth, m_horizontalPathWidth, m_verticalPathWidth);
                 trackedTouchesGfxCopy.DrawString("4", font_stage, White_brush, Rec_4, StrFormat);
                 point_left_1 = null;
+                font_stage.Dispose(); StrFormat.Dispose(); White_brush.Dispose();
             }
+            pen.Dispose(); pen_tp.Dispose();
         }
     }
 }

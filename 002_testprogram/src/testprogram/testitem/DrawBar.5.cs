@@ -58,8 +58,8 @@ namespace testprogram.testitem
                     RectangleF MyRectangleF = new RectangleF(touchWindowWidth / 2 - 80, touchWindowHeight / 2 - 80, 160, 160);
                     trackedTouchesGfxCopy.DrawString(countdownNum.ToString(), CountdownFont, WhiteBrush, MyRectangleF, CountdownStrFormat);
                     m_tempCountDownTime = countdownNum;
-                    // When time runs out, the test goes back to stage 0 with counters and stroke
-                    // flags cleared and a new start time, so the countdown starts again.
+                    // When time runs out, the test goes back to stage 0 with counters cleared and
+                    // a new start time, so the countdown starts again.
                     if (m_tempCountDownTime <= 0)
                     {
                         m_DrawTestStage = 0;
@@ -67,9 +67,6 @@ namespace testprogram.testitem
                         m_pointcount = 0;
                         m_MaxTouches = 0;
                         m_SimpleDrawStageFailCnt = 0;
-                        m_CheckLineInArea = true;
-                        m_OutOfPathFlag = false;
-                        m_AnyFingerRemoveFlag = false;
                         new_update_drawing_frame_with_cross_check(m_TestType, m_DrawTestStage, true);
                         m_IniTime = Module1.time(0);
                         // Each finger's stroke list is freed here, because the restarted stage
@@ -273,7 +270,8 @@ namespace testprogram.testitem
                                     trackedTouchesGfxCopy.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.None;
                                     // The 0.5 offset puts both ends on pixel centres, so the line
                                     // without smoothing lines up with the single-pixel dots.
-                                    trackedTouchesGfxCopy.DrawLine(new Pen(myColors[(m_Touches.touches[idx].ID - 1) % 10], Convert.ToSingle(PaintThickness)),
+                                    using (System.Drawing.Pen segmentPen = new Pen(myColors[(m_Touches.touches[idx].ID - 1) % 10], Convert.ToSingle(PaintThickness)))
+                                    trackedTouchesGfxCopy.DrawLine(segmentPen,
                                         Convert.ToSingle(oy) + 0.5f, Convert.ToSingle(ox) + 0.5f, Convert.ToSingle(ximage) + 0.5f, Convert.ToSingle(yimage) + 0.5f);
                                 }
                             }
@@ -701,7 +699,8 @@ namespace testprogram.testitem
             else if (realcount == 0 && m_MaxTouches < m_NbOfFingerTest && m_pointcount > 1)
             {
                 new_update_drawing_frame_with_cross_check(m_TestType, m_DrawTestStage, false);
-                for (int clear_counter = 0; clear_counter < m_NbOfFingerTest; clear_counter++)
+                // Only slots below m_MaxTouches are freed in this branch.
+                for (int clear_counter = 0; clear_counter < m_MaxTouches; clear_counter++)
                 {
                     while (line_head[clear_counter] != null)
                     {

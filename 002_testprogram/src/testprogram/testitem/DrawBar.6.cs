@@ -184,7 +184,7 @@ namespace testprogram.testitem
                     trackedTouchesGfx.DrawLine(penWhite, sx - 5, sy - 5, 5, sy - 5);
                     trackedTouchesGfx.DrawLine(penWhite, 5, sy - 5, 5, 5);
                 }
-
+                pen.Dispose(); penWhite.Dispose(); drawFont.Dispose(); drawFormat.Dispose(); strokeBrush.Dispose();
             }
         }
 
@@ -586,7 +586,8 @@ namespace testprogram.testitem
 
                                                 // The 0.5 offset centres the 1-pixel line on the
                                                 // pixel grid with smoothing off.
-                                                trackedTouchesGfxCopy.DrawLine(new Pen(myColors[(m_Touches.touches[idx].ID - 1) % 10], (System.Convert.ToSingle(PaintThickness))),
+                                                using (System.Drawing.Pen segmentPen = new Pen(myColors[(m_Touches.touches[idx].ID - 1) % 10], (System.Convert.ToSingle(PaintThickness))))
+                                                trackedTouchesGfxCopy.DrawLine(segmentPen,
                                                     (System.Convert.ToSingle(tempx) + 0.5f), (System.Convert.ToSingle(tempy) + 0.5f), (System.Convert.ToSingle(ximage) + 0.5f), (System.Convert.ToSingle(yimage) + 0.5f));
                                             }
 
@@ -876,6 +877,7 @@ namespace testprogram.testitem
                     drawFont = new Font("Arial", 20);
 
                     trackedTouchesGfx.DrawString("   Free  Drawing ....", drawFont, myColors[8], ((float)touchWindowWidth / 3), ((float)touchWindowHeight / 3));
+                    drawFont.Dispose();
                     drawFont = null;
                 }
                 else
@@ -884,6 +886,7 @@ namespace testprogram.testitem
                     drawFont = new Font("Arial", 20);
 
                     trackedTouchesGfx.DrawString(LowLimit + "  Finger(s) Drawing ....", drawFont, myColors[8], ((float)touchWindowWidth / 3), ((float)touchWindowHeight / 3));
+                    drawFont.Dispose();
                     drawFont = null;
                 }
             }

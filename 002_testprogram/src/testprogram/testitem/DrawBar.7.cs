@@ -380,8 +380,9 @@ namespace testprogram.testitem
                             trackedTouchesGfxCopy.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.None;
                             // The 0.5 offset places the line on pixel centres, with anti-aliasing
                             // off.
+                            using (System.Drawing.Pen segmentPen = new Pen(myColors[(m_Touches.touches[idx].ID - 1) % 10], Convert.ToSingle(PaintThickness)))
                             trackedTouchesGfxCopy.DrawLine(
-                                new Pen(myColors[(m_Touches.touches[idx].ID - 1) % 10], Convert.ToSingle(PaintThickness)),
+                                segmentPen,
                                 Convert.ToSingle(previmage) + Convert.ToSingle(0.5),
                                 Convert.ToSingle(prevyimage) + Convert.ToSingle(0.5),
                                 Convert.ToSingle(ximage) + Convert.ToSingle(0.5),

@@ -219,6 +219,7 @@ namespace testprogram.testitem
                 default:
                     break;
             }
+            blackPen.Dispose(); drawFont.Dispose(); drawFormat.Dispose(); whiteBrush.Dispose(); greenBrush.Dispose(); redBrush.Dispose(); blackBrush.Dispose();
         }
 
         /// <summary>
@@ -256,6 +257,7 @@ namespace testprogram.testitem
             // negative.
             System.Drawing.RectangleF topRectangle = new System.Drawing.RectangleF(touchWindowWidth / 2 - 250, 100, 500, 100);
             trackedTouchesGfx.DrawString("Ten Fingers Test", drawFont, whiteBrush, topRectangle, drawFormat);
+            blackPen.Dispose(); drawFont.Dispose(); drawFormat.Dispose(); whiteBrush.Dispose();
          }
 
         /// <summary>
@@ -281,11 +283,11 @@ namespace testprogram.testitem
             pos_colon = FileName_temp.IndexOf(":"); //if relative path
             if (pos_colon == -1)
             {
-                // A relative name with a backslash is taken to start with one, so it is appended
-                // directly. A bare name such as "tool.exe" becomes the current path plus
-                // "\\tool.exe".
+                // A relative name that starts with a backslash is appended directly. Any other,
+                // such as "tool.exe" or "sub\\tool.exe", becomes the current path plus "\\" and
+                // the name.
                 pos_slash = FileName_temp.IndexOf("\\");
-                if (pos_slash == -1)
+                if (pos_slash != 0)
                 {
                     FilePath = Module1.GetCurrentPath() + "\\" +FileName;
                 }
@@ -343,6 +345,7 @@ namespace testprogram.testitem
                 {
                     m_Result = 999;
                 }
+                p.Dispose();
                 SetRichText("Independent Draw Test Done.", true);
             }
             else

@@ -799,7 +799,8 @@ namespace testprogram.testitem {
                                 trackedTouchesGfx.SmoothingMode = SmoothingMode.None; // antia-alias not working on quadrangle
                                 // The half-pixel offset puts a 1 px line on pixel centres, where
                                 // the 1x1 dot rectangles sit, instead of on pixel edges.
-                                trackedTouchesGfx.DrawLine(new Pen(myColors[(m_Touches.touches[idx].ID - 1) % 10], Convert.ToSingle(PaintThickness)), Convert.ToSingle(xprev) + 0.5f, Convert.ToSingle(yprev) + 0.5f, Convert.ToSingle(ximage) + 0.5f, Convert.ToSingle(yimage) + 0.5f);
+                                using (System.Drawing.Pen segmentPen = new Pen(myColors[(m_Touches.touches[idx].ID - 1) % 10], Convert.ToSingle(PaintThickness)))
+                                trackedTouchesGfx.DrawLine(segmentPen, Convert.ToSingle(xprev) + 0.5f, Convert.ToSingle(yprev) + 0.5f, Convert.ToSingle(ximage) + 0.5f, Convert.ToSingle(yimage) + 0.5f);
                             }
                         }
                     }

@@ -493,8 +493,8 @@ namespace testprogram.testitem
         #region Dispose
         protected override void Dispose(bool disposing)
         {
-            // When called from the finalizer, only the base cleanup runs. This class releases
-            // nothing of its own in either path.
+            // When called from the finalizer, only the base cleanup runs. Disposing releases the
+            // bitmap made in PrepareEnv.
             if (!disposing)
             {
                 base.Dispose(false);
@@ -502,6 +502,7 @@ namespace testprogram.testitem
             }
             try
             {
+                if (trackedTouchesImg != null) trackedTouchesImg.Dispose();
             }
             finally
             {

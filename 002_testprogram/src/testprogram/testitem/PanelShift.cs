@@ -306,11 +306,11 @@ namespace testprogram.testitem
 						string text3 = array2[0];
 						num2 = text3.IndexOf(":");
 						// A path with no drive colon is joined to the current path, and a
-						// separator is added only when the path has none.
+						// separator is added unless the path starts with one.
 						if (num2 == -1)
 						{
 							num3 = text3.IndexOf("\\");
-							if (num3 == -1)
+							if (num3 != 0)
 							{
 								this.m_PointTxtFile = Module1.GetCurrentPath() + "\\" + array2[0];
 							}

@@ -511,17 +511,17 @@ namespace testprogram.testitem
             int diff_final = Module1.abs(temp1 - temp);
 
             {
-                // 11 is kept only when both steps are zero. In that case diff_final is 0, so a
+                // 11 is kept when a step is zero. When both are, diff_final is 0, so a
                 // non-negative threshold cannot fail.
                 cal_ratio = 11;
 
-                // Larger step over smaller, using integer division: 400/390 = 1. If temp1 is 0 and
-                // temp is not, the else branch gives 0/|temp| = 0.
+                // Larger step over smaller, using integer division: 400/390 = 1. If either step is
+                // 0, the ratio stays 11, whichever side the step is on.
                 if (Module1.abs(temp) > Module1.abs(temp1) && 0 != temp1)
                 {
                     cal_ratio = Module1.abs(temp) / Module1.abs(temp1);
                 }
-                else if (0 != temp)
+                else if (0 != temp && 0 != temp1)
                 {
                     cal_ratio = Module1.abs(temp1) / Module1.abs(temp);
                 }

@@ -178,6 +178,7 @@ namespace testprogram.testitem
 
         private void CleanUp()
         {
+            if (trackedTouchesGfx != null && trackedTouchesGfx != m_SelsatiaDevice.m_FullScreen.trackedTouchesGfx) trackedTouchesGfx.Dispose();
         }
 
         /// <summary>
@@ -593,6 +594,7 @@ namespace testprogram.testitem
                 close_window();
             } // end-if(m_LowLimit > 0)
 
+            lfFont.Dispose();
             return (int)m_Result;
         } // end-public int Calibration()
 
@@ -634,6 +636,7 @@ namespace testprogram.testitem
             lfFont = new System.Drawing.Font("Arial", fontSize);
             trackedTouchesGfx.DrawString("Calibrating ...", lfFont, myColorYellow, ctX, ctY);
             trackedTouchesGfx.DrawString("Don't Touch", lfFont, myColorRed, ctX, ctY + 200);
+            lfFont.Dispose();
             showmessage = true;
         }
 
