@@ -64,18 +64,6 @@ internal partial class Module1
 		}
 	}
 
-	/// <summary>operator new[]</summary>
-	internal static unsafe void* cou(uint size)
-	{
-		return malloc(size);
-	}
-
-	/// <summary>operator delete[]</summary>
-	internal static unsafe void cok(void* p)
-	{
-		free(p);
-	}
-
 	internal static unsafe void* @new(uint size)
 	{
 		return malloc(size);
@@ -117,15 +105,10 @@ internal partial class Module1
 		return Math.Abs(x);
 	}
 
-	/// <summary>_time64(NULL): seconds since 1970-01-01 UTC.</summary>
-	internal static long coa(int t)
-	{
-		return DateTimeOffset.UtcNow.ToUnixTimeSeconds();
-	}
-
+	/// <summary>time(NULL): seconds since 1970-01-01 UTC.</summary>
 	internal static long time(int t)
 	{
-		return coa(t);
+		return DateTimeOffset.UtcNow.ToUnixTimeSeconds();
 	}
 
 	/// <summary>Milliseconds since the program started (CLOCKS_PER_SEC = 1000).</summary>
@@ -168,14 +151,14 @@ internal partial class Module1
 	}
 
 	/// <summary>Serves only MainForm.MarshalString, which nothing calls.</summary>
-	internal static unsafe void cpq(std.am* os, sbyte* s)
+	internal static unsafe void assign(std.basic_string* os, sbyte* s)
 	{
 	}
 }
 
 namespace std
 {
-	public struct am
+	public struct basic_string
 	{
 	}
 }
@@ -186,10 +169,5 @@ namespace testprogram
 	{
 		SM_CXSCREEN = 0,
 		SM_CYSCREEN = 1
-	}
-
-	/// <summary>ProgFlash and SetupConfig name the global Module1 as testprogram.Module1.</summary>
-	internal class Module1 : global::Module1
-	{
 	}
 }

@@ -178,7 +178,7 @@ internal partial class Module1
 		{
 			size = -1;
 		}
-		char* ptr = (char*)cou((uint)size);
+		char* ptr = (char*)@new((uint)size);
 		for (int i = 0; i < length; i++)
 		{
 			ptr[i] = ns[i];
@@ -189,8 +189,7 @@ internal partial class Module1
 
 	internal static unsafe string cppStr2NetStr(sbyte* s)
 	{
-		string result = new string(s);
-		return result;
+		return new string(s);
 	}
 
 	internal static bool Encrypt_file(string FileName)

@@ -1535,14 +1535,14 @@ namespace BriteFen
         
         /// <summary>
         /// Copies a managed string into the native object through a temporary ANSI buffer. The
-        /// HGlobal block is freed right after Module1.cpq returns, so cpq must copy the bytes and
+        /// HGlobal block is freed right after Module1.assign returns, so assign must copy the bytes and
         /// not keep the pointer.
         /// </summary>
-        private unsafe void MarshalString(string s, std.am *os)
+        private unsafe void MarshalString(string s, std.basic_string *os)
         {
             IntPtr p = Marshal.StringToHGlobalAnsi(s);
             sbyte* sp = (sbyte*)p.ToPointer();
-            Module1.cpq(os, sp);
+            Module1.assign(os, sp);
             IntPtr a = new IntPtr(sp);
             Marshal.FreeHGlobal(a);
         }

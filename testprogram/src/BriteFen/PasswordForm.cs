@@ -30,7 +30,7 @@ namespace BriteFen
 
 		private string m_EnteredPassword;
 
-		public PasswordForm(string p_Label, string p_Comment, [MarshalAs(UnmanagedType.U1)] bool p_CommentReadOnly)
+		public PasswordForm(string p_Label, string p_Comment, bool p_CommentReadOnly)
 		{
 			try
 			{
@@ -73,7 +73,7 @@ namespace BriteFen
 			}
 		}
 
-		public PasswordForm(string p_Label, [MarshalAs(UnmanagedType.U1)] bool p_PasswordModifiable)
+		public PasswordForm(string p_Label, bool p_PasswordModifiable)
 		{
 			try
 			{
@@ -118,7 +118,7 @@ namespace BriteFen
 			}
 		}
 
-		protected override void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
+		protected override void Dispose(bool disposing)
 		{
 			if (disposing)
 			{
@@ -314,8 +314,7 @@ namespace BriteFen
 
 		public string getComment()
 		{
-			string text = this.textBox_comment.Text;
-			return text;
+			return this.textBox_comment.Text;
 		}
 
 		private void textBox_comment_Enter(object sender, EventArgs e)
@@ -342,8 +341,7 @@ namespace BriteFen
 
 		public string getPasswordText()
 		{
-			string enteredPassword = this.m_EnteredPassword;
-			return enteredPassword;
+			return this.m_EnteredPassword;
 		}
 
 		public void setTitle(string Value, int Length)

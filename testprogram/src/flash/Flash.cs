@@ -400,7 +400,7 @@ namespace flash
                 switch (num5)
                 {
                     case 0:
-                        ptr = (sbyte*)Module1.cou((uint)(num3 + 1));
+                        ptr = (sbyte*)Module1.@new((uint)(num3 + 1));
                         Module1.memset(ptr, 0, (uint)(num3 + 1));
                         isComSuccess = this.EP0_SF_PageRead(hHidTouch, (uint)num, (uint)(num + num3 - 1), ptr);
                         break;
@@ -443,7 +443,7 @@ namespace flash
             }
             if (ptr != null)
             {
-                Module1.cok(ptr);
+                Module1.delete(ptr);
             }
             return isComSuccess;
         }
@@ -483,10 +483,10 @@ namespace flash
             m3 = 0;
             isComSuccess = true;
             m2 = 151552;
-            ptr = (sbyte*)Module1.cou(13u);
-            array = (sbyte*)Module1.cou(5u);
-            array3 = (sbyte*)Module1.cou(5u);
-            array2 = (sbyte*)Module1.cou(9u);
+            ptr = (sbyte*)Module1.@new(13u);
+            array = (sbyte*)Module1.@new(5u);
+            array3 = (sbyte*)Module1.@new(5u);
+            array2 = (sbyte*)Module1.@new(9u);
             Module1.memset(array, 0, 5u);
             Module1.memset(array3, 0, 5u);
             Module1.memset(array2, 0, 9u);
@@ -507,9 +507,9 @@ namespace flash
                 num += (uint)(array2[m] * (int)Module1.pow(16.0, (double)(7 - m)));
             }
             *ChecksumFromHeader = num;
-            ptr2 = (sbyte*)Module1.cou(5u);
-            array4 = (sbyte*)Module1.cou(5u);
-            ptr5 = (sbyte*)Module1.cou(9u);
+            ptr2 = (sbyte*)Module1.@new(5u);
+            array4 = (sbyte*)Module1.@new(5u);
+            ptr5 = (sbyte*)Module1.@new(9u);
             Module1.memset(ptr2, 0, 5u);
             Module1.memset(array4, 0, 5u);
             Module1.memset(ptr5, 0, 9u);
@@ -531,7 +531,7 @@ namespace flash
             n2 = n3 * 28u;
             if (n2 > 1044480u || n3 > 1044480u)
             {
-                Module1.cok(ptr); Module1.cok(array); Module1.cok(array2); Module1.cok(array3); Module1.cok(ptr2); Module1.cok(array4); Module1.cok(ptr5);
+                Module1.delete(ptr); Module1.delete(array); Module1.delete(array2); Module1.delete(array3); Module1.delete(ptr2); Module1.delete(array4); Module1.delete(ptr5);
                 return false;
             }
             while (flag && (isComSuccess || isBusy))
@@ -540,7 +540,7 @@ namespace flash
                 switch (num3)
                 {
                     case 0:
-                        ptr3 = (sbyte*)Module1.cou(n2 + 1u);
+                        ptr3 = (sbyte*)Module1.@new(n2 + 1u);
                         Module1.memset(ptr3, 0, n2 + 1u);
                         isComSuccess = this.EP0_SF_PageRead(hHidTouch, (uint)(m2 + 32), (uint)(m2 + 32) + n2 - 1u, ptr3);
                         break;
@@ -580,10 +580,10 @@ namespace flash
                     num6 = 0;
                 }
             }
-            Module1.cok(ptr); Module1.cok(array); Module1.cok(array2); Module1.cok(array3); Module1.cok(ptr2); Module1.cok(array4); Module1.cok(ptr5);
+            Module1.delete(ptr); Module1.delete(array); Module1.delete(array2); Module1.delete(array3); Module1.delete(ptr2); Module1.delete(array4); Module1.delete(ptr5);
             if (ptr3 != null)
             {
-                Module1.cok(ptr3);
+                Module1.delete(ptr3);
             }
             return isComSuccess;
         }
@@ -922,7 +922,7 @@ namespace flash
             if (this.m_isLegacy)
             {
                 this.ControllerSendCommand(hHidComm2, 16, 254);
-                byte* ptr = (byte*)Module1.cou((uint)hHidComm1.getInBufLen());
+                byte* ptr = (byte*)Module1.@new((uint)hHidComm1.getInBufLen());
                 stDev2HostFlashPacketLegacy* ptr2 = (stDev2HostFlashPacketLegacy*)ptr;
                 uint num3;
                 uint num4;
@@ -949,14 +949,14 @@ namespace flash
                 }
                 if (ptr != null)
                 {
-                    Module1.cok(ptr);
+                    Module1.delete(ptr);
                 }
                 //  Send command to signal recv complete
                 this.ControllerSendCommand(hHidComm2, 16, (byte)currentImgSrc);
             }
             else
             {
-                byte* ptr3 = (byte*)Module1.cou((uint)hHidComm1.getInBufLen());
+                byte* ptr3 = (byte*)Module1.@new((uint)hHidComm1.getInBufLen());
                 stDev2HostFlashPacket* ptr4 = (stDev2HostFlashPacket*)ptr3;
                 num2 = 0;
                 do
@@ -1005,7 +1005,7 @@ namespace flash
                 }
                 if (ptr3 != null)
                 {
-                    Module1.cok(ptr3);
+                    Module1.delete(ptr3);
                 }
             }
             return num;

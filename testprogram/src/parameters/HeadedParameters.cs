@@ -634,7 +634,7 @@ namespace parameters
             return buf;
         }
         #region IDisposable Members
-        protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] Boolean disposing)
+        protected virtual void Dispose(Boolean disposing)
         {
             if (disposing)
             {

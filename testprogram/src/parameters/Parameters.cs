@@ -53,7 +53,6 @@ namespace parameters
         #endregion
 
         #region Test if file is okay
-        [return: MarshalAs(UnmanagedType.U1)]
         public unsafe bool fileOkay()
         {
             // A config file counts as usable only when its string length is above zero.
@@ -65,7 +64,6 @@ namespace parameters
         #endregion
 
         #region Test if configuration is empty
-        [return: MarshalAs(UnmanagedType.U1)]
         public unsafe bool isEmpty()
         {
             return test_cfg_empty(configuration);
@@ -99,7 +97,6 @@ namespace parameters
         /// </summary>
         public Boolean Modified
         {
-            [return: MarshalAs(UnmanagedType.U1)]
             get
             {
                 if (m_Modified == true)
@@ -156,7 +153,7 @@ namespace parameters
         /// <summary>
         /// Native memory is released only on the disposing path; a call with false frees nothing.
         /// </summary>
-        protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] Boolean disposing)
+        protected virtual void Dispose(Boolean disposing)
         {
             if (disposing)
             {

@@ -166,8 +166,7 @@ namespace pelrevan
         {
             get
             {
-                ushort result = this.m_currentImgSrc;
-                return result;
+                return this.m_currentImgSrc;
             }
             set
             {
@@ -185,8 +184,7 @@ namespace pelrevan
         {
             get
             {
-                string result = this.m_FW_MoreInfo;
-                return result;
+                return this.m_FW_MoreInfo;
             }
             set
             {
@@ -204,8 +202,7 @@ namespace pelrevan
         {
             get
             {
-                byte result = this.m_nTouchesMax;
-                return result;
+                return this.m_nTouchesMax;
             }
             set
             {
@@ -223,8 +220,7 @@ namespace pelrevan
         {
             get
             {
-                byte[] result = this.m_hwSignature;
-                return result;
+                return this.m_hwSignature;
             }
             set
             {
@@ -242,8 +238,7 @@ namespace pelrevan
         {
             get
             {
-                uint result = this.m_serialNo;
-                return result;
+                return this.m_serialNo;
             }
             set
             {
@@ -261,8 +256,7 @@ namespace pelrevan
         {
             get
             {
-                uint result = this.m_hardwareId;
-                return result;
+                return this.m_hardwareId;
             }
             set
             {
@@ -280,8 +274,7 @@ namespace pelrevan
         {
             get
             {
-                uint result = this.m_firmwareId;
-                return result;
+                return this.m_firmwareId;
             }
             set
             {
@@ -299,8 +292,7 @@ namespace pelrevan
         {
             get
             {
-                ushort result = this.m_revisionId;
-                return result;
+                return this.m_revisionId;
             }
             set
             {
@@ -318,8 +310,7 @@ namespace pelrevan
         {
             get
             {
-                ushort result = this.m_build_no;
-                return result;
+                return this.m_build_no;
             }
             set
             {
@@ -337,8 +328,7 @@ namespace pelrevan
         {
             get
             {
-                string result = this.m_ControllerType;
-                return result;
+                return this.m_ControllerType;
             }
             set
             {
@@ -356,8 +346,7 @@ namespace pelrevan
         {
             get
             {
-                string result = this.m_FWVersion;
-                return result;
+                return this.m_FWVersion;
             }
             set
             {
@@ -375,8 +364,7 @@ namespace pelrevan
         {
             get
             {
-                ushort result = this.m_SVNRevision;
-                return result;
+                return this.m_SVNRevision;
             }
             set
             {
@@ -394,8 +382,7 @@ namespace pelrevan
         {
             get
             {
-                byte result = this.m_SVNFwLocalModif;
-                return result;
+                return this.m_SVNFwLocalModif;
             }
             set
             {
@@ -412,8 +399,7 @@ namespace pelrevan
         {
             get
             {
-                byte result = (byte)this.m_NTouchPerReport;
-                return result;
+                return (byte)this.m_NTouchPerReport;
             }
             set
             {
@@ -431,8 +417,7 @@ namespace pelrevan
         {
             get
             {
-                ushort result = this.m_SVNAlgoRevision;
-                return result;
+                return this.m_SVNAlgoRevision;
             }
             set
             {
@@ -450,8 +435,7 @@ namespace pelrevan
         {
             get
             {
-                byte result = this.m_SVNAlgoLocalModif;
-                return result;
+                return this.m_SVNAlgoLocalModif;
             }
             set
             {
@@ -469,8 +453,7 @@ namespace pelrevan
         {
             get
             {
-                string result = this.m_ICSerialNumber;
-                return result;
+                return this.m_ICSerialNumber;
             }
             set
             {
@@ -488,8 +471,7 @@ namespace pelrevan
         {
             get
             {
-                bool result = this.m_isTC256A;
-                return result;
+                return this.m_isTC256A;
             }
             set
             {
@@ -506,8 +488,7 @@ namespace pelrevan
         {
             get
             {
-                bool result = this.m_isISPMode;
-                return result;
+                return this.m_isISPMode;
             }
             set
             {
@@ -525,8 +506,7 @@ namespace pelrevan
         {
             get
             {
-                byte result = this.m_AlgoVersion;
-                return result;
+                return this.m_AlgoVersion;
             }
             set
             {
@@ -544,8 +524,7 @@ namespace pelrevan
         {
             get
             {
-                byte result = this.m_ProtocolVersion;
-                return result;
+                return this.m_ProtocolVersion;
             }
             set
             {
@@ -558,8 +537,7 @@ namespace pelrevan
         {
             get
             {
-                int result = this.m_RebootDevice;
-                return result;
+                return this.m_RebootDevice;
             }
             set
             {
@@ -572,8 +550,7 @@ namespace pelrevan
         {
             get
             {
-                string result = this.m_BoardType;
-                return result;
+                return this.m_BoardType;
             }
             set
             {
@@ -591,8 +568,7 @@ namespace pelrevan
         {
             get
             {
-                ushort result = this.m_FrameWidth;
-                return result;
+                return this.m_FrameWidth;
             }
             set
             {
@@ -610,8 +586,7 @@ namespace pelrevan
         {
             get
             {
-                ushort result = this.m_FrameHeight;
-                return result;
+                return this.m_FrameHeight;
             }
             set
             {
@@ -629,8 +604,7 @@ namespace pelrevan
         {
             get
             {
-                ushort result = this.m_FirstCS;
-                return result;
+                return this.m_FirstCS;
             }
             set
             {
@@ -648,8 +622,7 @@ namespace pelrevan
         {
             get
             {
-                ushort result = this.m_FirstCD;
-                return result;
+                return this.m_FirstCD;
             }
             set
             {
@@ -667,8 +640,7 @@ namespace pelrevan
         {
             get
             {
-                ushort result = this.m_LastCS;
-                return result;
+                return this.m_LastCS;
             }
             set
             {
@@ -686,8 +658,7 @@ namespace pelrevan
         {
             get
             {
-                ushort result = this.m_LastCD;
-                return result;
+                return this.m_LastCD;
             }
             set
             {
@@ -705,8 +676,7 @@ namespace pelrevan
         {
             get
             {
-                ushort result = this.m_USB_DBG_CFG;
-                return result;
+                return this.m_USB_DBG_CFG;
             }
             set
             {
@@ -732,8 +702,7 @@ namespace pelrevan
         {
             get
             {
-                ushort result = this.m_chA_X;
-                return result;
+                return this.m_chA_X;
             }
             set
             {
@@ -751,8 +720,7 @@ namespace pelrevan
         {
             get
             {
-                ushort result = this.m_chA_Y;
-                return result;
+                return this.m_chA_Y;
             }
             set
             {
@@ -770,8 +738,7 @@ namespace pelrevan
         {
             get
             {
-                bool result = this.m_chA_en;
-                return result;
+                return this.m_chA_en;
             }
             set
             {
@@ -789,8 +756,7 @@ namespace pelrevan
         {
             get
             {
-                ushort result = this.m_chB_X;
-                return result;
+                return this.m_chB_X;
             }
             set
             {
@@ -808,8 +774,7 @@ namespace pelrevan
         {
             get
             {
-                ushort result = this.m_chB_Y;
-                return result;
+                return this.m_chB_Y;
             }
             set
             {
@@ -827,8 +792,7 @@ namespace pelrevan
         {
             get
             {
-                bool result = this.m_chB_en;
-                return result;
+                return this.m_chB_en;
             }
             set
             {
@@ -846,8 +810,7 @@ namespace pelrevan
         {
             get
             {
-                ushort result = this.m_chC_X;
-                return result;
+                return this.m_chC_X;
             }
             set
             {
@@ -865,8 +828,7 @@ namespace pelrevan
         {
             get
             {
-                ushort result = this.m_chC_Y;
-                return result;
+                return this.m_chC_Y;
             }
             set
             {
@@ -884,8 +846,7 @@ namespace pelrevan
         {
             get
             {
-                bool result = this.m_chC_en;
-                return result;
+                return this.m_chC_en;
             }
             set
             {
@@ -903,8 +864,7 @@ namespace pelrevan
         {
             get
             {
-                ushort result = this.m_chD_X;
-                return result;
+                return this.m_chD_X;
             }
             set
             {
@@ -922,8 +882,7 @@ namespace pelrevan
         {
             get
             {
-                ushort result = this.m_chD_Y;
-                return result;
+                return this.m_chD_Y;
             }
             set
             {
@@ -941,8 +900,7 @@ namespace pelrevan
         {
             get
             {
-                bool result = this.m_chD_en;
-                return result;
+                return this.m_chD_en;
             }
             set
             {
@@ -960,8 +918,7 @@ namespace pelrevan
         {
             get
             {
-                ushort result = this.m_Scope1stSampleIdx;
-                return result;
+                return this.m_Scope1stSampleIdx;
             }
         }
 
@@ -975,8 +932,7 @@ namespace pelrevan
         {
             get
             {
-                ushort result = this.m_ScopeSampleNb;
-                return result;
+                return this.m_ScopeSampleNb;
             }
         }
 
@@ -1026,8 +982,7 @@ namespace pelrevan
         {
             get
             {
-                RandomAccessParameter[] result = this.m_RandomAccessParameters;
-                return result;
+                return this.m_RandomAccessParameters;
             }
             set
             {
@@ -1043,8 +998,7 @@ namespace pelrevan
         {
             get
             {
-                bool result = this.m_DebugInterfaceOpen;
-                return result;
+                return this.m_DebugInterfaceOpen;
             }
             set
             {
@@ -1062,8 +1016,7 @@ namespace pelrevan
         {
             get
             {
-                bool result = this.m_ImagePolling;
-                return result;
+                return this.m_ImagePolling;
             }
             set
             {
@@ -1081,8 +1034,7 @@ namespace pelrevan
         {
             get
             {
-                bool result = this.m_GetTouchesComplete;
-                return result;
+                return this.m_GetTouchesComplete;
             }
             set
             {
@@ -1102,8 +1054,7 @@ namespace pelrevan
         {
             get
             {
-                bool result = this.m_DeviceBootReady;
-                return result;
+                return this.m_DeviceBootReady;
             }
             set
             {
@@ -1121,8 +1072,7 @@ namespace pelrevan
         {
             get
             {
-                ushort result = this.m_TempTimeStamp;
-                return result;
+                return this.m_TempTimeStamp;
             }
             set
             {
@@ -1140,8 +1090,7 @@ namespace pelrevan
         {
             get
             {
-                bool result = this.m_GotTouchReportFirstPacket;
-                return result;
+                return this.m_GotTouchReportFirstPacket;
             }
             set
             {
@@ -1157,8 +1106,7 @@ namespace pelrevan
         {
             get
             {
-                int result = this.m_RandomAccessWrong;
-                return result;
+                return this.m_RandomAccessWrong;
             }
             set
             {
@@ -1200,8 +1148,7 @@ namespace pelrevan
         {
             get
             {
-                bool result = this.m_Status_Execution_Button_Lock;
-                return result;
+                return this.m_Status_Execution_Button_Lock;
             }
             set
             {
@@ -1219,8 +1166,7 @@ namespace pelrevan
         {
             get
             {
-                int result = this.m_Command_XMLS_ID1;
-                return result;
+                return this.m_Command_XMLS_ID1;
             }
             set
             {
@@ -1238,8 +1184,7 @@ namespace pelrevan
         {
             get
             {
-                int result = this.m_Command_XMLS_ID2;
-                return result;
+                return this.m_Command_XMLS_ID2;
             }
             set
             {
@@ -1257,8 +1202,7 @@ namespace pelrevan
         {
             get
             {
-                int result = this.m_Command_Phy_Frmbuf_W;
-                return result;
+                return this.m_Command_Phy_Frmbuf_W;
             }
             set
             {
@@ -1276,8 +1220,7 @@ namespace pelrevan
         {
             get
             {
-                int result = this.m_Command_Phy_Frmbuf_H;
-                return result;
+                return this.m_Command_Phy_Frmbuf_H;
             }
             set
             {
@@ -1295,8 +1238,7 @@ namespace pelrevan
         {
             get
             {
-                int result = this.m_Command_Phy_X0;
-                return result;
+                return this.m_Command_Phy_X0;
             }
             set
             {
@@ -1314,8 +1256,7 @@ namespace pelrevan
         {
             get
             {
-                int result = this.m_Command_Phy_X1;
-                return result;
+                return this.m_Command_Phy_X1;
             }
             set
             {
@@ -1333,8 +1274,7 @@ namespace pelrevan
         {
             get
             {
-                int result = this.m_Command_Phy_Y0;
-                return result;
+                return this.m_Command_Phy_Y0;
             }
             set
             {
@@ -1352,8 +1292,7 @@ namespace pelrevan
         {
             get
             {
-                int result = this.m_Command_Phy_Y1;
-                return result;
+                return this.m_Command_Phy_Y1;
             }
             set
             {
@@ -1371,8 +1310,7 @@ namespace pelrevan
         {
             get
             {
-                int result = this.m_Command_CTS_CFG;
-                return result;
+                return this.m_Command_CTS_CFG;
             }
             set
             {
@@ -1390,8 +1328,7 @@ namespace pelrevan
         {
             get
             {
-                int result = this.m_Command_LCD_W_mm_x10;
-                return result;
+                return this.m_Command_LCD_W_mm_x10;
             }
             set
             {
@@ -1409,8 +1346,7 @@ namespace pelrevan
         {
             get
             {
-                int result = this.m_Command_LCD_H_mm_x10;
-                return result;
+                return this.m_Command_LCD_H_mm_x10;
             }
             set
             {
@@ -1428,8 +1364,7 @@ namespace pelrevan
         {
             get
             {
-                int result = this.m_Command_AUTOCAL_GEN_CFG;
-                return result;
+                return this.m_Command_AUTOCAL_GEN_CFG;
             }
             set
             {
@@ -1447,8 +1382,7 @@ namespace pelrevan
         {
             get
             {
-                int result = this.m_Command_CAL_NFRAMES;
-                return result;
+                return this.m_Command_CAL_NFRAMES;
             }
             set
             {
@@ -1466,8 +1400,7 @@ namespace pelrevan
         {
             get
             {
-                int result = this.m_Command_THRESHOLD;
-                return result;
+                return this.m_Command_THRESHOLD;
             }
             set
             {
@@ -1497,8 +1430,7 @@ namespace pelrevan
         {
             get
             {
-                bool result = this.m_SupportCommandSpeedup;
-                return result;
+                return this.m_SupportCommandSpeedup;
             }
             set
             {

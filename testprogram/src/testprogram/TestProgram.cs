@@ -112,9 +112,7 @@ namespace testprogram
 		public void PrepareEnv(Panel p_panelBar, Form p_formBar, FullScreen p_FullScreen, int p_ScreenW, int p_ScreenH)
 		{
 			string typestr;
-			TestItem item;
 			typestr = null;
-			item = null;
 
 			m_panelBar = p_panelBar;
 			m_formBar = p_formBar;
@@ -125,9 +123,8 @@ namespace testprogram
 			// contains one of these words gets the panel and form. Only touchpanel items use the
 			// screen size passed in; the others use the full primary-screen size from
 			// GetSystemMetrics.
-			foreach (TestItem currentItem in m_TestList)
+			foreach (TestItem item in m_TestList)
 			{
-				item = (TestItem)currentItem;
 				typestr = item.GetType().ToString().ToLower();
 				if (typestr.Contains("drawbar") == true || typestr.Contains("touchpanel") == true || typestr.Contains("openshort") == true || typestr.Contains("shortcheck") == true || typestr.Contains("panelshift") == true)
 				{
@@ -153,24 +150,22 @@ namespace testprogram
 		/// </summary>
 		public void DefProgress(ProgressBar p_progressBar, RichTextBox p_richTextBox)
 		{
-			TestItem item;
 			m_progressBar = p_progressBar;
 			m_richTextBox = p_richTextBox;
 
-			foreach (TestItem currentItem in m_TestList)
+			foreach (TestItem item in m_TestList)
 			{
-				item = (TestItem)currentItem;
 				item.DefProgress(p_progressBar, p_richTextBox);
 			}
 
 		}
 
-		public void Execute([System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] bool p_DisconnectWhenDone)
+		public void Execute(bool p_DisconnectWhenDone)
 		{
 			Execute(p_DisconnectWhenDone, false, false);
 		}
 
-		public void Execute([System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] bool p_DisconnectWhenDone, [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] bool p_RunBatchFile)
+		public void Execute(bool p_DisconnectWhenDone, bool p_RunBatchFile)
 		{
 			Execute(p_DisconnectWhenDone, p_RunBatchFile, false);
 		}
@@ -179,7 +174,7 @@ namespace testprogram
 		/// Runs the worker on its own thread while pumping the UI message loop every 30 ms. The
 		/// call does not return until the worker finishes, yet the form stays responsive.
 		/// </summary>
-		public void Execute([System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] bool p_DisconnectWhenDone, [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] bool p_RunBatchFile, [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] bool p_RunBatch_NoStop)
+		public void Execute(bool p_DisconnectWhenDone, bool p_RunBatchFile, bool p_RunBatch_NoStop)
 		{
 
 			m_DisconnectWhenDone = p_DisconnectWhenDone;
@@ -219,21 +214,18 @@ namespace testprogram
 		/// </summary>
 		public void Reset()
 		{
-			TestItem item;
 			Module1.ConsoleShow("TestProgram::Reset()");
 			m_ProgramState = tPState.PS_StateInit;
 			m_Console = "";
 
-			foreach (TestItem currentItem in m_TestList)
+			foreach (TestItem item in m_TestList)
 			{
-				item = (TestItem)currentItem;
 				item.Reset();
 			}
 		}
 
 		public void getPIDVID()
 		{
-			TestItem item;
 			bool foundPIDItem = true;
 			string[] mytag;
 			string mytagStr = null;
@@ -246,9 +238,8 @@ namespace testprogram
 			m_DefinedVID = 0;
 			m_DefinedBootTime = 0;
 
-			foreach (TestItem currentItem in m_TestList)
+			foreach (TestItem item in m_TestList)
 			{
-				item = (TestItem)currentItem;
 				mytagStr = item.getTestName().ToString().ToLower();
 				// The first item whose lowercase test name contains this text supplies the values.
 				// Its low limit becomes the PID and its high limit the VID, and the loop stops
@@ -360,14 +351,12 @@ namespace testprogram
 
 		public tPState getState()
 		{
-			tPState result = m_ProgramState;
-			return result;
+			return m_ProgramState;
 		}
 
 		public string getProgramName()
 		{
-			string result = m_ProgramName;
-			return result;
+			return m_ProgramName;
 		}
 
 		/// <summary>
@@ -375,16 +364,13 @@ namespace testprogram
 		/// </summary>
 		public string getDatalogName()
 		{
-			string result = m_Datalog.FileName;
-			return result;
+			return m_Datalog.FileName;
 		}
 		public string getConsole()
 		{
-			string result = m_Console;
-			return result;
+			return m_Console;
 		}
 
-		[return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
 		public bool setProgramName(string p_ProgramName)
 		{
 			bool result = false;
@@ -396,12 +382,10 @@ namespace testprogram
 		public void updatePositions()
 		{
 			int index;
-			TestItem item;
 			index = 0;
 			int gindex;
-			foreach (TestItem currentItem in m_TestList)
+			foreach (TestItem item in m_TestList)
 			{
-				item = (TestItem)currentItem;
 				// Positions are 0-based and follow list order.
 				gindex = index;
 				item.Position = gindex;
@@ -1076,11 +1060,9 @@ namespace testprogram
 		/// </summary>
 		public void removeTestItem(int p_Position)
 		{
-			TestItem item = null;
 
-			foreach (TestItem currentItem in m_TestList)
+			foreach (TestItem item in m_TestList)
 			{
-				item = (TestItem)currentItem;
 				if (item.Position == p_Position)
 				{
 					m_TestList.Remove(item);
@@ -1094,7 +1076,6 @@ namespace testprogram
 			m_TestList.Remove(p_Position);
 		}
 
-		[return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
 		public bool moveUpTestItem(TestItem p_TestItem)
 		{
 			LinkedListNode<TestItem> foundnode = null;
@@ -1126,7 +1107,6 @@ namespace testprogram
 
 		}
 
-		[return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
 		public bool moveDownTestItem(TestItem p_TestItem)
 		{
 			LinkedListNode<TestItem> foundnode = null;
@@ -1176,17 +1156,13 @@ namespace testprogram
 		/// </summary>
 		public LinkedList<TestItem> getTestList()
 		{
-			LinkedList<TestItem> list = null;
-			TestItem item = null;
-			list = new LinkedList<TestItem>();
+			LinkedList<TestItem> list = new LinkedList<TestItem>();
 
-			foreach (TestItem currentItem in m_TestList)
+			foreach (TestItem item in m_TestList)
 			{
-				item = (TestItem)currentItem;
 				list.AddLast(item);
 			}
-			LinkedList<TestItem> result = list;
-			return result;
+			return list;
 		}
 
 		/// <summary>
@@ -1204,21 +1180,16 @@ namespace testprogram
 		/// </summary>
 		public TestItem getTestItem(int p_Position)
 		{
-			TestItem item;
-			foreach (TestItem currentItem in m_TestList)
+			foreach (TestItem item in m_TestList)
 			{
-				item = (TestItem)currentItem;
 				if (item.Position == p_Position)
 				{
-					TestItem result = item;
-					return result;
+					return item;
 				}
 			}
 			// When no item has the given Position, the method returns a new blank TestItem rather
 			// than null. Callers cannot detect a missing position through a null check.
-			TestItem item2 = new TestItem(0);
-			TestItem result2 = item2;
-			return result2;
+			return new TestItem(0);
 		}
 
 		/// <summary>
@@ -1227,7 +1198,7 @@ namespace testprogram
 		/// methods, so they keep their default Position and are not given the start and stop
 		/// forwarding.
 		/// </summary>
-		public void addUtoolItem(int Mode, int SubType, string FileName, [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] bool keepList)
+		public void addUtoolItem(int Mode, int SubType, string FileName, bool keepList)
 		{
 			TouchPanel titem =null;
 			int myint;
@@ -1698,7 +1669,6 @@ namespace testprogram
 		public void saveProgram(System.IO.FileStream p_File)
 		{
 			XmlElement element;
-			TestItem itemdata;
 			XmlDocument myxml =null;
 			XmlElement  mynode =null;
 			string[] linetype;
@@ -1706,7 +1676,6 @@ namespace testprogram
             char[] seperator;
 			string fullname;
 			XmlElement therootnode =null;
-			itemdata = null;
 			element = null;
 			fullname = null;
 			linetype = null;
@@ -1719,9 +1688,8 @@ namespace testprogram
 			myxml.DocumentElement.SetAttribute("name", getProgramName());
 			mynode = myxml.DocumentElement;
 			therootnode = myxml.CreateElement("Title");
-			foreach (TestItem currentItem in m_TestList)
+			foreach (TestItem itemdata in m_TestList)
 			{
-				itemdata = (TestItem)currentItem;
 
 				element = myxml.CreateElement("TestItem");
 				mynode = myxml.DocumentElement;
@@ -1791,7 +1759,7 @@ namespace testprogram
 			myxml.Save(xmlwriter);
 		}
 
-		protected virtual void Dispose([System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] bool disposing)
+		protected virtual void Dispose(bool disposing)
 		{
 			if (disposing)
 			{
@@ -1856,8 +1824,7 @@ namespace testprogram
 		{
 			get
 			{
-				SelsatiaDevice result = m_SelsatiaDevice;
-				return result;
+				return m_SelsatiaDevice;
 			}
 			set
 			{
@@ -1869,8 +1836,7 @@ namespace testprogram
 		{
 			get
 			{
-				ProgressBar result = m_progressBar;
-				return result;
+				return m_progressBar;
 			}
 			set
 			{
@@ -1882,8 +1848,7 @@ namespace testprogram
 		{
 			get
 			{
-				RichTextBox result = m_richTextBox;
-				return result;
+				return m_richTextBox;
 			}
 			set
 			{
@@ -1895,8 +1860,7 @@ namespace testprogram
 		{
 			get
 			{
-				ushort result = m_Tested;
-				return result;
+				return m_Tested;
 			}
 			set
 			{
@@ -1908,8 +1872,7 @@ namespace testprogram
 		{
 			get
 			{
-				ushort result = m_Passed;
-				return result;
+				return m_Passed;
 			}
 			set
 			{
@@ -1921,8 +1884,7 @@ namespace testprogram
 		{
 			get
 			{
-				ushort result = m_Failed;
-				return result;
+				return m_Failed;
 			}
 			set
 			{
@@ -1934,8 +1896,7 @@ namespace testprogram
 		{
 			get
 			{
-				System.IntPtr result = m_WindowHandle;
-				return result;
+				return m_WindowHandle;
 			}
 			set
 			{
@@ -1943,7 +1904,6 @@ namespace testprogram
 			}
 		}
 
-		[return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
 		public bool SaveGoldenFile()
 		{
 			int j;

@@ -30,7 +30,6 @@ namespace testprogram.datalog
 		{
 			this.m_FileName = p_FileName;
 		}
-		[return: MarshalAs(UnmanagedType.U1)]
 		public bool Open()
 		{
 			Exception ex = null;
@@ -69,7 +68,7 @@ namespace testprogram.datalog
 				return this.m_FileName;
 			}
 		}
-		protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
+		protected virtual void Dispose(bool disposing)
 		{
 			if (disposing)
 			{

@@ -196,7 +196,7 @@ namespace testprogram.testitem
 				return;
 			}
 		}
-		protected override void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
+		protected override void Dispose(bool disposing)
 		{
 			if (disposing)
 			{

@@ -8,9 +8,5 @@ namespace testprogram.testitem
         public int x;
         public int y;
         public coordinate* next;
-
-        public int X { get { return x; } set { x = value; } }
-        public int Y { get { return y; } set { y = value; } }
-        public coordinate* Next { get { return next; } set { next = value; } }
     }
 }

@@ -51,8 +51,8 @@ namespace testprogram.testitem
             // inside the same second draws nothing here.
             if (m_UseTestTime == 1)
             {
-                long tempp = Module1.coa(0);
-                // Elapsed time is the difference between two Module1.coa(0) readings, compared
+                long tempp = Module1.time(0);
+                // Elapsed time is the difference between two Module1.time(0) readings, compared
                 // against m_TestTime; sectime is the time left, e.g. 30 - 12 = 18.
                 int tempTime = Convert.ToInt32(tempp - m_IniTime);
                 int sectime = m_TestTime - tempTime;
@@ -107,7 +107,7 @@ namespace testprogram.testitem
                         new_update_drawing_frame_with_cross_check(m_TestType, m_DrawTestStage, true);
                         // The start time is taken again only after the redraw, so the new
                         // countdown begins from the reset.
-                        m_IniTime = Module1.coa(0);
+                        m_IniTime = Module1.time(0);
 
                         // Each finger's list head sits 4 bytes after the previous one, and each
                         // node keeps its next pointer at offset 8. The walk frees every node and

@@ -279,7 +279,7 @@ namespace testprogram.testitem
             {
                 // The difference from m_IniTime is taken as elapsed seconds, so countdown_number
                 // is seconds left. The box is redrawn only when that number changes.
-                timeFirstTemp = Module1.coa(0); //目前電腦時間
+                timeFirstTemp = Module1.time(0); //目前電腦時間
                 countInt = System.Convert.ToInt32(timeFirstTemp - m_IniTime);
                 countdown_number = m_TestTime - countInt;
 
@@ -314,7 +314,7 @@ namespace testprogram.testitem
 
                         new_update_drawing_frame_with_cross_check(m_TestType, m_DrawTestStage, true);
 
-                        m_IniTime = Module1.coa(0);
+                        m_IniTime = Module1.time(0);
 
                         for (k = 0; k < m_NbOfFingerTest; k++)
                         {

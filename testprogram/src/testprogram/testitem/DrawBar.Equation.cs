@@ -8,11 +8,8 @@ namespace testprogram.testitem{
 		/// </summary>
 		public int get_y_value_in_equation(double a, double b, int X)
 		{
-			int res ;
 			// The cast truncates, so -2.7 becomes -2 and 2.7 becomes 2.
-			int result = (int)(a * X + b);
-			res =result ;
-			return res ;
+			return (int)(a * X + b);
 		}
 	}
 }

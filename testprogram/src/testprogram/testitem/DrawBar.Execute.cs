@@ -94,7 +94,7 @@ namespace testprogram.testitem
             m_AnyFingerRemoveFlag = false;
             m_CheckLineInArea = true;
             m_GetTouch = false;
-            m_IniTime = Module1.coa(0);
+            m_IniTime = Module1.time(0);
             m_tempCountDownTime = -1;
             Compute_Needed_Parameters((int)m_SubType, m_TestType);
             open_touches(m_FreeTest);

@@ -67,12 +67,12 @@ namespace testprogram.testitem
 
 
                     // The countdown runs only when test time is switched on. Ticks from
-                    // Module1.coa(0) are subtracted from m_IniTime, and the difference is taken as
+                    // Module1.time(0) are subtracted from m_IniTime, and the difference is taken as
                     // already elapsed units of m_TestTime. Convert.ToInt32 throws if that
                     // difference does not fit in an int.
                     if (m_UseTestTime == 1) //TestTime-on
                     {
-                        Ticks = Module1.coa(0);
+                        Ticks = Module1.time(0);
                         elapsedTicks = Convert.ToInt32(Ticks - m_IniTime);
                         length = m_TestTime - elapsedTicks;
                         // The box is repainted only when the remaining value changes. Repainting
@@ -112,7 +112,7 @@ namespace testprogram.testitem
                                 m_flagRetry = true;
                                 m_pointcount = 0;
                                 m_MaxTouches = 0;
-                                m_IniTime = Module1.coa(0);
+                                m_IniTime = Module1.time(0);
                                 // Frame traces are kept per finger in line_head, and the cross
                                 // trace in the single list crossline. Only the list for the
                                 // current type is freed here. Type 2 also uses line_head but is
@@ -372,8 +372,8 @@ namespace testprogram.testitem
                                                 m_flagDrawCancel = true;
                                                 return;
                                             }
-                                            z[0].X = ximage;
-                                            z[0].Y = yimage;
+                                            z[0].x = ximage;
+                                            z[0].y = yimage;
                                             z[0].next = null;
 
                                             // New points go at the tail, so the head is always the
@@ -876,15 +876,15 @@ namespace testprogram.testitem
                             p = crossline;
                             // L2 and nouse_3 are the first point's x and y, taken from the head.
                             // L1 and nouse_2 are the last point's x and y, taken from the tail.
-                            L2 = p->X;
+                            L2 = p->x;
                             // This reads the second int of the node as its y value.
-                            nouse_3 = *((int*)p + 1);
+                            nouse_3 = p->y;
                             while (p->next != null)
                             {
                                 p = p->next;
                             }
-                            L1 = p->X;
-                            nouse_2 = *((int*)p + 1);
+                            L1 = p->x;
+                            nouse_2 = p->y;
                             // The int difference is divided by a double, so equal x values give
                             // infinity or NaN instead of an exception. NaN matches neither branch,
                             // and left_to_right keeps its default false.
@@ -993,7 +993,7 @@ namespace testprogram.testitem
                                 while (p != null)
                                 {
                                     double slope_ = slope_line;
-                                    double L_ = (*((int*)p + 1) - slope_ * (p->X));
+                                    double L_ = p->y - slope_ * p->x;
                                     double x_ = -(L1 - L_) / (slope_line_orthogonal - slope_);
                                     double y_ = slope_ * x_ + L_;
                                     if (x_ > x_max)
@@ -1020,7 +1020,7 @@ namespace testprogram.testitem
                                 while (p != null)
                                 {
                                     double slope_ = (slope_line_orthogonal);
-                                    double L_ = (*((int*)p + 1) - slope_ * (p->X));
+                                    double L_ = p->y - slope_ * p->x;
                                     double x_ = -(L2 - L_) / (slope_line - slope_);
                                     double y_ = slope_ * x_ + L_;
                                     if (y_ > y_max)
@@ -1118,7 +1118,7 @@ namespace testprogram.testitem
                                 while (p != null)
                                 {
                                     double slope_ = (slope_line);
-                                    double L_ = (*((int*)p + 1) - slope_ * (p->X));
+                                    double L_ = p->y - slope_ * p->x;
                                     double x_ = -(L1 - L_) / (slope_line_orthogonal - slope_);
                                     double y_ = slope_ * x_ + L_;
                                     if (x_ > x_max)
@@ -1140,7 +1140,7 @@ namespace testprogram.testitem
                                 while (p != null)
                                 {
                                     double slope_ = (slope_line_orthogonal);
-                                    double L_ = (*((int*)p + 1) - slope_ * (p->X));
+                                    double L_ = p->y - slope_ * p->x;
                                     double x_ = -(L2 - L_) / (slope_line - slope_);
                                     double y_ = (slope_ * x_ + L_);
                                     if (y_ > y_max)

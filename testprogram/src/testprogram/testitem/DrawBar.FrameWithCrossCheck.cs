@@ -76,7 +76,7 @@ namespace testprogram.testitem
                             while (line_head[i] != null)
                             {
                                 coordinate* pFreeHead = line_head[i];
-                                line_head[i] = line_head[i]->Next;
+                                line_head[i] = line_head[i]->next;
                                 Module1.free(pFreeHead);
                             }
                         }
@@ -224,7 +224,7 @@ namespace testprogram.testitem
                                                     while (line_head[k] != null)
                                                     {
                                                         coordinate* pFreeHead = line_head[k];
-                                                        line_head[k] = line_head[k]->Next;
+                                                        line_head[k] = line_head[k]->next;
                                                         Module1.free(pFreeHead);
                                                     }
                                                 }
@@ -234,7 +234,7 @@ namespace testprogram.testitem
                                                 while (crossline != null)
                                                 {
                                                     coordinate* pFreeHead = crossline;
-                                                    crossline = crossline->Next;
+                                                    crossline = crossline->next;
                                                     Module1.free(pFreeHead);
                                                 }
                                             }
@@ -243,7 +243,7 @@ namespace testprogram.testitem
                                         }
                                         current->x = ximage;
                                         current->y = yimage;
-                                        current->Next = null;
+                                        current->next = null;
                                         coordinate* prev = line_head[j];
                                         if (line_head[j] == null)
                                         {
@@ -253,9 +253,9 @@ namespace testprogram.testitem
                                         {
                                             // Each append walks the whole list to its tail, so the
                                             // cost per point grows with the length of the stroke.
-                                            while (prev->Next != null)
-                                                prev = prev->Next;
-                                            prev->Next = current;
+                                            while (prev->next != null)
+                                                prev = prev->next;
+                                            prev->next = current;
                                         }
                                         // m_pointcount counts points across all fingers. A stroke
                                         // is judged only once it is above 1.
@@ -327,7 +327,7 @@ namespace testprogram.testitem
                             while (line_head[clear_counter] != null)
                             {
                                 coordinate* pFreeHead = line_head[clear_counter];
-                                line_head[clear_counter] = line_head[clear_counter]->Next;
+                                line_head[clear_counter] = line_head[clear_counter]->next;
                                 Module1.free(pFreeHead);
                             }
                         }
@@ -360,7 +360,7 @@ namespace testprogram.testitem
                             while (line_head[clear_counter] != null)
                             {
                                 coordinate* pFreeHead = line_head[clear_counter];
-                                line_head[clear_counter] = line_head[clear_counter]->Next;
+                                line_head[clear_counter] = line_head[clear_counter]->next;
                                 Module1.free(pFreeHead);
                             }
                         }
@@ -390,7 +390,7 @@ namespace testprogram.testitem
                             while (line_head[clear_counter] != null)
                             {
                                 coordinate* pFreeHead = line_head[clear_counter];
-                                line_head[clear_counter] = line_head[clear_counter]->Next;
+                                line_head[clear_counter] = line_head[clear_counter]->next;
                                 Module1.free(pFreeHead);
                             }
                         }
@@ -416,7 +416,7 @@ namespace testprogram.testitem
                             while (line_head[clear_counter] != null)
                             {
                                 coordinate* pFreeHead = line_head[clear_counter];
-                                line_head[clear_counter] = line_head[clear_counter]->Next;
+                                line_head[clear_counter] = line_head[clear_counter]->next;
                                 Module1.free(pFreeHead);
                             }
                         }
@@ -446,7 +446,7 @@ namespace testprogram.testitem
                             while (line_head[clear_counter] != null)
                             {
                                 coordinate* pFreeHead = line_head[clear_counter];
-                                line_head[clear_counter] = line_head[clear_counter]->Next;
+                                line_head[clear_counter] = line_head[clear_counter]->next;
                                 Module1.free(pFreeHead);
                             }
                         }
@@ -472,7 +472,7 @@ namespace testprogram.testitem
                             while (line_head[clear_counter] != null)
                             {
                                 coordinate* pFreeHead = line_head[clear_counter];
-                                line_head[clear_counter] = line_head[clear_counter]->Next;
+                                line_head[clear_counter] = line_head[clear_counter]->next;
                                 Module1.free(pFreeHead);
                             }
                         }
@@ -502,7 +502,7 @@ namespace testprogram.testitem
                             while (line_head[clear_counter] != null)
                             {
                                 coordinate* pFreeHead = line_head[clear_counter];
-                                line_head[clear_counter] = line_head[clear_counter]->Next;
+                                line_head[clear_counter] = line_head[clear_counter]->next;
                                 Module1.free(pFreeHead);
                             }
                         }
@@ -532,7 +532,7 @@ namespace testprogram.testitem
                                 while (line_head[clear_counter] != null)
                                 {
                                     coordinate* pFreeHead = line_head[clear_counter];
-                                    line_head[clear_counter] = line_head[clear_counter]->Next;
+                                    line_head[clear_counter] = line_head[clear_counter]->next;
                                     Module1.free(pFreeHead);
                                 }
                             }
@@ -551,7 +551,7 @@ namespace testprogram.testitem
                                 while (line_head[clear_counter] != null)
                                 {
                                     coordinate* pFreeHead = line_head[clear_counter];
-                                    line_head[clear_counter] = line_head[clear_counter]->Next;
+                                    line_head[clear_counter] = line_head[clear_counter]->next;
                                     Module1.free(pFreeHead);
                                 }
                             }
@@ -583,7 +583,7 @@ namespace testprogram.testitem
                             while (line_head[clear_counter] != null)
                             {
                                 coordinate* pFreeHead = line_head[clear_counter];
-                                line_head[clear_counter] = line_head[clear_counter]->Next;
+                                line_head[clear_counter] = line_head[clear_counter]->next;
                                 Module1.free(pFreeHead);
                             }
                         }
@@ -609,7 +609,7 @@ namespace testprogram.testitem
                             while (line_head[clear_counter] != null)
                             {
                                 coordinate* pFreeHead = line_head[clear_counter];
-                                line_head[clear_counter] = line_head[clear_counter]->Next;
+                                line_head[clear_counter] = line_head[clear_counter]->next;
                                 Module1.free(pFreeHead);
                             }
                         }
@@ -639,7 +639,7 @@ namespace testprogram.testitem
                             while (line_head[clear_counter] != null)
                             {
                                 coordinate* pFreeHead = line_head[clear_counter];
-                                line_head[clear_counter] = line_head[clear_counter]->Next;
+                                line_head[clear_counter] = line_head[clear_counter]->next;
                                 Module1.free(pFreeHead);
                             }
                         }
@@ -677,7 +677,7 @@ namespace testprogram.testitem
                             while (line_head[clear_counter] != null)
                             {
                                 coordinate* pFreeHead = line_head[clear_counter];
-                                line_head[clear_counter] = line_head[clear_counter]->Next;
+                                line_head[clear_counter] = line_head[clear_counter]->next;
                                 Module1.free(pFreeHead);
                             }
                         }
@@ -705,7 +705,7 @@ namespace testprogram.testitem
                     while (line_head[clear_counter] != null)
                     {
                         coordinate* pFreeHead = line_head[clear_counter];
-                        line_head[clear_counter] = line_head[clear_counter]->Next;
+                        line_head[clear_counter] = line_head[clear_counter]->next;
                         Module1.free(pFreeHead);
                     }
                 }

@@ -457,14 +457,11 @@ namespace testprogram.testitem
 			Module1.ConsoleShow("PanelShift::stopSequence()");
 			this.m_TestCanceled = true;
 		}
-		[return: MarshalAs(UnmanagedType.U1)]
 		private bool checkAveragedTouches()
 		{
 			Module1.ConsoleShow("PanelShift::checkAveragedTouches()");
-			bool result = false;
-			return result;
+			return false;
 		}
-		[return: MarshalAs(UnmanagedType.U1)]
 		private bool computeCoefficients()
 		{
 			Module1.ConsoleShow("PanelShift::computeCoefficients()");
@@ -667,7 +664,6 @@ namespace testprogram.testitem
 		/// This is Gauss-Jordan inversion of a column-major matrix. p_Mat1 is overwritten, and
 		/// p_Mat2 receives the inverse.
 		/// </summary>
-		[return: MarshalAs(UnmanagedType.U1)]
 		private bool inverseMatrix(double[] p_Mat1, double[] p_Mat2, int dim)
 		{
 			Module1.ConsoleShow("PanelShift::inverseMatrix()");
@@ -748,7 +744,7 @@ namespace testprogram.testitem
 		/// <summary>
 		/// Base disposal always runs, even if releasing the full-screen form throws.
 		/// </summary>
-		protected override void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
+		protected override void Dispose(bool disposing)
 		{
 			if (disposing)
 			{

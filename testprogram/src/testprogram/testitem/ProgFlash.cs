@@ -102,7 +102,7 @@ namespace testprogram.testitem
     {
         // Sets the display and XML names for one of four sub types; any other value leaves the
         // names as they were but still stores the sub type below.
-        testprogram.Module1.ConsoleShow("ProgFlash::SetupDesc()");
+        Module1.ConsoleShow("ProgFlash::SetupDesc()");
         m_XML_TestType = "ProgFlash";
         // The XML test name chosen here and in the branches below identifies the step in the saved
         // test list.
@@ -169,7 +169,7 @@ namespace testprogram.testitem
     /// </summary>
     public void NewWayToExecute()
     {
-        testprogram.Module1.ConsoleShow("ProgFlash::Execute()");
+        Module1.ConsoleShow("ProgFlash::Execute()");
 
         // Setup Times Setting
         ResetProgress(1, 18);
@@ -200,7 +200,7 @@ namespace testprogram.testitem
         // Do Device Debug Interface Start ... Add
         raise_EventStartRun(this, new EventArgs());
         // Gives listeners of the start event 200 ms before flash traffic begins.
-        testprogram.Module1.Sleep(200);
+        Module1.Sleep(200);
 
         // Run Test ...
         if (m_SubType == (uint) TestSubTypeConst.ENUM_ProgFlash_FirmwareUpdate)
@@ -256,7 +256,7 @@ namespace testprogram.testitem
     /// </summary>
     public void OldWayToExecute()
         {
-            testprogram.Module1.ConsoleShow("ProgFlash::Execute()");
+            Module1.ConsoleShow("ProgFlash::Execute()");
 
             // Setup Times Setting
             ResetProgress(1, 18);
@@ -286,7 +286,7 @@ namespace testprogram.testitem
 
             // Do Device Debug Interface Start ... Add
             raise_EventStartRun(this, new EventArgs());
-            testprogram.Module1.Sleep(200);
+            Module1.Sleep(200);
 
             // Run Test ...
             if (m_SubType == (uint) TestSubTypeConst.ENUM_ProgFlash_FirmwareUpdate)

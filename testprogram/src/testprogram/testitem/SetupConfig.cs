@@ -93,7 +93,7 @@ namespace testprogram.testitem
         /// </summary>
         public void SetupDesc(uint p_SubType)
         {
-            testprogram.Module1.ConsoleShow("SetupConfig::SetupDesc()");
+            Module1.ConsoleShow("SetupConfig::SetupDesc()");
             m_XML_TestType = "SetupConfig";
             if (p_SubType == (uint) TestSubTypeConst.ENUM_SetupConfig_ProgFlash) //Program Flash
             {
@@ -147,7 +147,7 @@ namespace testprogram.testitem
     {
         // Reads the configuration back from flash to check that it exists. The return value is 100
         // on success and 999 on any failure, and UpdateAll is not used.
-        testprogram.Module1.ConsoleShow("SetupConfig::UpdateConfigTest()");
+        Module1.ConsoleShow("SetupConfig::UpdateConfigTest()");
 
         // Error 1009, 1806, 1807
 
@@ -163,7 +163,7 @@ namespace testprogram.testitem
     MOD_DisableTouch();
 
     // Read Information ...
-    testprogram.Module1.ConsoleShow("Reading Configuration ...");
+    Module1.ConsoleShow("Reading Configuration ...");
     // Flash must be enabled before PFlashOperation. If this fails, the read is skipped and error
     // 1009 is reported.
     Err = MOD_EnableFlash();
@@ -175,7 +175,7 @@ namespace testprogram.testitem
         Err = m_SelsatiaDevice.PFlashOperation(ctlibrary2.flash.SetupConfigOpCode.SetupConfigOpCodePFlashRead);
 
         // A 20 ms pause after the read before progress is updated.
-        testprogram.Module1.Sleep(20);
+        Module1.Sleep(20);
         SetProgress(1, 100);
         // Check Err Code
         if (Err > 0)
@@ -228,7 +228,7 @@ namespace testprogram.testitem
             // Set to 1 when the firmware ID falls in one of the ranges checked below; it then
             // switches ProgFlash over to the UpdateConfigNew path.
             int WxReburn = 0;
-            testprogram.Module1.ConsoleShow("SetupConfig::Execute()");
+            Module1.ConsoleShow("SetupConfig::Execute()");
 
             // Setup Progress
             ResetProgress(1, 14);
@@ -338,7 +338,7 @@ namespace testprogram.testitem
     {
         int WxReburn = 0;
         
-        testprogram.Module1.ConsoleShow("SetupConfig::Execute()");
+        Module1.ConsoleShow("SetupConfig::Execute()");
 
         // Setup Progress
         ResetProgress(1, 14);
@@ -437,14 +437,14 @@ namespace testprogram.testitem
     /// </summary>
     public int UpdateConfigTest_NewFlow(bool UpdateAll)
     {
-        testprogram.Module1.ConsoleShow("SetupConfig::UpdateConfigTest()");
+        Module1.ConsoleShow("SetupConfig::UpdateConfigTest()");
         int Err = 0;
 
         m_Result = 100.0d;
         MOD_DisableTouch();
 
         // Read Information ...
-        testprogram.Module1.ConsoleShow("Reading Configuration ...");
+        Module1.ConsoleShow("Reading Configuration ...");
         // Err is forced to zero, so the read always runs and the 1009 branch below is never
         // reached.
         Err = 0;
@@ -453,7 +453,7 @@ namespace testprogram.testitem
             SetRichText("Reading Config ...", true);
             Err = m_SelsatiaDevice.PFlashOperation(ctlibrary2.flash.SetupConfigOpCode.SetupConfigOpCodePFlashRead);
 
-            testprogram.Module1.Sleep(20);
+            Module1.Sleep(20);
             SetProgress(1, 100);
             // Check Err Code
             if (Err > 0)

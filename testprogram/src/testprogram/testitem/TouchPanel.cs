@@ -933,7 +933,6 @@ namespace testprogram.testitem
             return result;
         }
 
-        [return: MarshalAs(UnmanagedType.U1)]
         public Boolean Check_DXDY_Model()
         {
             int lwProjID;
