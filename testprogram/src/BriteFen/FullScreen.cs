@@ -502,13 +502,13 @@ namespace BriteFen
         /// The delegate is copied to a local before the null test, so a handler removed in between
         /// cannot cause a null call.
         /// </summary>
-        protected void raise_EventCatchEsc(object value0, System.EventArgs value1)
+        protected void raise_EventCatchEsc(object sender, System.EventArgs e)
         {
             System.EventHandler handler = null;
             handler = EventCatchEsc;
             if ((handler != null))
             {
-                handler(value0, value1);
+                handler(sender, e);
             }
         }
 

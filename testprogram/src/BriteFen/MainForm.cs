@@ -20,27 +20,25 @@ namespace BriteFen
 	{
         public event EventHandler EventCatchExecute;
 
-        protected void raise_EventCatchExecute(object value0, EventArgs value1)
+        protected void raise_EventCatchExecute(object sender, EventArgs e)
         {
             // Copies the delegate to a local before the null check, so a handler removed in
             // between cannot cause a null call.
-            EventHandler threadSafeFunctions = null;
-            threadSafeFunctions = EventCatchExecute;
+            EventHandler threadSafeFunctions = EventCatchExecute;
             if (!(threadSafeFunctions == null))
             {
-                threadSafeFunctions(value0, value1);
+                threadSafeFunctions(sender, e);
             }
         }
 
         public event EventHandler EventCatchClickConDisconButton;
 
-        protected void raise_EventCatchClickConDisconButton(object value0, EventArgs value1)
+        protected void raise_EventCatchClickConDisconButton(object sender, EventArgs e)
         {
-            EventHandler threadSafeFunctions = null;
-            threadSafeFunctions = EventCatchClickConDisconButton;
+            EventHandler threadSafeFunctions = EventCatchClickConDisconButton;
             if (!(threadSafeFunctions == null))
             {
-                threadSafeFunctions(value0, value1);
+                threadSafeFunctions(sender, e);
             }
         }
 
@@ -724,26 +722,24 @@ namespace BriteFen
         // Wait communication mode
         public event EventHandler EventStartPToolMode;
 
-        protected void raise_EventStartPToolMode(object value0, EventArgs value1)
+        protected void raise_EventStartPToolMode(object sender, EventArgs e)
         {
-            EventHandler threadSafeFunctions = null;
-            threadSafeFunctions = EventStartPToolMode;
+            EventHandler threadSafeFunctions = EventStartPToolMode;
             if (!(threadSafeFunctions == null))
             {
-                threadSafeFunctions(value0, value1);
+                threadSafeFunctions(sender, e);
             }
         }
 
         // Release wait communication mode
         public event EventHandler EventStopPToolMode;
 
-        protected void raise_EventStopPToolMode(object value0, EventArgs value1)
+        protected void raise_EventStopPToolMode(object sender, EventArgs e)
         {
-            EventHandler threadSafeFunctions = null;
-            threadSafeFunctions = EventStopPToolMode;
+            EventHandler threadSafeFunctions = EventStopPToolMode;
             if (!(threadSafeFunctions == null))
             {
-                threadSafeFunctions(value0, value1);
+                threadSafeFunctions(sender, e);
             }
         }
 

@@ -277,34 +277,23 @@ namespace BriteFen
 
 		public string getPassword()
 		{
-			ASCIIEncoding aSCIIEncoding = null;
-			SHA1 sHA = null;
-			byte[] array = null;
-			byte[] array2 = null;
-			string text = null;
-			string text2 = null;
-			string text3 = null;
-			byte[] array3 = new byte[this.textBox1.Text.Length];
-			aSCIIEncoding = new ASCIIEncoding();
-			array3 = aSCIIEncoding.GetBytes(this.textBox1.Text);
-			sHA = new SHA1CryptoServiceProvider();
-			array = sHA.ComputeHash(array3);
-			for (int i = 0; i < array.Length; i++)
+			ASCIIEncoding ascii = new ASCIIEncoding();
+			SHA1 sha = new SHA1CryptoServiceProvider();
+			byte[] hash = sha.ComputeHash(ascii.GetBytes(this.textBox1.Text));
+			string passwordHash = null;
+			for (int i = 0; i < hash.Length; i++)
 			{
-				text += array[i].ToString("x2");
+				passwordHash += hash[i].ToString("x2");
 			}
-			text2 = "PASSWORD_SALT_PLACEHOLDER";
-			text3 = text + text2;
-			array2 = new byte[text.Length + text2.Length];
-			array2 = aSCIIEncoding.GetBytes(text3);
-			array = sHA.ComputeHash(array2);
-			sHA.Dispose();
-			string text4 = null;
-			for (int i = 0; i < array.Length; i++)
+			string salt = "PASSWORD_SALT_PLACEHOLDER";
+			hash = sha.ComputeHash(ascii.GetBytes(passwordHash + salt));
+			sha.Dispose();
+			string saltedHash = null;
+			for (int i = 0; i < hash.Length; i++)
 			{
-				text4 += array[i].ToString("x2");
+				saltedHash += hash[i].ToString("x2");
 			}
-			return text4;
+			return saltedHash;
 		}
 
 		public void clearPassword()

@@ -1439,13 +1439,6 @@ namespace pelrevan
         }
         #endregion
 
-        private EventHandler processDataHandler;
-        private EventHandler newImageHandler;
-        private EventHandler startWakingUpHandler;
-        private EventHandler stopWakingUpHandler;
-        private EventHandler dbgIFOpeningHandler;
-        private EventHandler dbgIFOpenedHandler;
-        private EventHandler newTouchHandler;
 
         /// <summary>
         /// Builds a display string from the hex form of firmwareId. The fifth hex digit picks the
@@ -1458,21 +1451,21 @@ namespace pelrevan
             string result = "";
             if (this.firmwareId != 0)
             {
-                string text = this.firmwareId.ToString("X8");
-                char c = text[4];
-                if (c == '1')
+                string idHex = this.firmwareId.ToString("X8");
+                char typeDigit = idHex[4];
+                if (typeDigit == '1')
                 {
                     result = "T";
                 }
-                else if (c == '2')
+                else if (typeDigit == '2')
                 {
                     result = "S";
                 }
-                else if (c == '3')
+                else if (typeDigit == '3')
                 {
                     result = "U";
                 }
-                else if (c == '8')
+                else if (typeDigit == '8')
                 {
                     result = "S";
                 }
@@ -1486,10 +1479,10 @@ namespace pelrevan
                     result = "I";
                 }
 
-                result = result + text[0];
-                result = result + "." + text[1];
-                result = result + "." + text[2];
-                result = result + text[3];
+                result = result + idHex[0];
+                result = result + "." + idHex[1];
+                result = result + "." + idHex[2];
+                result = result + idHex[3];
                 uint revision = this.firmwareId & 4095u;
                 result = result + " (r" + revision.ToString() + ")";
             }
@@ -1617,45 +1610,16 @@ namespace pelrevan
         /// Subscriber list updated with a compare-and-swap retry loop, so concurrent add and remove
         /// calls cannot lose a handler.
         /// </summary>
-        public event EventHandler EventProcessData
-        {
-            [MethodImpl(MethodImplOptions.Synchronized)]
-            add
-            {
-                EventHandler eventHandler = this.processDataHandler;
-                EventHandler eventHandler2;
-                do
-                {
-                    eventHandler2 = eventHandler;
-                    EventHandler value2 = (EventHandler)Delegate.Combine(eventHandler2, value);
-                    eventHandler = Interlocked.CompareExchange(ref this.processDataHandler, value2, eventHandler2);
-                }
-                while (eventHandler != eventHandler2);
-            }
-            [MethodImpl(MethodImplOptions.Synchronized)]
-            remove
-            {
-                EventHandler eventHandler = this.processDataHandler;
-                EventHandler eventHandler2;
-                do
-                {
-                    eventHandler2 = eventHandler;
-                    EventHandler value2 = (EventHandler)Delegate.Remove(eventHandler2, value);
-                    eventHandler = Interlocked.CompareExchange(ref this.processDataHandler, value2, eventHandler2);
-                }
-                while (eventHandler != eventHandler2);
-            }
-        }
+        public event EventHandler EventProcessData;
 
-        [SpecialName]
-        protected void raise_EventProcessData(object value0, EventArgs value1)
+        protected void raise_EventProcessData(object sender, EventArgs e)
         {
             // The handler is copied to a local first, so one removed between the null check and
             // the call cannot cause a null invocation.
-            EventHandler eventHandler = this.processDataHandler;
+            EventHandler eventHandler = this.EventProcessData;
             if (eventHandler != null)
             {
-                eventHandler(value0, value1);
+                eventHandler(sender, e);
             }
 
         }
@@ -1685,43 +1649,14 @@ namespace pelrevan
 
         public bool DSP_Stopped;
 
-        public event EventHandler EventNewImage
-        {
-            [MethodImpl(MethodImplOptions.Synchronized)]
-            add
-            {
-                EventHandler eventHandler = this.newImageHandler;
-                EventHandler eventHandler2;
-                do
-                {
-                    eventHandler2 = eventHandler;
-                    EventHandler value2 = (EventHandler)Delegate.Combine(eventHandler2, value);
-                    eventHandler = Interlocked.CompareExchange(ref this.newImageHandler, value2, eventHandler2);
-                }
-                while (eventHandler != eventHandler2);
-            }
-            [MethodImpl(MethodImplOptions.Synchronized)]
-            remove
-            {
-                EventHandler eventHandler = this.newImageHandler;
-                EventHandler eventHandler2;
-                do
-                {
-                    eventHandler2 = eventHandler;
-                    EventHandler value2 = (EventHandler)Delegate.Remove(eventHandler2, value);
-                    eventHandler = Interlocked.CompareExchange(ref this.newImageHandler, value2, eventHandler2);
-                }
-                while (eventHandler != eventHandler2);
-            }
-        }
+        public event EventHandler EventNewImage;
 
-        [SpecialName]
-        protected void raise_EventNewImage(object value0, EventArgs value1)
+        protected void raise_EventNewImage(object sender, EventArgs e)
         {
-            EventHandler eventHandler = this.newImageHandler;
+            EventHandler eventHandler = this.EventNewImage;
             if (eventHandler != null)
             {
-                eventHandler(value0, value1);
+                eventHandler(sender, e);
             }
 
         }
@@ -1835,166 +1770,50 @@ namespace pelrevan
             }
         }
 
-        public event EventHandler EventStartWakingUp
-        {
-            [MethodImpl(MethodImplOptions.Synchronized)]
-            add
-            {
-                EventHandler eventHandler = this.startWakingUpHandler;
-                EventHandler eventHandler2;
-                do
-                {
-                    eventHandler2 = eventHandler;
-                    EventHandler value2 = (EventHandler)Delegate.Combine(eventHandler2, value);
-                    eventHandler = Interlocked.CompareExchange(ref this.startWakingUpHandler, value2, eventHandler2);
-                }
-                while (eventHandler != eventHandler2);
-            }
-            [MethodImpl(MethodImplOptions.Synchronized)]
-            remove
-            {
-                EventHandler eventHandler = this.startWakingUpHandler;
-                EventHandler eventHandler2;
-                do
-                {
-                    eventHandler2 = eventHandler;
-                    EventHandler value2 = (EventHandler)Delegate.Remove(eventHandler2, value);
-                    eventHandler = Interlocked.CompareExchange(ref this.startWakingUpHandler, value2, eventHandler2);
-                }
-                while (eventHandler != eventHandler2);
-            }
-        }
+        public event EventHandler EventStartWakingUp;
 
-        [SpecialName]
-        protected void raise_EventStartWakingUp(object value0, EventArgs value1)
+        protected void raise_EventStartWakingUp(object sender, EventArgs e)
         {
-            EventHandler eventHandler = this.startWakingUpHandler;
+            EventHandler eventHandler = this.EventStartWakingUp;
             if (eventHandler != null)
             {
-                eventHandler(value0, value1);
+                eventHandler(sender, e);
             }
 
         }
 
-        public event EventHandler EventStopWakingUp
-        {
-            [MethodImpl(MethodImplOptions.Synchronized)]
-            add
-            {
-                EventHandler eventHandler = this.stopWakingUpHandler;
-                EventHandler eventHandler2;
-                do
-                {
-                    eventHandler2 = eventHandler;
-                    EventHandler value2 = (EventHandler)Delegate.Combine(eventHandler2, value);
-                    eventHandler = Interlocked.CompareExchange(ref this.stopWakingUpHandler, value2, eventHandler2);
-                }
-                while (eventHandler != eventHandler2);
-            }
-            [MethodImpl(MethodImplOptions.Synchronized)]
-            remove
-            {
-                EventHandler eventHandler = this.stopWakingUpHandler;
-                EventHandler eventHandler2;
-                do
-                {
-                    eventHandler2 = eventHandler;
-                    EventHandler value2 = (EventHandler)Delegate.Remove(eventHandler2, value);
-                    eventHandler = Interlocked.CompareExchange(ref this.stopWakingUpHandler, value2, eventHandler2);
-                }
-                while (eventHandler != eventHandler2);
-            }
-        }
+        public event EventHandler EventStopWakingUp;
 
-        [SpecialName]
-        protected void raise_EventStopWakingUp(object value0, EventArgs value1)
+        protected void raise_EventStopWakingUp(object sender, EventArgs e)
         {
-            EventHandler eventHandler = this.stopWakingUpHandler;
+            EventHandler eventHandler = this.EventStopWakingUp;
             if (eventHandler != null)
             {
-                eventHandler(value0, value1);
+                eventHandler(sender, e);
             }
 
         }
 
-        public event EventHandler EventDbgIFOpening
-        {
-            [MethodImpl(MethodImplOptions.Synchronized)]
-            add
-            {
-                EventHandler eventHandler = this.dbgIFOpeningHandler;
-                EventHandler eventHandler2;
-                do
-                {
-                    eventHandler2 = eventHandler;
-                    EventHandler value2 = (EventHandler)Delegate.Combine(eventHandler2, value);
-                    eventHandler = Interlocked.CompareExchange(ref this.dbgIFOpeningHandler, value2, eventHandler2);
-                }
-                while (eventHandler != eventHandler2);
-            }
-            [MethodImpl(MethodImplOptions.Synchronized)]
-            remove
-            {
-                EventHandler eventHandler = this.dbgIFOpeningHandler;
-                EventHandler eventHandler2;
-                do
-                {
-                    eventHandler2 = eventHandler;
-                    EventHandler value2 = (EventHandler)Delegate.Remove(eventHandler2, value);
-                    eventHandler = Interlocked.CompareExchange(ref this.dbgIFOpeningHandler, value2, eventHandler2);
-                }
-                while (eventHandler != eventHandler2);
-            }
-        }
+        public event EventHandler EventDbgIFOpening;
 
-        [SpecialName]
-        protected void raise_EventDbgIFOpening(object value0, EventArgs value1)
+        protected void raise_EventDbgIFOpening(object sender, EventArgs e)
         {
-            EventHandler eventHandler = this.dbgIFOpeningHandler;
+            EventHandler eventHandler = this.EventDbgIFOpening;
             if (eventHandler != null)
             {
-                eventHandler(value0, value1);
+                eventHandler(sender, e);
             }
 
         }
 
-        public event EventHandler EventDbgIFOpened
-        {
-            [MethodImpl(MethodImplOptions.Synchronized)]
-            add
-            {
-                EventHandler eventHandler = this.dbgIFOpenedHandler;
-                EventHandler eventHandler2;
-                do
-                {
-                    eventHandler2 = eventHandler;
-                    EventHandler value2 = (EventHandler)Delegate.Combine(eventHandler2, value);
-                    eventHandler = Interlocked.CompareExchange(ref this.dbgIFOpenedHandler, value2, eventHandler2);
-                }
-                while (eventHandler != eventHandler2);
-            }
-            [MethodImpl(MethodImplOptions.Synchronized)]
-            remove
-            {
-                EventHandler eventHandler = this.dbgIFOpenedHandler;
-                EventHandler eventHandler2;
-                do
-                {
-                    eventHandler2 = eventHandler;
-                    EventHandler value2 = (EventHandler)Delegate.Remove(eventHandler2, value);
-                    eventHandler = Interlocked.CompareExchange(ref this.dbgIFOpenedHandler, value2, eventHandler2);
-                }
-                while (eventHandler != eventHandler2);
-            }
-        }
+        public event EventHandler EventDbgIFOpened;
 
-        [SpecialName]
-        protected void raise_EventDbgIFOpened(object value0, EventArgs value1)
+        protected void raise_EventDbgIFOpened(object sender, EventArgs e)
         {
-            EventHandler eventHandler = this.dbgIFOpenedHandler;
+            EventHandler eventHandler = this.EventDbgIFOpened;
             if (eventHandler != null)
             {
-                eventHandler(value0, value1);
+                eventHandler(sender, e);
             }
 
         }
@@ -2040,43 +1859,14 @@ namespace pelrevan
         {
             this.ControllerSendCommand(this.m_HidTouch, cmd, val);
         }
-        public event EventHandler EventNewTouch
-        {
-            [MethodImpl(MethodImplOptions.Synchronized)]
-            add
-            {
-                EventHandler eventHandler = this.newTouchHandler;
-                EventHandler eventHandler2;
-                do
-                {
-                    eventHandler2 = eventHandler;
-                    EventHandler value2 = (EventHandler)Delegate.Combine(eventHandler2, value);
-                    eventHandler = Interlocked.CompareExchange(ref this.newTouchHandler, value2, eventHandler2);
-                }
-                while (eventHandler != eventHandler2);
-            }
-            [MethodImpl(MethodImplOptions.Synchronized)]
-            remove
-            {
-                EventHandler eventHandler = this.newTouchHandler;
-                EventHandler eventHandler2;
-                do
-                {
-                    eventHandler2 = eventHandler;
-                    EventHandler value2 = (EventHandler)Delegate.Remove(eventHandler2, value);
-                    eventHandler = Interlocked.CompareExchange(ref this.newTouchHandler, value2, eventHandler2);
-                }
-                while (eventHandler != eventHandler2);
-            }
-        }
+        public event EventHandler EventNewTouch;
 
-        [SpecialName]
-        protected void raise_EventNewTouch(object value0, EventArgs value1)
+        protected void raise_EventNewTouch(object sender, EventArgs e)
         {
-            EventHandler eventHandler = this.newTouchHandler;
+            EventHandler eventHandler = this.EventNewTouch;
             if (eventHandler != null)
             {
-                eventHandler(value0, value1);
+                eventHandler(sender, e);
             }
 
         }
@@ -2089,11 +1879,11 @@ namespace pelrevan
         public unsafe bool ControllerGetTouches(TouchesContainer p_Touches)
         {
             byte* buffer = null;
-            ushort num = 0;
-            ushort num4;
-            ushort num3;
-            byte b2;
-            ushort t;
+            ushort offset = 0;
+            ushort rawX;
+            ushort rawY;
+            byte flags;
+            ushort timeStamp;
             bool result;
             List<byte> list = null;
             for (int j = 0; j < this.m_nTouchesMax; j++)
@@ -2128,13 +1918,13 @@ namespace pelrevan
                     }
 
                     // Skips the report ID byte at offset 0.
-                    num++;
+                    offset++;
                     for (ushort k = 0; k < 10; k++)
                     {
-                        b2 = buffer[num];
-                        num++;
+                        flags = buffer[offset];
+                        offset++;
                         // Bit 4 of the flag byte is the tip switch in this 62-byte layout.
-                        if ((b2 & 16) == 16)
+                        if ((flags & 16) == 16)
                         {
                             p_Touches.touches[k].tipsw = true;
                         }
@@ -2143,28 +1933,27 @@ namespace pelrevan
                             p_Touches.touches[k].tipsw = false;
                         }
 
-                        byte b = buffer[num];
-                        p_Touches.touches[k].ID = b;
-                        num++;
-                        num4 = buffer[num];
-                        num++;
-                        num4 = (ushort)(num4 + (buffer[num] << 8));
-                        num++;
-                        num3 = buffer[num];
-                        num++;
-                        num3 = (ushort)(num3 + (buffer[num] << 8));
-                        num++;
+                        p_Touches.touches[k].ID = buffer[offset];
+                        offset++;
+                        rawX = buffer[offset];
+                        offset++;
+                        rawX = (ushort)(rawX + (buffer[offset] << 8));
+                        offset++;
+                        rawY = buffer[offset];
+                        offset++;
+                        rawY = (ushort)(rawY + (buffer[offset] << 8));
+                        offset++;
                         // Coordinates are scaled to 0..1 against 32767; for example a raw X of
                         // 16384 gives about 0.5.
-                        p_Touches.touches[k].x = (float)(((double)num4) / 32767.0);
-                        p_Touches.touches[k].y = (float)(((double)num3) / 32767.0);
-                        p_Touches.touches[k].xu = num4;
-                        p_Touches.touches[k].yu = num3;
+                        p_Touches.touches[k].x = (float)(rawX / 32767.0);
+                        p_Touches.touches[k].y = (float)(rawY / 32767.0);
+                        p_Touches.touches[k].xu = rawX;
+                        p_Touches.touches[k].yu = rawY;
                         p_Touches.touches[k].z = 255;
                     }
 
-                    p_Touches.nTotal = buffer[num];
-                    num++;
+                    p_Touches.nTotal = buffer[offset];
+                    offset++;
                 }
                 else
                 {
@@ -2184,7 +1973,7 @@ namespace pelrevan
                         return false;
                     }
 
-                    num = 0;
+                    offset = 0;
                     // The packet is copied into unmanaged memory; every early return after this
                     // point must free it, or the block leaks.
                     buffer = (byte*)Marshal.AllocHGlobal(list.Count);
@@ -2193,8 +1982,8 @@ namespace pelrevan
                         buffer[l] = list[l];
                     }
 
-                    byte reportId = buffer[num];
-                    num++;
+                    byte reportId = buffer[offset];
+                    offset++;
                     // Only report ID 1 carries touches; any other report drops the partial frame.
                     if (reportId != 1)
                     {
@@ -2209,19 +1998,19 @@ namespace pelrevan
                     // and m_NBytesTouch of 5 it is read from bytes 51 and 52, counting the report
                     // ID at byte 0.
                     int timeStampOffset = (int)(this.m_NTouchPerReport * this.m_NBytesTouch);
-                    t = (ushort)(buffer[timeStampOffset + 1] | (buffer[timeStampOffset + 2] << 8));
+                    timeStamp = (ushort)(buffer[timeStampOffset + 1] | (buffer[timeStampOffset + 2] << 8));
                     // The timestamp ties the packets of one frame together. A new timestamp while
                     // a frame is still open means a packet was lost, so the partial frame is
                     // discarded and collection restarts with this packet.
                     if (this.GetTouchesComplete)
                     {
-                        this.TempTimeStamp = t;
+                        this.TempTimeStamp = timeStamp;
                         this.m_receivedTouchCount = 0;
                         this.GotTouchReportFirstPacket = false;
                     }
-                    else if (this.TempTimeStamp != t)
+                    else if (this.TempTimeStamp != timeStamp)
                     {
-                        this.TempTimeStamp = t;
+                        this.TempTimeStamp = timeStamp;
                         this.GetTouchesComplete = true;
                         this.m_receivedTouchCount = 0;
                         this.InitializeTouchContainer(this.temp_Touches);
@@ -2230,11 +2019,11 @@ namespace pelrevan
 
                     for (ushort k2 = 0; k2 < this.NTouchPerReport; k2++)
                     {
-                        b2 = buffer[num];
-                        num++;
+                        flags = buffer[offset];
+                        offset++;
                         // Bits 3..7 of the flag byte hold a 1-based slot index, from 0 to 31; 0
                         // marks an empty slot.
-                        byte touchIndex = (byte)((b2 >> 3) & 31);
+                        byte touchIndex = (byte)((flags >> 3) & 31);
                         // An index above nTouchesMax would write past the staging array, so the
                         // whole frame is dropped. An index equal to nTouchesMax still passes and
                         // becomes the last slot after the decrement.
@@ -2251,14 +2040,14 @@ namespace pelrevan
                         {
                             // An empty slot still takes 4 coordinate bytes in the packet, so they
                             // are skipped to keep the offsets aligned.
-                            num = (ushort)(num + 4);
+                            offset = (ushort)(offset + 4);
                             continue;
                         }
 
                         touchIndex--;
                         // In this layout bit 0 of the flag byte is the tip switch, unlike bit 4 in
                         // the 62-byte report.
-                        if ((b2 & 1) == 1)
+                        if ((flags & 1) == 1)
                         {
                             this.temp_Touches.touches[touchIndex].tipsw = true;
                         }
@@ -2268,31 +2057,31 @@ namespace pelrevan
                         }
 
                         this.temp_Touches.touches[touchIndex].ID = (byte)(touchIndex + 1);
-                        num4 = buffer[num];
-                        num++;
+                        rawX = buffer[offset];
+                        offset++;
                         // Bit 15 of each coordinate word is masked off, so X and Y stay within
                         // 0..32767 and map to 0..1.
-                        num4 = (ushort)(num4 + ((buffer[num] & 127) << 8));
-                        num++;
-                        num3 = buffer[num];
-                        num++;
-                        num3 = (ushort)(num3 + ((buffer[num] & 127) << 8));
-                        num++;
-                        this.temp_Touches.touches[touchIndex].x = (float)(((double)num4) / 32767.0);
-                        this.temp_Touches.touches[touchIndex].y = (float)(((double)num3) / 32767.0);
-                        this.temp_Touches.touches[touchIndex].xu = num4;
-                        this.temp_Touches.touches[touchIndex].yu = num3;
+                        rawX = (ushort)(rawX + ((buffer[offset] & 127) << 8));
+                        offset++;
+                        rawY = buffer[offset];
+                        offset++;
+                        rawY = (ushort)(rawY + ((buffer[offset] & 127) << 8));
+                        offset++;
+                        this.temp_Touches.touches[touchIndex].x = (float)(rawX / 32767.0);
+                        this.temp_Touches.touches[touchIndex].y = (float)(rawY / 32767.0);
+                        this.temp_Touches.touches[touchIndex].xu = rawX;
+                        this.temp_Touches.touches[touchIndex].yu = rawY;
                         this.temp_Touches.touches[touchIndex].z = 255;
                         this.temp_Touches.touches[touchIndex].t = this.TempTimeStamp;
                     }
 
                     // Steps over the 2-byte timestamp to reach the touch-count byte.
-                    num = (ushort)(num + 2);
+                    offset = (ushort)(offset + 2);
                     this.m_receivedTouchCount = this.m_receivedTouchCount + this.NTouchPerReport;
                     // A nonzero count marks the first packet of a frame and gives the total number
                     // of touches. A zero count marks a follow-up packet, which only counts once a
                     // first packet has been seen.
-                    if (buffer[num] == 0 && this.GotTouchReportFirstPacket)
+                    if (buffer[offset] == 0 && this.GotTouchReportFirstPacket)
                     {
                         // The frame is complete once the slots received cover either nTouchesMax
                         // or the announced total; otherwise the method waits for more packets.
@@ -2315,11 +2104,11 @@ namespace pelrevan
                             this.GetTouchesComplete = false;
                         }
                     }
-                    else if (buffer[num] != 0 && !this.GotTouchReportFirstPacket)
+                    else if (buffer[offset] != 0 && !this.GotTouchReportFirstPacket)
                     {
                         // Stores the announced total from the first packet, which later follow-up
                         // packets are checked against.
-                        this.temp_Touches.nTotal = buffer[num];
+                        this.temp_Touches.nTotal = buffer[offset];
                         if (this.nTouchesMax <= this.m_receivedTouchCount)
                         {
                             this.GetTouchesComplete = true;
@@ -2401,15 +2190,15 @@ namespace pelrevan
         /// </summary>
         public bool ControllerGetZ(ushort p_X, ushort p_Y, ref ushort p_Z)
         {
-            ushort num = (ushort)(p_Y * this.m_FrameWidth + p_X);
+            ushort index = (ushort)(p_Y * this.m_FrameWidth + p_X);
             bool result;
-            if (num >= this.m_Image.Length)
+            if (index >= this.m_Image.Length)
             {
                 result = false;
             }
             else
             {
-                p_Z = this.m_Image[num];
+                p_Z = this.m_Image[index];
                 result = true;
             }
 
@@ -2451,21 +2240,21 @@ namespace pelrevan
             }
 
             bool commandReportReceived = false;
-            byte[] array = this.ControllerGetBuffer(ref commandReportReceived);
-            if (!commandReportReceived || array.Length == 0)
+            byte[] report = this.ControllerGetBuffer(ref commandReportReceived);
+            if (!commandReportReceived || report.Length == 0)
             {
                 return false;
             }
 
             ushort index = 0;
-            if (array.Length < 2)
+            if (report.Length < 2)
             {
                 return false;
             }
 
-            if (array[index] != 7)
+            if (report[index] != 7)
             {
-                if (array[1] != 7)
+                if (report[1] != 7)
                 {
                     return false;
                 }
@@ -2477,7 +2266,7 @@ namespace pelrevan
                 index++;
             }
 
-            byte count = array[index];
+            byte count = report[index];
             index++;
             // A count larger than the 64-entry array is rejected rather than truncated.
             if (count > this.m_PalmClusters.Length)
@@ -2493,24 +2282,24 @@ namespace pelrevan
 
             // Each cluster takes 10 bytes: ID, state, then C0, R0, C1 and R1 as little-endian
             // words. The loop stops at an ID of 0 or when fewer than 10 bytes remain.
-            for (int num = 0; num < count && index + 10 <= array.Length; num++)
+            for (int slot = 0; slot < count && index + 10 <= report.Length; slot++)
             {
-                this.m_PalmClusters[num].ID = array[index];
+                this.m_PalmClusters[slot].ID = report[index];
                 index++;
-                if (this.m_PalmClusters[num].ID == 0)
+                if (this.m_PalmClusters[slot].ID == 0)
                 {
                     break;
                 }
 
-                this.m_PalmClusters[num].State = array[index];
+                this.m_PalmClusters[slot].State = report[index];
                 index++;
-                this.m_PalmClusters[num].C0 = (ushort)((array[index + 1] << 8) + array[index]);
+                this.m_PalmClusters[slot].C0 = (ushort)((report[index + 1] << 8) + report[index]);
                 index = (ushort)(index + 2);
-                this.m_PalmClusters[num].R0 = (ushort)((array[index + 1] << 8) + array[index]);
+                this.m_PalmClusters[slot].R0 = (ushort)((report[index + 1] << 8) + report[index]);
                 index = (ushort)(index + 2);
-                this.m_PalmClusters[num].C1 = (ushort)((array[index + 1] << 8) + array[index]);
+                this.m_PalmClusters[slot].C1 = (ushort)((report[index + 1] << 8) + report[index]);
                 index = (ushort)(index + 2);
-                this.m_PalmClusters[num].R1 = (ushort)((array[index + 1] << 8) + array[index]);
+                this.m_PalmClusters[slot].R1 = (ushort)((report[index + 1] << 8) + report[index]);
                 index = (ushort)(index + 2);
             }
 
@@ -2536,8 +2325,8 @@ namespace pelrevan
             }
 
             bool commandReportReceived = false;
-            byte[] array = this.ControllerGetBuffer(ref commandReportReceived);
-            if (!commandReportReceived || array.Length == 0)
+            byte[] report = this.ControllerGetBuffer(ref commandReportReceived);
+            if (!commandReportReceived || report.Length == 0)
             {
                 return false;
             }
@@ -2554,14 +2343,14 @@ namespace pelrevan
             }
 
             ushort index = 0;
-            if (array.Length < 2)
+            if (report.Length < 2)
             {
                 return false;
             }
 
-            if (array[index] != 8)
+            if (report[index] != 8)
             {
-                if (array[1] != 8)
+                if (report[1] != 8)
                 {
                     return false;
                 }
@@ -2574,7 +2363,7 @@ namespace pelrevan
             }
 
             // Unlike clusters and waters, the count is not checked against the 64-entry array.
-            byte count = array[index];
+            byte count = report[index];
             index++;
             for (int i = 0; i < this.m_PalmRegions.Length; i++)
             {
@@ -2584,26 +2373,26 @@ namespace pelrevan
             }
 
             // Each region takes 12 bytes: the cluster layout plus a little-endian Area word.
-            for (int num = 0; num < count && index + 12 <= array.Length; num++)
+            for (int slot = 0; slot < count && index + 12 <= report.Length; slot++)
             {
-                this.m_PalmRegions[num].ID = array[index];
+                this.m_PalmRegions[slot].ID = report[index];
                 index++;
-                if (this.m_PalmRegions[num].ID == 0)
+                if (this.m_PalmRegions[slot].ID == 0)
                 {
                     break;
                 }
 
-                this.m_PalmRegions[num].State = array[index];
+                this.m_PalmRegions[slot].State = report[index];
                 index++;
-                this.m_PalmRegions[num].C0 = (ushort)((array[index + 1] << 8) + array[index]);
+                this.m_PalmRegions[slot].C0 = (ushort)((report[index + 1] << 8) + report[index]);
                 index = (ushort)(index + 2);
-                this.m_PalmRegions[num].R0 = (ushort)((array[index + 1] << 8) + array[index]);
+                this.m_PalmRegions[slot].R0 = (ushort)((report[index + 1] << 8) + report[index]);
                 index = (ushort)(index + 2);
-                this.m_PalmRegions[num].C1 = (ushort)((array[index + 1] << 8) + array[index]);
+                this.m_PalmRegions[slot].C1 = (ushort)((report[index + 1] << 8) + report[index]);
                 index = (ushort)(index + 2);
-                this.m_PalmRegions[num].R1 = (ushort)((array[index + 1] << 8) + array[index]);
+                this.m_PalmRegions[slot].R1 = (ushort)((report[index + 1] << 8) + report[index]);
                 index = (ushort)(index + 2);
-                this.m_PalmRegions[num].Area = (ushort)((array[index + 1] << 8) + array[index]);
+                this.m_PalmRegions[slot].Area = (ushort)((report[index + 1] << 8) + report[index]);
                 index = (ushort)(index + 2);
             }
 
@@ -2636,21 +2425,21 @@ namespace pelrevan
 
             Thread.Sleep(1);
             bool commandReportReceived = false;
-            byte[] array = this.ControllerGetBuffer(ref commandReportReceived);
-            if (!commandReportReceived || array.Length == 0)
+            byte[] report = this.ControllerGetBuffer(ref commandReportReceived);
+            if (!commandReportReceived || report.Length == 0)
             {
                 return false;
             }
 
             ushort index = 0;
-            if (array.Length < 2)
+            if (report.Length < 2)
             {
                 return false;
             }
 
-            if (array[index] != 9)
+            if (report[index] != 9)
             {
-                if (array[1] != 9)
+                if (report[1] != 9)
                 {
                     return false;
                 }
@@ -2662,7 +2451,7 @@ namespace pelrevan
                 index++;
             }
 
-            byte count = array[index];
+            byte count = report[index];
             index++;
             if (count > this.m_PalmWaters.Length)
             {
@@ -2675,24 +2464,24 @@ namespace pelrevan
                 this.m_PalmWaters[i].ID = 0;
             }
 
-            for (int num = 0; num < count && index + 10 <= array.Length; num++)
+            for (int slot = 0; slot < count && index + 10 <= report.Length; slot++)
             {
-                this.m_PalmWaters[num].ID = array[index];
+                this.m_PalmWaters[slot].ID = report[index];
                 index++;
-                if (this.m_PalmWaters[num].ID == 0)
+                if (this.m_PalmWaters[slot].ID == 0)
                 {
                     break;
                 }
 
-                this.m_PalmWaters[num].State = array[index];
+                this.m_PalmWaters[slot].State = report[index];
                 index++;
-                this.m_PalmWaters[num].C0 = (ushort)((array[index + 1] << 8) + array[index]);
+                this.m_PalmWaters[slot].C0 = (ushort)((report[index + 1] << 8) + report[index]);
                 index = (ushort)(index + 2);
-                this.m_PalmWaters[num].R0 = (ushort)((array[index + 1] << 8) + array[index]);
+                this.m_PalmWaters[slot].R0 = (ushort)((report[index + 1] << 8) + report[index]);
                 index = (ushort)(index + 2);
-                this.m_PalmWaters[num].C1 = (ushort)((array[index + 1] << 8) + array[index]);
+                this.m_PalmWaters[slot].C1 = (ushort)((report[index + 1] << 8) + report[index]);
                 index = (ushort)(index + 2);
-                this.m_PalmWaters[num].R1 = (ushort)((array[index + 1] << 8) + array[index]);
+                this.m_PalmWaters[slot].R1 = (ushort)((report[index + 1] << 8) + report[index]);
                 index = (ushort)(index + 2);
             }
 
@@ -2724,28 +2513,26 @@ namespace pelrevan
             // An all-ones ID is treated as no answer and leaves the derived fields unchanged.
             if (this.firmwareId != uint.MaxValue)
             {
-                uint num2 = this.firmwareId;
-
-                string text = num2.ToString("X8");
+                string idHex = this.firmwareId.ToString("X8");
                 // If the upper 16 bits are FFFF, the type is "R"; otherwise it is chosen by the
                 // fifth hex digit, and both 2 and 8 map to "S".
-                if (text.Substring(0, 4).ToUpper() == "FFFF")
+                if (idHex.Substring(0, 4).ToUpper() == "FFFF")
                 {
                     this.ControllerType = "R";
                 }
-                else if (text.Substring(4, 1).ToUpper() == "1")
+                else if (idHex.Substring(4, 1).ToUpper() == "1")
                 {
                     this.ControllerType = "T";
                 }
-                else if (text.Substring(4, 1).ToUpper() == "2")
+                else if (idHex.Substring(4, 1).ToUpper() == "2")
                 {
                     this.ControllerType = "S";
                 }
-                else if (text.Substring(4, 1).ToUpper() == "3")
+                else if (idHex.Substring(4, 1).ToUpper() == "3")
                 {
                     this.ControllerType = "U";
                 }
-                else if (text.Substring(4, 1).ToUpper() == "8")
+                else if (idHex.Substring(4, 1).ToUpper() == "8")
                 {
                     this.ControllerType = "S";
                 }
@@ -2757,7 +2544,7 @@ namespace pelrevan
                 // Flash keeps its own copy of the type, so the copy is updated every time the type
                 // is derived here.
                 this.m_Flash.ControllerType = this.ControllerType;
-                this.FWVersion = string.Concat(text[0], ".", text[1], ".", text[2], text[3]);
+                this.FWVersion = string.Concat(idHex[0], ".", idHex[1], ".", idHex[2], idHex[3]);
                 this.SVNRevision = (ushort)(this.firmwareId & 4095u);
                 this.m_AlgoVersion = (byte)(this.firmwareId >> 24);
                 // Algorithm versions 37 and 35, from the top byte, select protocol 2 with image
@@ -2817,11 +2604,11 @@ namespace pelrevan
         /// </summary>
         public unsafe bool GetPlatformIDFromFlash(sbyte* buffer)
         {
-            int num = 999;
+            int status = 999;
             bool result;
             bool pageRead = false;
-            num = this.m_Flash.UnlockFlash(this.m_HidTouch);
-            if (num == 0)
+            status = this.m_Flash.UnlockFlash(this.m_HidTouch);
+            if (status == 0)
             {
                 pageRead = this.m_Flash.EP0_SF_PageRead(this.m_HidTouch, 24u, 31u, buffer);
                 if (!pageRead)
@@ -2830,10 +2617,10 @@ namespace pelrevan
                     return false;
                 }
 
-                num = this.m_Flash.LockFlash(this.m_HidTouch);
+                status = this.m_Flash.LockFlash(this.m_HidTouch);
             }
 
-            if (num == 0)
+            if (status == 0)
             {
                 result = true;
             }

@@ -253,17 +253,15 @@ namespace testprogram.testitem
 			}
 		}
 		/// <summary>
-		/// Edge mode (num == 4) takes offsets from the dialog instead of live touches and fills
+		/// Edge mode (spotCount == 4) takes offsets from the dialog instead of live touches and fills
 		/// only m_ReceivedXY[0].
 		/// </summary>
 		private void startSequence(ushort p_SpotIndex)
 		{
 			Module1.ConsoleShow("PanelShift::startSequence()");
-			ushort num = 0;
-			string[] array = null;
-			string[] array2 = null;
-			string text = null;
-			string text2 = null;
+			ushort spotCount = 0;
+			string[] fields = null;
+			string[] edgeFields = null;
 			this.m_PrepareTime = 0u;
 			this.m_PointTxtFile = "0";
 			this.m_Exp2mm = false;
@@ -271,66 +269,64 @@ namespace testprogram.testitem
 			{
 				if (this.m_StrValue.Length > 0)
 				{
-					text = this.m_StrValue;
 					char[] separator = new char[]
 					{
 						';'
 					};
-					array = text.Split(separator);
-					if (array.Length > 0 && array[0].Length > 0)
+					fields = this.m_StrValue.Split(separator);
+					if (fields.Length > 0 && fields[0].Length > 0)
 					{
-						num = (ushort)Convert.ToInt16(array[0]);
+						spotCount = (ushort)Convert.ToInt16(fields[0]);
 					}
-					if (array.Length > 1 && array[1].Length > 0)
+					if (fields.Length > 1 && fields[1].Length > 0)
 					{
-						this.m_PrepareTime = (uint)Convert.ToInt32(array[1]);
+						this.m_PrepareTime = (uint)Convert.ToInt32(fields[1]);
 					}
 				}
 			}
 			else
 			{
 				// Every sub type other than 0 uses the four edge corners.
-				num = 4;
+				spotCount = 4;
 				if (this.m_StrValue.Length > 0)
 				{
-					text2 = this.m_StrValue;
 					char[] separator2 = new char[]
 					{
 						';'
 					};
-					array2 = text2.Split(separator2);
-					if (array2.Length > 0 && array2[0].Length > 0)
+					edgeFields = this.m_StrValue.Split(separator2);
+					if (edgeFields.Length > 0 && edgeFields[0].Length > 0)
 					{
-						int num2 = 0;
-						int num3 = 0;
-						string text3 = array2[0];
-						num2 = text3.IndexOf(":");
+						int colonIndex = 0;
+						int slashIndex = 0;
+						string pointFile = edgeFields[0];
+						colonIndex = pointFile.IndexOf(":");
 						// A path with no drive colon is joined to the current path, and a
 						// separator is added unless the path starts with one.
-						if (num2 == -1)
+						if (colonIndex == -1)
 						{
-							num3 = text3.IndexOf("\\");
-							if (num3 != 0)
+							slashIndex = pointFile.IndexOf("\\");
+							if (slashIndex != 0)
 							{
-								this.m_PointTxtFile = Module1.GetCurrentPath() + "\\" + array2[0];
+								this.m_PointTxtFile = Module1.GetCurrentPath() + "\\" + edgeFields[0];
 							}
 							else
 							{
-								this.m_PointTxtFile = Module1.GetCurrentPath() + array2[0];
+								this.m_PointTxtFile = Module1.GetCurrentPath() + edgeFields[0];
 							}
 						}
 						else
 						{
-							this.m_PointTxtFile = Module1.AppendCurrentPath(array2[0]);
+							this.m_PointTxtFile = Module1.AppendCurrentPath(edgeFields[0]);
 						}
 					}
-					if (array2.Length > 1 && array2[1].Length > 0 && Convert.ToInt32(array2[1]) == 1)
+					if (edgeFields.Length > 1 && edgeFields[1].Length > 0 && Convert.ToInt32(edgeFields[1]) == 1)
 					{
 						this.m_Exp2mm = true;
 					}
 				}
 			}
-			if (num == 4)
+			if (spotCount == 4)
 			{
 				// The dialog is shown only for the first spot. Later spots read the stored DX/DY
 				// values from the same form object after it has been disposed.
@@ -350,58 +346,58 @@ namespace testprogram.testitem
 				if (!this.m_PSEdgeForm.m_PressEsc)
 				{
 					this.m_TouchesReceived = 1;
-					float num7;
-					float num4;
+					float dx;
+					float dy;
 					if (p_SpotIndex == 0)
 					{
-						num7 = this.m_PSEdgeForm.DX0;
-						num4 = this.m_PSEdgeForm.DY0;
+						dx = this.m_PSEdgeForm.DX0;
+						dy = this.m_PSEdgeForm.DY0;
 						// The 2 mm widening is applied outward from each corner, so its sign
 						// depends on which corner the spot is.
 						if (this.m_Exp2mm)
 						{
-							num7 = (float)(num7 + 2.0);
-							num4 = (float)(num4 + 2.0);
+							dx = (float)(dx + 2.0);
+							dy = (float)(dy + 2.0);
 						}
 					}
 					else if (p_SpotIndex == 1)
 					{
-						num7 = this.m_PSEdgeForm.DX1;
-						num4 = this.m_PSEdgeForm.DY1;
+						dx = this.m_PSEdgeForm.DX1;
+						dy = this.m_PSEdgeForm.DY1;
 						if (this.m_Exp2mm)
 						{
-							num7 = (float)(num7 - 2.0);
-							num4 = (float)(num4 + 2.0);
+							dx = (float)(dx - 2.0);
+							dy = (float)(dy + 2.0);
 						}
 					}
 					else if (p_SpotIndex == 3)
 					{
-						num7 = this.m_PSEdgeForm.DX2;
-						num4 = this.m_PSEdgeForm.DY2;
+						dx = this.m_PSEdgeForm.DX2;
+						dy = this.m_PSEdgeForm.DY2;
 						if (this.m_Exp2mm)
 						{
-							num7 = (float)(num7 + 2.0);
-							num4 = (float)(num4 - 2.0);
+							dx = (float)(dx + 2.0);
+							dy = (float)(dy - 2.0);
 						}
 					}
 					else
 					{
-						num7 = this.m_PSEdgeForm.DX3;
-						num4 = this.m_PSEdgeForm.DY3;
+						dx = this.m_PSEdgeForm.DX3;
+						dy = this.m_PSEdgeForm.DY3;
 						if (this.m_Exp2mm)
 						{
-							num7 = (float)(num7 - 2.0);
-							num4 = (float)(num4 - 2.0);
+							dx = (float)(dx - 2.0);
+							dy = (float)(dy - 2.0);
 						}
 					}
 					try
 					{
 						// Millimetres are converted to device units. For example, 1.5 mm on a 100
 						// mm wide panel gives 1.5*32768/100, about 492 units.
-						num7 = (float)(num7 * 32768.0 / (float)this.m_TP_Width);
-						num4 = (float)(num4 * 32768.0 / (float)this.m_TP_Height);
-						this.m_ReceivedXY[0].X = this.m_TargetedXY[(int)p_SpotIndex].X + Convert.ToInt32(num7);
-						this.m_ReceivedXY[0].Y = this.m_TargetedXY[(int)p_SpotIndex].Y + Convert.ToInt32(num4);
+						dx = (float)(dx * 32768.0 / (float)this.m_TP_Width);
+						dy = (float)(dy * 32768.0 / (float)this.m_TP_Height);
+						this.m_ReceivedXY[0].X = this.m_TargetedXY[(int)p_SpotIndex].X + Convert.ToInt32(dx);
+						this.m_ReceivedXY[0].Y = this.m_TargetedXY[(int)p_SpotIndex].Y + Convert.ToInt32(dy);
 					}
 					catch (Exception)
 					{
@@ -422,12 +418,12 @@ namespace testprogram.testitem
 			this.m_SelsatiaDevice.m_HidTouch.EventNewData += this.CatchTouch;
 			// The first value is a 10 s collection timeout. The second is the end of the prepare
 			// window, counted from m_PrepareTime in seconds.
-			int num5 = Module1.clock() + 10000;
-			int num6 = Module1.clock() + (int)(this.m_PrepareTime * 1000u);
-			bool flag = true;
+			int timeout = Module1.clock() + 10000;
+			int prepareEnd = Module1.clock() + (int)(this.m_PrepareTime * 1000u);
+			bool collecting = true;
 			if (this.m_PrepareTime > 0u)
 			{
-				flag = false;
+				collecting = false;
 			}
 			while (!this.m_TestCanceled && !this.m_SequenceFinished)
 			{
@@ -435,17 +431,17 @@ namespace testprogram.testitem
 				{
 					this.m_SequenceFinished = true;
 				}
-				if (flag)
+				if (collecting)
 				{
-					if (Module1.clock() > num5)
+					if (Module1.clock() > timeout)
 					{
 						break;
 					}
 				}
-				else if (Module1.clock() > num6 || this.m_TouchesReceived > 1)
+				else if (Module1.clock() > prepareEnd || this.m_TouchesReceived > 1)
 				{
-					num5 = Module1.clock() + 10000;
-					flag = true;
+					timeout = Module1.clock() + 10000;
+					collecting = true;
 				}
 				Application.DoEvents();
 			}
@@ -465,68 +461,65 @@ namespace testprogram.testitem
 		private bool computeCoefficients()
 		{
 			Module1.ConsoleShow("PanelShift::computeCoefficients()");
-			ushort num = Convert.ToUInt16(this.SubType);
-			ushort num2 = 0;
+			ushort spotMode = 0;
 			this.m_PrepareTime = 0u;
 			this.m_PointTxtFile = "0";
 			this.m_Exp2mm = false;
-			string[] array = null;
-			string[] array2 = null;
+			string[] fields = null;
+			string[] edgeFields = null;
 			if (this.m_SubType == 0u)
 			{
 				if (this.m_StrValue.Length > 0)
 				{
-					string text = this.m_StrValue;
 					char[] separator = new char[]
 					{
 						';'
 					};
-					array = text.Split(separator);
-					if (array.Length > 0 && array[0].Length > 0)
+					fields = this.m_StrValue.Split(separator);
+					if (fields.Length > 0 && fields[0].Length > 0)
 					{
-						num2 = (ushort)Convert.ToInt16(array[0]);
+						spotMode = (ushort)Convert.ToInt16(fields[0]);
 					}
-					if (array.Length > 1 && array[1].Length > 0)
+					if (fields.Length > 1 && fields[1].Length > 0)
 					{
-						this.m_PrepareTime = (uint)Convert.ToInt32(array[1]);
+						this.m_PrepareTime = (uint)Convert.ToInt32(fields[1]);
 					}
 				}
 			}
 			else
 			{
-				num2 = 4;
+				spotMode = 4;
 				if (this.m_StrValue.Length > 0)
 				{
-					string text2 = this.m_StrValue;
 					char[] separator2 = new char[]
 					{
 						';'
 					};
-					array2 = text2.Split(separator2);
-					if (array2.Length > 0 && array2[0].Length > 0)
+					edgeFields = this.m_StrValue.Split(separator2);
+					if (edgeFields.Length > 0 && edgeFields[0].Length > 0)
 					{
-						int num3 = 0;
-						int num4 = 0;
-						string text3 = array2[0];
-						num3 = text3.IndexOf(":");
-						if (num3 == -1)
+						int colonIndex = 0;
+						int slashIndex = 0;
+						string pointFile = edgeFields[0];
+						colonIndex = pointFile.IndexOf(":");
+						if (colonIndex == -1)
 						{
-							num4 = text3.IndexOf("\\");
-							if (num4 == -1)
+							slashIndex = pointFile.IndexOf("\\");
+							if (slashIndex == -1)
 							{
-								this.m_PointTxtFile = Module1.GetCurrentPath() + "\\" + array2[0];
+								this.m_PointTxtFile = Module1.GetCurrentPath() + "\\" + edgeFields[0];
 							}
 							else
 							{
-								this.m_PointTxtFile = Module1.GetCurrentPath() + array2[0];
+								this.m_PointTxtFile = Module1.GetCurrentPath() + edgeFields[0];
 							}
 						}
 						else
 						{
-							this.m_PointTxtFile = Module1.AppendCurrentPath(array2[0]);
+							this.m_PointTxtFile = Module1.AppendCurrentPath(edgeFields[0]);
 						}
 					}
-					if (array2.Length > 1 && array2[1].Length > 0 && Convert.ToInt32(array2[1]) == 1)
+					if (edgeFields.Length > 1 && edgeFields[1].Length > 0 && Convert.ToInt32(edgeFields[1]) == 1)
 					{
 						this.m_Exp2mm = true;
 					}
@@ -535,48 +528,48 @@ namespace testprogram.testitem
 			// The number of spots depends on the spot mode: 0 gives 3, 1 gives 5, 2 gives 9 and 4
 			// gives 4. Any other mode gives 0 spots, which leaves a zero matrix and the inversion
 			// fails.
-			ushort num5 = 0;
-			if (num2 == 0)
+			ushort spotCount = 0;
+			if (spotMode == 0)
 			{
-				num5 = 3;
+				spotCount = 3;
 			}
-			else if (num2 == 1)
+			else if (spotMode == 1)
 			{
-				num5 = 5;
+				spotCount = 5;
 			}
-			else if (num2 == 2)
+			else if (spotMode == 2)
 			{
-				num5 = 9;
+				spotCount = 9;
 			}
-			else if (num2 == 4)
+			else if (spotMode == 4)
 			{
-				num5 = 4;
+				spotCount = 4;
 			}
-			// array3 holds the targets as [all X, all Y], array4 holds the measured points as a
-			// 3xN matrix with a row of ones, and array5 is its transpose.
-			double[] array3 = new double[(int)(num5 * 2)];
-			double[] array4 = new double[(int)(num5 * 3)];
-			double[] array5 = new double[(int)(num5 * 3)];
-			double[] array6 = new double[9];
-			double[] array7 = new double[9];
-			double[] array8 = new double[(int)(num5 * 3)];
-			double[] array9 = new double[6];
-			for (int i = 0; i < (int)num5; i++)
+			// targets holds the target points as [all X, all Y], measured holds the measured points as a
+			// 3xN matrix with a row of ones, and measuredT is its transpose.
+			double[] targets = new double[(int)(spotCount * 2)];
+			double[] measured = new double[(int)(spotCount * 3)];
+			double[] measuredT = new double[(int)(spotCount * 3)];
+			double[] normalInverse = new double[9];
+			double[] normal = new double[9];
+			double[] pseudoInverse = new double[(int)(spotCount * 3)];
+			double[] coefficients = new double[6];
+			for (int i = 0; i < (int)spotCount; i++)
 			{
-				array3[i] = Convert.ToDouble(this.m_TargetedXY[i].X) / 32767.0 * (double)this.m_TP_Width;
-				array3[(int)(num5 + i)] = Convert.ToDouble(this.m_TargetedXY[i].Y) / 32767.0 * (double)this.m_TP_Height;
+				targets[i] = Convert.ToDouble(this.m_TargetedXY[i].X) / 32767.0 * (double)this.m_TP_Width;
+				targets[(int)(spotCount + i)] = Convert.ToDouble(this.m_TargetedXY[i].Y) / 32767.0 * (double)this.m_TP_Height;
 			}
-			for (int i = 0; i < (int)num5; i++)
+			for (int i = 0; i < (int)spotCount; i++)
 			{
-				array4[i] = this.m_AveragedXY[i, 0] / 32767.0 * (double)this.m_TP_Width;
-				array4[(int)(i + num5)] = this.m_AveragedXY[i, 1] / 32767.0 * (double)this.m_TP_Height;
-				array4[(int)(i + num5 * 2)] = 1.0;
+				measured[i] = this.m_AveragedXY[i, 0] / 32767.0 * (double)this.m_TP_Width;
+				measured[(int)(i + spotCount)] = this.m_AveragedXY[i, 1] / 32767.0 * (double)this.m_TP_Height;
+				measured[(int)(i + spotCount * 2)] = 1.0;
 			}
 			for (int j = 0; j < 3; j++)
 			{
-				for (int k = 0; k < (int)num5; k++)
+				for (int k = 0; k < (int)spotCount; k++)
 				{
-					array5[j + k * 3] = array4[j * num5 + k];
+					measuredT[j + k * 3] = measured[j * spotCount + k];
 				}
 			}
 			// This builds the normal matrix M*Mᵀ (3x3), which must be invertible, so at least
@@ -585,28 +578,28 @@ namespace testprogram.testitem
 			{
 				for (int k = 0; k < 3; k++)
 				{
-					array7[k + j * 3] = 0.0;
-					for (int i = 0; i < (int)num5; i++)
+					normal[k + j * 3] = 0.0;
+					for (int i = 0; i < (int)spotCount; i++)
 					{
-						array7[k + j * 3] += array4[i + j * num5] * array5[k + i * 3];
+						normal[k + j * 3] += measured[i + j * spotCount] * measuredT[k + i * 3];
 					}
 				}
 			}
 			bool result;
-			if (!this.inverseMatrix(array7, array6, 3))
+			if (!this.inverseMatrix(normal, normalInverse, 3))
 			{
 				result = false;
 			}
 			else
 			{
-				for (int j = 0; j < (int)num5; j++)
+				for (int j = 0; j < (int)spotCount; j++)
 				{
 					for (int k = 0; k < 3; k++)
 					{
-						array8[k + j * 3] = 0.0;
+						pseudoInverse[k + j * 3] = 0.0;
 						for (int i = 0; i < 3; i++)
 						{
-							array8[k + j * 3] += array5[i + j * 3] * array6[k + i * 3];
+							pseudoInverse[k + j * 3] += measuredT[i + j * 3] * normalInverse[k + i * 3];
 						}
 					}
 				}
@@ -614,44 +607,44 @@ namespace testprogram.testitem
 				{
 					for (int n = 0; n < 3; n++)
 					{
-						array9[n + m * 3] = 0.0;
-						for (int i = 0; i < (int)num5; i++)
+						coefficients[n + m * 3] = 0.0;
+						for (int i = 0; i < (int)spotCount; i++)
 						{
-							array9[n + m * 3] += array3[i + m * num5] * array8[n + i * 3];
+							coefficients[n + m * 3] += targets[i + m * spotCount] * pseudoInverse[n + i * 3];
 						}
 					}
 				}
-				this.m_A00 = Convert.ToSingle(array9[0]);
-				this.m_A01 = Convert.ToSingle(array9[1]);
-				this.m_A10 = Convert.ToSingle(array9[3]);
-				this.m_A11 = Convert.ToSingle(array9[4]);
+				this.m_A00 = Convert.ToSingle(coefficients[0]);
+				this.m_A01 = Convert.ToSingle(coefficients[1]);
+				this.m_A10 = Convert.ToSingle(coefficients[3]);
+				this.m_A11 = Convert.ToSingle(coefficients[4]);
 				// The offsets are converted back to device units and clamped to the short range,
 				// so an extreme fit saturates instead of throwing.
-				array9[2] = Convert.ToInt32(array9[2] * 32767.0 / (double)this.m_TP_Width);
-				if (array9[2] > 32767.0)
+				coefficients[2] = Convert.ToInt32(coefficients[2] * 32767.0 / (double)this.m_TP_Width);
+				if (coefficients[2] > 32767.0)
 				{
 					this.m_B0 = 32767;
 				}
-				else if (array9[2] < -32768.0)
+				else if (coefficients[2] < -32768.0)
 				{
 					this.m_B0 = -32768;
 				}
 				else
 				{
-					this.m_B0 = Convert.ToInt16(array9[2]);
+					this.m_B0 = Convert.ToInt16(coefficients[2]);
 				}
-				array9[5] = Convert.ToInt32(array9[5] * 32767.0 / (double)this.m_TP_Height);
-				if (array9[5] > 32767.0)
+				coefficients[5] = Convert.ToInt32(coefficients[5] * 32767.0 / (double)this.m_TP_Height);
+				if (coefficients[5] > 32767.0)
 				{
 					this.m_B1 = 32767;
 				}
-				else if (array9[5] < -32768.0)
+				else if (coefficients[5] < -32768.0)
 				{
 					this.m_B1 = -32768;
 				}
 				else
 				{
-					this.m_B1 = Convert.ToInt16(array9[5]);
+					this.m_B1 = Convert.ToInt16(coefficients[5]);
 				}
 				// 57.2958 converts radians to degrees. If A11 is 0, Atan receives ±infinity and
 				// gives ±90°.
@@ -667,7 +660,7 @@ namespace testprogram.testitem
 		private bool inverseMatrix(double[] p_Mat1, double[] p_Mat2, int dim)
 		{
 			Module1.ConsoleShow("PanelShift::inverseMatrix()");
-			double[] array = p_Mat1;
+			double[] matrix = p_Mat1;
 			for (int i = 0; i < dim; i++)
 			{
 				for (int j = 0; j < dim; j++)
@@ -684,46 +677,46 @@ namespace testprogram.testitem
 			}
 			for (int i = 0; i < dim; i++)
 			{
-				double num = array[i + i * dim];
-				int num2 = 0;
+				double pivot = matrix[i + i * dim];
+				int rowsAdded = 0;
 				// A pivot close to zero is fixed by adding later rows into this row. The method
 				// returns false if no row is left to add.
-				while (Math.Abs(num) < 1E-09)
+				while (Math.Abs(pivot) < 1E-09)
 				{
-					num2++;
-					if (i + num2 >= dim)
+					rowsAdded++;
+					if (i + rowsAdded >= dim)
 					{
 						return false;
 					}
 					for (int j = 0; j < dim; j++)
 					{
-						if (i + num2 + j * dim >= array.Length)
+						if (i + rowsAdded + j * dim >= matrix.Length)
 						{
 							break;
 						}
-						array[i + j * dim] += array[i + num2 + j * dim];
-						p_Mat2[i + j * dim] += p_Mat2[i + num2 + j * dim];
+						matrix[i + j * dim] += matrix[i + rowsAdded + j * dim];
+						p_Mat2[i + j * dim] += p_Mat2[i + rowsAdded + j * dim];
 					}
-					num = array[i + i * dim];
+					pivot = matrix[i + i * dim];
 				}
-				if (num == 0.0)
+				if (pivot == 0.0)
 				{
 					return false;
 				}
 				for (int k = 0; k < dim; k++)
 				{
-					array[i + k * dim] /= num;
-					p_Mat2[i + k * dim] /= num;
+					matrix[i + k * dim] /= pivot;
+					p_Mat2[i + k * dim] /= pivot;
 				}
 				for (int l = 0; l < dim; l++)
 				{
-					double num3 = array[l + i * dim];
+					double factor = matrix[l + i * dim];
 					if (l != i)
 					{
 						for (int m = 0; m < dim; m++)
 						{
-							array[l + m * dim] -= num3 * array[i + m * dim];
-							p_Mat2[l + m * dim] -= num3 * p_Mat2[i + m * dim];
+							matrix[l + m * dim] -= factor * matrix[i + m * dim];
+							p_Mat2[l + m * dim] -= factor * p_Mat2[i + m * dim];
 						}
 					}
 				}

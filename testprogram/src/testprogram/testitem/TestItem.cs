@@ -380,21 +380,21 @@ namespace testprogram.testitem
         }
         #endregion
 
-        protected void raise_EventStartRun(object value0, EventArgs value1)
+        protected void raise_EventStartRun(object sender, EventArgs e)
         {
             EventHandler handler = EventStartRun;
             if (handler != null)
             {
-                handler(value0, value1);
+                handler(sender, e);
             }
         }
 
-        protected void raise_EventStopRun(object value0, EventArgs value1)
+        protected void raise_EventStopRun(object sender, EventArgs e)
         {
             EventHandler handler = EventStopRun;
             if (handler != null)
             {
-                handler(value0, value1);
+                handler(sender, e);
             }
         }
 
