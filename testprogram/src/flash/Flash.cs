@@ -42,7 +42,7 @@ namespace flash
             this.m_16not32 = false;
         }
 
-        unsafe private void crb()
+        unsafe private void FreeBuffers()
         {
             if (this.flashBuffer != null)
             {
@@ -76,15 +76,15 @@ namespace flash
 
         unsafe public uint CalChecksum(byte* buffer, int length)
         {
-            uint num = uint.MaxValue;
+            uint checksum = uint.MaxValue;
             int i;
-            for (i = 0; i < (int)length / 4; i++)
+            for (i = 0; i < length / 4; i++)
             {
-                int num2 = i * 4;
-                num = (num << 1 | (((num & 2147483648u) >> 31) ^ (((num & 2097152u) >> 21) ^ ((num & 2u) >> 1))));
-                num ^= ((uint)buffer[num2 + 3] << 24 | (uint)buffer[num2 + 2] << 16 | (uint)buffer[num2 + 1] << 8 | (uint)buffer[num2]);
+                int offset = i * 4;
+                checksum = (checksum << 1 | (((checksum & 2147483648u) >> 31) ^ (((checksum & 2097152u) >> 21) ^ ((checksum & 2u) >> 1))));
+                checksum ^= ((uint)buffer[offset + 3] << 24 | (uint)buffer[offset + 2] << 16 | (uint)buffer[offset + 1] << 8 | (uint)buffer[offset]);
             }
-            return (uint)((int)num);
+            return checksum;
         }
 
         public bool SF_Inst_Flash_Enable(usbHidCommunication hHidTouch)
@@ -109,12 +109,12 @@ namespace flash
         {
             bool isComSuccess = false;
             bool bDoLocking = true;
-            int num = 0;
+            int step = 0;
 
             isComSuccess = true;
             while (bDoLocking && isComSuccess)
             {
-                switch (num)
+                switch (step)
                 {
                     case 0:
                         isComSuccess = this.SF_Inst_Write_Enable(hHidTouch);
@@ -134,7 +134,7 @@ namespace flash
                 }
                 if (isComSuccess)
                 {
-                    num++;
+                    step++;
                 }
             }
             return isComSuccess;
@@ -143,24 +143,24 @@ namespace flash
         public bool SF_Unlock_Chip(usbHidCommunication hHidTouch)
         {
             bool isComSuccess = false;
-            bool flag = true;
-            int num = 0;
+            bool running = true;
+            int step = 0;
             isComSuccess = true;
-            while (flag && isComSuccess)
+            while (running && isComSuccess)
             {
-                if (num == 0)
+                if (step == 0)
                 {
                     isComSuccess = this.EP0_SF_Unlock(hHidTouch);
-                    flag = false;
+                    running = false;
                 }
                 else
                 {
                     isComSuccess = false;
-                    flag = false;
+                    running = false;
                 }
                 if (isComSuccess)
                 {
-                    num++;
+                    step++;
                 }
             }
             return isComSuccess;
@@ -171,14 +171,14 @@ namespace flash
             bool isComSuccess = false;
             int n = 0;
             uint address = 0u;
-            int num = 0;
+            int step = 0;
             bool isBusy = false;
-            int num2 = 0;
-            int n2 = 0;
-            bool flag = true;
+            int busyPolls = 0;
+            int page = 0;
+            bool running = true;
             isBusy = false;
-            num = 0;
-            num2 = 0;
+            step = 0;
+            busyPolls = 0;
             isComSuccess = true;
             n = 0;
             if (Mode == 1)
@@ -189,8 +189,7 @@ namespace flash
             else if (Mode == 2)
             {
                 address = 4096u;
-                int num3 = (int)this.firmwareSize;
-                n = (num3 + 4095) / 4096;
+                n = ((int)this.firmwareSize + 4095) / 4096;
                 n *= 4;
             }
             else if (Mode == 3)
@@ -203,9 +202,9 @@ namespace flash
                 address = 4096u;
                 n = 4;
             }
-            while (flag && (isComSuccess || isBusy))
+            while (running && (isComSuccess || isBusy))
             {
-                switch (num)
+                switch (step)
                 {
                     case 0:
                         isComSuccess = this.SF_Inst_WrProtect_Disable(hHidTouch);
@@ -220,7 +219,7 @@ namespace flash
                         }
                         else
                         {
-                            isComSuccess = this.SF_Inst_Erase_Page(hHidTouch, address + (uint)(n2 * 4096), 2);
+                            isComSuccess = this.SF_Inst_Erase_Page(hHidTouch, address + (uint)(page * 4096), 2);
                         }
                         break;
                     case 3:
@@ -228,11 +227,11 @@ namespace flash
                         isBusy = isComSuccess;
                         if (isComSuccess == true)
                         {
-                            num2++;
+                            busyPolls++;
                             Module1.Sleep(100u);
                         }
                         isComSuccess = (!isComSuccess);
-                        if (num2 > 100)
+                        if (busyPolls > 100)
                         {
                             isComSuccess = false;
                             isBusy = false;
@@ -246,30 +245,30 @@ namespace flash
                         {
                             isComSuccess = this.SF_Inst_WrProtect_Enable(hHidTouch);
                         }
-                        flag = false;
+                        running = false;
                         break;
                     default:
                         isComSuccess = false;
-                        flag = false;
+                        running = false;
                         break;
                 }
                 if (isComSuccess == true && !isBusy)
                 {
-                    if (num == 3 && Mode > 0)
+                    if (step == 3 && Mode > 0)
                     {
-                        n2++;
-                        if (n2 * 4 < n)
+                        page++;
+                        if (page * 4 < n)
                         {
-                            num = 1;
+                            step = 1;
                         }
                         else
                         {
-                            num = 4;
+                            step = 4;
                         }
                     }
                     else
                     {
-                        num++;
+                        step++;
                     }
                 }
             }
@@ -279,34 +278,34 @@ namespace flash
         unsafe public bool SF_Program_Chip(usbHidCommunication hHidTouch, int Mode, bool ProtectEnable)
         {
             bool isComSuccess = false;
-            int num = 0;
-            int num2 = 0;
+            int address = 0;
+            int step = 0;
             bool isBusy = false;
-            int num3 = 0;
-            int num4 = 0;
-            bool flag = true;
-            byte* ptr = this.flashBuffer;
-            int num5 = (int)this.firmwareSize;
+            int busyPolls = 0;
+            int loops = 0;
+            bool running = true;
+            byte* buffer = this.flashBuffer;
+            int size = (int)this.firmwareSize;
             isComSuccess = true;
             if (Mode == 0)
             {
-                num = 0;
+                address = 0;
             }
             else if (Mode == 1)
             {
-                num = 237568;
+                address = 237568;
             }
             else if (Mode == 2)
             {
-                num = 4096;
+                address = 4096;
             }
             else
             {
-                num = 253952;
+                address = 253952;
             }
-            while (flag && (isComSuccess || isBusy))
+            while (running && (isComSuccess || isBusy))
             {
-                switch (num2)
+                switch (step)
                 {
                     case 0:
                         isComSuccess = this.SF_Inst_WrProtect_Disable(hHidTouch);
@@ -315,18 +314,18 @@ namespace flash
                         isComSuccess = this.SF_Inst_Write_Enable(hHidTouch);
                         break;
                     case 2:
-                        isComSuccess = this.EP0_SF_PageWrite(hHidTouch, (uint)num, (uint)(num + num5 - 1), (sbyte*)ptr);
+                        isComSuccess = this.EP0_SF_PageWrite(hHidTouch, (uint)address, (uint)(address + size - 1), (sbyte*)buffer);
                         break;
                     case 3:
                         isComSuccess = this.SF_Inst_Is_Busy(hHidTouch);
                         isBusy = isComSuccess;
                         if (isComSuccess == true)
                         {
-                            num3++;
+                            busyPolls++;
                             Module1.Sleep(100u);
                         }
                         isComSuccess = (!isComSuccess);
-                        if (num3 > 100)
+                        if (busyPolls > 100)
                         {
                             isComSuccess = false;
                             isBusy = false;
@@ -340,24 +339,24 @@ namespace flash
                         {
                             isComSuccess = this.SF_Inst_WrProtect_Enable(hHidTouch);
                         }
-                        flag = false;
+                        running = false;
                         break;
                     default:
                         isComSuccess = false;
-                        flag = false;
+                        running = false;
                         break;
                 }
                 if (isComSuccess && !isBusy)
                 {
-                    num2++;
+                    step++;
                 }
 
-                num4++;
-                if (num4 % 50 == 0)
+                loops++;
+                if (loops % 50 == 0)
                 {
                     //  Sleep for 10 msec every 50 iterations
                     Module1.Sleep(10u);
-                    num4 = 0;
+                    loops = 0;
                 }
             }
             return isComSuccess;
@@ -365,85 +364,85 @@ namespace flash
         unsafe public bool SF_Checksum_Chip(usbHidCommunication hHidTouch, int Mode, uint* Checksum)
         {
             bool isComSuccess = false;
-            int num = 0;
-            int num2 = 0;
-            sbyte* ptr = null;
-            int num3 = 0;
-            int num4 = 0;
+            int address = 0;
+            int busyPolls = 0;
+            sbyte* readBuffer = null;
+            int size = 0;
+            int loops = 0;
             bool isBusy;
-            int num5 = 0;
-            bool flag = true;
+            int step = 0;
+            bool running = true;
             isBusy = false;
-            num2 = 0;
-            num5 = 0;
-            ptr = null;
-            num3 = (int)this.firmwareSize;
+            busyPolls = 0;
+            step = 0;
+            readBuffer = null;
+            size = (int)this.firmwareSize;
             isComSuccess = true;
             if (Mode == 0)
             {
-                num = 0;
+                address = 0;
             }
             else if (Mode == 1)
             {
-                num = 237568;
+                address = 237568;
             }
             else if (Mode == 2)
             {
-                num = 4096;
+                address = 4096;
             }
             else
             {
-                num = 253952;
+                address = 253952;
             }
-            while (flag && (isComSuccess || isBusy))
+            while (running && (isComSuccess || isBusy))
             {
-                switch (num5)
+                switch (step)
                 {
                     case 0:
-                        ptr = (sbyte*)Module1.@new((uint)(num3 + 1));
-                        Module1.memset(ptr, 0, (uint)(num3 + 1));
-                        isComSuccess = this.EP0_SF_PageRead(hHidTouch, (uint)num, (uint)(num + num3 - 1), ptr);
+                        readBuffer = (sbyte*)Module1.@new((uint)(size + 1));
+                        Module1.memset(readBuffer, 0, (uint)(size + 1));
+                        isComSuccess = this.EP0_SF_PageRead(hHidTouch, (uint)address, (uint)(address + size - 1), readBuffer);
                         break;
                     case 1:
                         isComSuccess = this.SF_Inst_Is_Busy(hHidTouch);
                         isBusy = isComSuccess;
                         if (isComSuccess == true)
                         {
-                            num2++;
+                            busyPolls++;
                             Module1.Sleep(100u);
                         }
                         isComSuccess = (!isComSuccess);
-                        if (num2 > 100)
+                        if (busyPolls > 100)
                         {
                             isComSuccess = false;
                             isBusy = false;
                         }
                         break;
                     case 2:
-                        *Checksum = (uint)this.getChecksum(ptr, num3);
+                        *Checksum = this.getChecksum(readBuffer, size);
                         this.m_Sections[0].ChecksumFromDevice = (ushort)(*Checksum);
-                        flag = false;
+                        running = false;
                         break;
                     default:
                         isComSuccess = false;
-                        flag = false;
+                        running = false;
                         break;
                 }
                 if (isComSuccess && !isBusy)
                 {
-                    num5++;
+                    step++;
                 }
-                num4++;
-                if (num4 % 50 == 0)
+                loops++;
+                if (loops % 50 == 0)
                 {
                     //  Sleep for 10 msec every 50 iterations
                     Module1.Sleep(10u);
-                    num4 = 0;
+                    loops = 0;
                 }
             }
-            if (ptr != null)
+            if (readBuffer != null)
             {
-                Module1.delete(ptr);
+                Module1.delete(readBuffer);
             }
             return isComSuccess;
         }
@@ -451,139 +450,124 @@ namespace flash
         unsafe public bool SF_RecoveryFirmware_Checksum(usbHidCommunication hHidTouch, int Mode, uint* Checksum, uint* ChecksumFromHeader)
         {
             bool isComSuccess = false;
-            int n = 0;
-            uint num = 0u;
-            sbyte* ptr = null;
-            sbyte* array = null;
-            sbyte* array2 = null;
-            sbyte* ptr2 = null;
-            sbyte* ptr3 = null;
-            int m;
-            int num2;
-            int m2;
-            int m3;
-            int m4;
-            uint n2;
+            int nibble = 0;
+            uint headerChecksum = 0u;
+            sbyte* header = null;
+            sbyte* checksumBytes = null;
+            sbyte* checksumNibbles = null;
+            sbyte* sizeBytes = null;
+            sbyte* image = null;
+            int digit;
+            int sizeDigit;
+            int recoveryBase;
+            int sizeByteIndex;
+            int byteIndex;
+            uint imageSize;
             bool isBusy = false;
-            int num3;
-            int num4 = 0;
-            int num5 = 0;
-            bool flag = true;
-            ptr = null;
-            array2 = null;
-            uint n3 = 0u;
-            array = null;
-            ptr2 = null;
-            sbyte* array3 = null;
-            sbyte* ptr5 = null;
-            sbyte* array4 = null;
-            int num6 = 0;
-            m2 = 0;
-            num = 0u;
-            m3 = 0;
+            int step = 0;
+            int busyPolls = 0;
+            bool running = true;
+            uint imageWords = 0u;
+            sbyte* sizeNibbles = null;
+            int loops = 0;
             isComSuccess = true;
-            m2 = 151552;
-            ptr = (sbyte*)Module1.@new(13u);
-            array = (sbyte*)Module1.@new(5u);
-            array3 = (sbyte*)Module1.@new(5u);
-            array2 = (sbyte*)Module1.@new(9u);
-            Module1.memset(array, 0, 5u);
-            Module1.memset(array3, 0, 5u);
-            Module1.memset(array2, 0, 9u);
-            isComSuccess = this.EP0_SF_PageRead(hHidTouch, (uint)(m2 + 4), (uint)(m2 + 12 - 1), ptr);
-            for (m4 = 3; m4 >= 0; m4--)
+            recoveryBase = 151552;
+            header = (sbyte*)Module1.@new(13u);
+            checksumBytes = (sbyte*)Module1.@new(5u);
+            checksumNibbles = (sbyte*)Module1.@new(9u);
+            Module1.memset(checksumBytes, 0, 5u);
+            Module1.memset(checksumNibbles, 0, 9u);
+            isComSuccess = this.EP0_SF_PageRead(hHidTouch, (uint)(recoveryBase + 4), (uint)(recoveryBase + 12 - 1), header);
+            for (byteIndex = 3; byteIndex >= 0; byteIndex--)
             {
-                array[3 - m4] = ptr[m4 + 4];
+                checksumBytes[3 - byteIndex] = header[byteIndex + 4];
             }
-            array[4] = 0;
-            for (n = 0; n < 4; n++)
+            checksumBytes[4] = 0;
+            for (nibble = 0; nibble < 4; nibble++)
             {
-                array2[n * 2] = (sbyte)((array[n] & 240) >> 4);
-                array2[n * 2 + 1] = (sbyte)(array[n] & 15);
+                checksumNibbles[nibble * 2] = (sbyte)((checksumBytes[nibble] & 240) >> 4);
+                checksumNibbles[nibble * 2 + 1] = (sbyte)(checksumBytes[nibble] & 15);
             }
-            array2[8] = 0;
-            for (m = 0; m < 8; m++)
+            checksumNibbles[8] = 0;
+            for (digit = 0; digit < 8; digit++)
             {
-                num += (uint)(array2[m] * (int)Module1.pow(16.0, (double)(7 - m)));
+                headerChecksum += (uint)(checksumNibbles[digit] * (int)Module1.pow(16.0, (double)(7 - digit)));
             }
-            *ChecksumFromHeader = num;
-            ptr2 = (sbyte*)Module1.@new(5u);
-            array4 = (sbyte*)Module1.@new(5u);
-            ptr5 = (sbyte*)Module1.@new(9u);
-            Module1.memset(ptr2, 0, 5u);
-            Module1.memset(array4, 0, 5u);
-            Module1.memset(ptr5, 0, 9u);
-            for (m3 = 3; m3 >= 0; m3--)
+            *ChecksumFromHeader = headerChecksum;
+            sizeBytes = (sbyte*)Module1.@new(5u);
+            sizeNibbles = (sbyte*)Module1.@new(9u);
+            Module1.memset(sizeBytes, 0, 5u);
+            Module1.memset(sizeNibbles, 0, 9u);
+            for (sizeByteIndex = 3; sizeByteIndex >= 0; sizeByteIndex--)
             {
-                ptr2[3 - m3] = ptr[m3];
+                sizeBytes[3 - sizeByteIndex] = header[sizeByteIndex];
             }
-            ptr2[4] = 0;
-            for (n = 0; n < 4; n++)
+            sizeBytes[4] = 0;
+            for (nibble = 0; nibble < 4; nibble++)
             {
-                ptr5[n * 2] = (sbyte)((ptr2[n] & 240) >> 4);
-                ptr5[n * 2 + 1] = (sbyte)(ptr2[n] & 15);
+                sizeNibbles[nibble * 2] = (sbyte)((sizeBytes[nibble] & 240) >> 4);
+                sizeNibbles[nibble * 2 + 1] = (sbyte)(sizeBytes[nibble] & 15);
             }
-            ptr5[8] = 0;
-            for (num2 = 0; num2 < 8; num2++)
+            sizeNibbles[8] = 0;
+            for (sizeDigit = 0; sizeDigit < 8; sizeDigit++)
             {
-                n3 += (uint)((int)ptr5[num2] * (int)Module1.pow(16.0, (double)(7 - num2)));
+                imageWords += (uint)((int)sizeNibbles[sizeDigit] * (int)Module1.pow(16.0, (double)(7 - sizeDigit)));
             }
-            n2 = n3 * 28u;
-            if (n2 > 1044480u || n3 > 1044480u)
+            imageSize = imageWords * 28u;
+            if (imageSize > 1044480u || imageWords > 1044480u)
             {
-                Module1.delete(ptr); Module1.delete(array); Module1.delete(array2); Module1.delete(array3); Module1.delete(ptr2); Module1.delete(array4); Module1.delete(ptr5);
+                Module1.delete(header); Module1.delete(checksumBytes); Module1.delete(checksumNibbles); Module1.delete(sizeBytes); Module1.delete(sizeNibbles);
                 return false;
             }
-            while (flag && (isComSuccess || isBusy))
+            while (running && (isComSuccess || isBusy))
             {
-                num3 = num4;
-                switch (num3)
+                switch (step)
                 {
                     case 0:
-                        ptr3 = (sbyte*)Module1.@new(n2 + 1u);
-                        Module1.memset(ptr3, 0, n2 + 1u);
-                        isComSuccess = this.EP0_SF_PageRead(hHidTouch, (uint)(m2 + 32), (uint)(m2 + 32) + n2 - 1u, ptr3);
+                        image = (sbyte*)Module1.@new(imageSize + 1u);
+                        Module1.memset(image, 0, imageSize + 1u);
+                        isComSuccess = this.EP0_SF_PageRead(hHidTouch, (uint)(recoveryBase + 32), (uint)(recoveryBase + 32) + imageSize - 1u, image);
                         break;
                     case 1:
                         isComSuccess = this.SF_Inst_Is_Busy(hHidTouch);
                         isBusy = isComSuccess;
                         if (isComSuccess == true)
                         {
-                            num5++;
+                            busyPolls++;
                             Module1.Sleep(100u);
                         }
                         isComSuccess = (!isComSuccess);
-                        if (num5 > 100)
+                        if (busyPolls > 100)
                         {
                             isComSuccess = false;
                             isBusy = false;
                         }
                         break;
                     case 2:
-                        *Checksum = this.CalChecksum((byte*)ptr3, (int)n2);
-                        flag = false;
+                        *Checksum = this.CalChecksum((byte*)image, (int)imageSize);
+                        running = false;
                         break;
                     default:
                         isComSuccess = false;
-                        flag = false;
+                        running = false;
                         break;
                 }
                 if (isComSuccess == true && !isBusy)
                 {
-                    num4++;
+                    step++;
                 }
-                num6++;
-                if (num6 % 50 == 0)
+                loops++;
+                if (loops % 50 == 0)
                 {
                     //  Sleep for 10 msec every 50 iterations
                     Module1.Sleep(10u);
-                    num6 = 0;
+                    loops = 0;
                 }
             }
-            Module1.delete(ptr); Module1.delete(array); Module1.delete(array2); Module1.delete(array3); Module1.delete(ptr2); Module1.delete(array4); Module1.delete(ptr5);
-            if (ptr3 != null)
+            Module1.delete(header); Module1.delete(checksumBytes); Module1.delete(checksumNibbles); Module1.delete(sizeBytes); Module1.delete(sizeNibbles);
+            if (image != null)
             {
-                Module1.delete(ptr3);
+                Module1.delete(image);
             }
             return isComSuccess;
         }
@@ -591,55 +575,55 @@ namespace flash
         unsafe public uint getChecksum(sbyte* flashBuffer, int firmwareSize)
         {
             m_ComputedFileChecksum = 0u;
-            uint num = 0u;
-            uint num3 = m_FileSize;
+            uint checksum = 0u;
+            uint fileSize = m_FileSize;
             //
             //  Get overall file checksum, always from the file's own buffer
             //
-            for (uint num2 = 0; num2 < num3; num2++)
+            for (uint index = 0; index < fileSize; index++)
             {
-                uint input = (uint)this.flashBuffer[num2];
-                num = MISR(num, input & 255);
+                uint input = (uint)this.flashBuffer[index];
+                checksum = MISR(checksum, input & 255);
             }
-            m_ComputedFileChecksum = num;
+            m_ComputedFileChecksum = checksum;
             
             //
             //  Get the checksum of the firmware image
             //
             for (int i = 0; i < 1; i++)
             {
-                num = 0;
-                for (uint num2 = 0; num2 < (uint)firmwareSize; num2++)
+                checksum = 0;
+                for (uint index = 0; index < (uint)firmwareSize; index++)
                 {
-                    uint input = (uint)flashBuffer[num2];
-                    num = MISR(num, input & 255);
+                    uint input = (uint)flashBuffer[index];
+                    checksum = MISR(checksum, input & 255);
                 }
             }
-            return num;
+            return checksum;
         }
 
         unsafe public int FillFlashBuffer(uint p_Address, byte p_Byte)
         {
-            int num = 0;
+            int result = 0;
             if (p_Address >= 262145u)
             {
                 return 1;
             }
             this.flashBuffer[p_Address] = p_Byte;
             this.m_FileSize += 1u;
-            return num;
+            return result;
         }
 
         unsafe public int ParseFlashBuffer()
         {
-            int num = 0;
+            int result = 0;
             if (this.m_FileSize > 262144u)
             {
-                num = 2;
+                result = 2;
             }
             else if (this.m_FileSize == 0u)
             {
-                num = 3;
+                result = 3;
             }
             else
             {
@@ -652,59 +636,57 @@ namespace flash
                             this.flashBuffer[(int)this.m_FileSize - 3] == 86) && ((int)
                     this.flashBuffer[(int)this.m_FileSize - 4] == 16)))
                 {
-                    byte b = this.flashBuffer[(int)this.m_FileSize - 5];
-                    byte b2 = this.flashBuffer[(int)this.m_FileSize - 6];
-                    this.m_Sections = new FwSection[(int)b2];
-                    if (this.m_FileSize < (uint)b2 * 9u + 6u)
+                    byte targetType = this.flashBuffer[(int)this.m_FileSize - 5];
+                    byte sectionCount = this.flashBuffer[(int)this.m_FileSize - 6];
+                    this.m_Sections = new FwSection[(int)sectionCount];
+                    if (this.m_FileSize < (uint)sectionCount * 9u + 6u)
                     {
                         return 6;
                     }
-                    if (b == 0)
+                    if (targetType == 0)
                     {
                         return 6;
                     }
-                    else if (b == 1)
+                    else if (targetType == 1)
                     {
                         if (this.m_ControllerType != "T" && this.m_ControllerType != "R")
                         {
                             return 6;
                         }
                     }
-                    else if (b == 2)
+                    else if (targetType == 2)
                     {
                         if (this.m_ControllerType != "S")
                         {
                             return 6;
                         }
                     }
-                    else if (b == 4)
+                    else if (targetType == 4)
                     {
                         if (this.m_ControllerType != "U")
                         {
                             return 6;
                         }
                     }
-                    for (int i = 0; i < (int)b2; i++)
+                    for (int i = 0; i < (int)sectionCount; i++)
                     {
-                        FwSection[] array = this.m_Sections;
-                        int num2 = i;
-                        array[num2].Type = this.flashBuffer[(int)this.m_FileSize - i * 9 - 7];
+                        this.m_Sections[i].Type = this.flashBuffer[(int)this.m_FileSize - i * 9 - 7];
                         uint address;
                         address = (uint)this.flashBuffer[(int)this.m_FileSize - i * 9 - 11];
                         address += (uint)(this.flashBuffer[(int)this.m_FileSize - i * 9 - 10] << 8);
                         address += (uint)(this.flashBuffer[(int)this.m_FileSize - i * 9 - 9] << 16);
                         address += (uint)(this.flashBuffer[(int)this.m_FileSize - i * 9 - 8] << 24);
-                        uint num3;
-                        num3 = (uint)this.flashBuffer[(int)this.m_FileSize - i * 9 - 15];
-                        num3 += (uint)(this.flashBuffer[(int)this.m_FileSize - i * 9 - 14] << 8);
-                        num3 += (uint)(this.flashBuffer[(int)this.m_FileSize - i * 9 - 13] << 16);
-                        num3 += (uint)(this.flashBuffer[(int)this.m_FileSize - i * 9 - 12] << 24);
-                        this.m_Sections[num2].Address = address;
-                        this.m_Sections[num2].SizeInBytes = num3 - this.m_Sections[num2].Address + 1u;
-                        this.m_Sections[num2].Checked = false;
-                        this.m_Sections[num2].ChecksumFromFile = 0;
+                        uint endAddress;
+                        endAddress = (uint)this.flashBuffer[(int)this.m_FileSize - i * 9 - 15];
+                        endAddress += (uint)(this.flashBuffer[(int)this.m_FileSize - i * 9 - 14] << 8);
+                        endAddress += (uint)(this.flashBuffer[(int)this.m_FileSize - i * 9 - 13] << 16);
+                        endAddress += (uint)(this.flashBuffer[(int)this.m_FileSize - i * 9 - 12] << 24);
+                        this.m_Sections[i].Address = address;
+                        this.m_Sections[i].SizeInBytes = endAddress - this.m_Sections[i].Address + 1u;
+                        this.m_Sections[i].Checked = false;
+                        this.m_Sections[i].ChecksumFromFile = 0;
                     }
-                    this.firmwareSize = this.m_FileSize - (uint)((uint)b2 * 9u + 6u);
+                    this.firmwareSize = this.m_FileSize - ((uint)sectionCount * 9u + 6u);
                 }
                 else
                 {
@@ -720,14 +702,14 @@ namespace flash
                 this.CalcChecksumFw();
                 if (this.m_ComputedFileChecksum == 0u)
                 {
-                    num = 4;
+                    result = 4;
                 }
                 else
                 {
-                    num = 0;
+                    result = 0;
                 }
             }
-            return num;
+            return result;
         }
 
         public int EraseFlash(usbHidCommunication hHidComm1, usbHidCommunication hHidComm2)
@@ -765,20 +747,20 @@ namespace flash
 		unsafe public int ReadFlash(uint address, uint length, usbHidCommunication hHidComm, byte[] p_BytesRead,
 		                            string p_ControllerType)
 		{
-			int num = 0;
-			int num2 = 0;
+			int addressLow = 0;
+			int result = 0;
 			int retries = 0;
 			if ((p_ControllerType == "T") || (p_ControllerType == "R"))
 			{
 				if (this.m_isLegacy || this.m_16not32)
 				{
 					//  Do not read if legacy/different controller
-					num2 = -1;
-					return num2;
+					result = -1;
+					return result;
 				}
 				
-				int num3 = 6;
-				int num4 = 7;
+				int txStatus = 6;
+				int rxStatus = 7;
 				do
 				{
 					//  The request is sent on the first attempt and again
@@ -795,32 +777,32 @@ namespace flash
 						tx[12] = (byte)(address & 255u);
 						tx[7] = (byte)(length & 255u);
 						tx[8] = (byte)((length & 65280u) >> 8);
-						num = (int)tx[12];
-						num3 = this.TxPacket(hHidComm);
-						num2 = num3;
+						addressLow = (int)tx[12];
+						txStatus = this.TxPacket(hHidComm);
+						result = txStatus;
 					}
-					if (num3 == 0)
+					if (txStatus == 0)
 					{
-						uint num5;
-						num4 = 7;
+						uint index;
+						rxStatus = 7;
 						Module1.Sleep(10u);
 						this.SetDefaultRxPacket();
-						num4 = this.RxPacket(hHidComm, hHidComm, 3u);
-						if (num4 == 0)
+						rxStatus = this.RxPacket(hHidComm, hHidComm, 3u);
+						if (rxStatus == 0)
 						{
 							byte* rx = (byte*)this.sDev2Host;
-							int num6 = (int)(rx[9] & 255 | (rx[10] & 255) << 8);
-							if (num6 == (num << 8 & 65280))
+							int echoedAddress = (int)(rx[9] & 255 | (rx[10] & 255) << 8);
+							if (echoedAddress == (addressLow << 8 & 65280))
 							{
-								for (num5 = 0u; num5 < length; num5 += 1u)
+								for (index = 0u; index < length; index += 1u)
 								{
-									p_BytesRead[(int)num5] = rx[9 + (int)(num5 + 2u)];
+									p_BytesRead[(int)index] = rx[9 + (int)(index + 2u)];
 								}
-								num4 = 0;
+								rxStatus = 0;
 							}
 							else
 							{
-								num4 = 8;
+								rxStatus = 8;
 								retries++;
 							}
 						}
@@ -828,27 +810,27 @@ namespace flash
 						{
 							retries++;
 						}
-						num2 = num4;
+						result = rxStatus;
 					}
 					else
 					{
-						num2 = num3;
+						result = txStatus;
 						Module1.Sleep(10u);
 						retries++;
 					}
 					Application.DoEvents();
 				}
-				while ((num2 != 0) && (retries < 20));
+				while ((result != 0) && (retries < 20));
 			}
 			else if (p_ControllerType == "S")
 			{
-				num2 = -1;
+				result = -1;
 			}
 			else
 			{
-				num2 = -1;
+				result = -1;
 			}
-			return num2;
+			return result;
 		}
 
         public int ReadFlash(uint address, uint length, usbHidCommunication hHidComm, byte[] p_BytesRead)
@@ -881,7 +863,7 @@ namespace flash
 
         unsafe public int TxPacket(usbHidCommunication hHidComm)
         {
-            uint num = 0u;
+            uint checksum = 0u;
             int result = 6;
             if (this.m_isLegacy)
             {
@@ -893,9 +875,9 @@ namespace flash
             }
             else if (is16not32)
             {
-                num = this.CalcChecksumPkt(this.sHost2Dev16);
-                ((sbyte*)this.sHost2Dev16)[3] = (sbyte)(num & 255u);
-                ((sbyte*)this.sHost2Dev16)[4] = (sbyte)((num & 65280u) >> 8);
+                checksum = this.CalcChecksumPkt(this.sHost2Dev16);
+                ((sbyte*)this.sHost2Dev16)[3] = (sbyte)(checksum & 255u);
+                ((sbyte*)this.sHost2Dev16)[4] = (sbyte)((checksum & 65280u) >> 8);
                 if (hHidComm.send_bytes_synchronous((byte*)this.sHost2Dev16, 1035))
                 {
                     result = 0;
@@ -904,9 +886,9 @@ namespace flash
             }
             else
             {
-                num = this.CalcChecksumPkt(this.sHost2Dev);
-                ((sbyte*)this.sHost2Dev)[3] = (sbyte)(num & 255u);
-                ((sbyte*)this.sHost2Dev)[4] = (sbyte)((num & 65280u) >> 8);
+                checksum = this.CalcChecksumPkt(this.sHost2Dev);
+                ((sbyte*)this.sHost2Dev)[3] = (sbyte)(checksum & 255u);
+                ((sbyte*)this.sHost2Dev)[4] = (sbyte)((checksum & 65280u) >> 8);
                 if (hHidComm.send_bytes_synchronous((byte*)this.sHost2Dev, 269))
                 {
                     result = 0;
@@ -917,48 +899,45 @@ namespace flash
 
         unsafe public int RxPacket(usbHidCommunication hHidComm1, usbHidCommunication hHidComm2, uint expectedCmdId, ushort currentImgSrc)
         {
-            int num = 0;
-            int num2 = 0;
+            int result = 0;
+            int attempts = 0;
             if (this.m_isLegacy)
             {
                 this.ControllerSendCommand(hHidComm2, 16, 254);
-                byte* ptr = (byte*)Module1.@new((uint)hHidComm1.getInBufLen());
-                stDev2HostFlashPacketLegacy* ptr2 = (stDev2HostFlashPacketLegacy*)ptr;
-                uint num3;
-                uint num4;
-                num2 = 0;
+                byte* report = (byte*)Module1.@new((uint)hHidComm1.getInBufLen());
+                uint header;
+                uint commandId;
+                attempts = 0;
                 do
                 {
                     Module1.AdvSleep(10u, 1);
-                    hHidComm1.read_bytes(ptr, (ushort)hHidComm1.getInBufLen());
-                    num3 = ((uint)((int)(*(sbyte*)((void*)((ulong)ptr2+3))) & 255) |
-                            (uint)((*(sbyte*)((void*)((ulong)ptr2 + 4))) & 255) << 8);
-                    num4 = ((uint)((int)(*(sbyte*)((void*)((ulong)ptr2 + 5))) & 255) |
-                                 (uint)((int)(*(sbyte*)((void*)((ulong)ptr2 + 6))) & 255) << 8);
-                    num2++;
-                } while ((num3 != 65534u || num4 != expectedCmdId) && num2 < 400);
-                if (num2 < 400)
+                    hHidComm1.read_bytes(report, (ushort)hHidComm1.getInBufLen());
+                    header = (uint)(report[3] | report[4] << 8);
+                    commandId = (uint)(report[5] | report[6] << 8);
+                    attempts++;
+                } while ((header != 65534u || commandId != expectedCmdId) && attempts < 400);
+                if (attempts < 400)
                 {
-                    Module1.memcpy(this.sDev2HostLegacy, ptr, 41u);
-                    num = 0;
+                    Module1.memcpy(this.sDev2HostLegacy, report, 41u);
+                    result = 0;
                 }
                 else
                 {
                     Module1.memset(this.sDev2HostLegacy, 0, 41u);
-                    num = 7;
+                    result = 7;
                 }
-                if (ptr != null)
+                if (report != null)
                 {
-                    Module1.delete(ptr);
+                    Module1.delete(report);
                 }
                 //  Send command to signal recv complete
                 this.ControllerSendCommand(hHidComm2, 16, (byte)currentImgSrc);
             }
             else
             {
-                byte* ptr3 = (byte*)Module1.@new((uint)hHidComm1.getInBufLen());
-                stDev2HostFlashPacket* ptr4 = (stDev2HostFlashPacket*)ptr3;
-                num2 = 0;
+                byte* report = (byte*)Module1.@new((uint)hHidComm1.getInBufLen());
+                stDev2HostFlashPacket* packet = (stDev2HostFlashPacket*)report;
+                attempts = 0;
                 do
                 {
                     this.SetDefaultTxPacket();
@@ -972,43 +951,41 @@ namespace flash
                         ((sbyte*)this.sHost2Dev)[5] = 4;
                         ((sbyte*)this.sHost2Dev)[6] = 0;
                     }
-                    num = this.TxPacket(hHidComm1);
-                    if (num == 0)
+                    result = this.TxPacket(hHidComm1);
+                    if (result == 0)
                     {
-                        num = 7;
+                        result = 7;
                         Module1.AdvSleep(80u, 1);
-                        hHidComm1.read_bytes(ptr3, (ushort)hHidComm1.getInBufLen());
-                        uint num5 = this.CalcChecksumPkt(ptr4);
-                        uint num6 = ((uint)((int)(*(sbyte*)((void*)((ulong)ptr4 + 3))) & 255) |
-                                     (uint)((int)(*(sbyte*)((void*)((ulong)ptr4 + 4))) & 255) << 8);
-                        if (num5 == num6)
+                        hHidComm1.read_bytes(report, (ushort)hHidComm1.getInBufLen());
+                        uint computed = this.CalcChecksumPkt(packet);
+                        uint received = (uint)(report[3] | report[4] << 8);
+                        if (computed == received)
                         {
-                            uint num7 = ((uint)((int)(*(sbyte*)((void*)((ulong)ptr4 + 5))) & 255) |
-                                         (uint)((int)(*(sbyte*)((void*)((ulong)ptr4 + 6))) & 255) << 8);
-                            if (num7 == expectedCmdId)
+                            uint commandId = (uint)(report[5] | report[6] << 8);
+                            if (commandId == expectedCmdId)
                             {
-                                num = 0;
+                                result = 0;
                             }
                         }
                     }
-                    num2++;
-                } while (num != 0 && num2 < 10);
-                if (num == 0)
+                    attempts++;
+                } while (result != 0 && attempts < 10);
+                if (result == 0)
                 {
-                    Module1.memcpy(this.sDev2Host, ptr3, 25u);
-                    num = 0;
+                    Module1.memcpy(this.sDev2Host, report, 25u);
+                    result = 0;
                 }
                 else
                 {
                     Module1.memset(this.sDev2Host, 0, 25u);
-                    num = 7;
+                    result = 7;
                 }
-                if (ptr3 != null)
+                if (report != null)
                 {
-                    Module1.delete(ptr3);
+                    Module1.delete(report);
                 }
             }
-            return num;
+            return result;
         }
 
         public int RxPacket(usbHidCommunication hHidComm1, usbHidCommunication hHidComm2, uint expectedCmdId)
@@ -1023,103 +1000,103 @@ namespace flash
 
         unsafe public void CalcChecksumFw()
         {
-            uint num = 0u;
+            uint checksum = 0u;
             m_ComputedFileChecksum = 0u;
-            uint num3 = m_FileSize;
+            uint fileSize = m_FileSize;
             //
             //  Get overall file checksum
             //
-            for (uint num2 = 0; num2 < num3; num2++)
+            for (uint index = 0; index < fileSize; index++)
             {
-                uint input = (uint)flashBuffer[num2];
-                num = MISR(num, input & 255);
+                uint input = (uint)flashBuffer[index];
+                checksum = MISR(checksum, input & 255);
             }
-            m_ComputedFileChecksum = num;
+            m_ComputedFileChecksum = checksum;
 
             //
             //  Get the checksum for each section
             //
             for (int i = 0; i < m_Sections.Length; i++)
             {
-                num = 0;
-                uint num4 = m_Sections[i].Address;
-                for (uint num2 = num4; num2 < System.Math.Min(num4 + m_Sections[i].SizeInBytes, firmwareSize); num2++)
+                checksum = 0;
+                uint start = m_Sections[i].Address;
+                for (uint index = start; index < System.Math.Min(start + m_Sections[i].SizeInBytes, firmwareSize); index++)
                 {
-                    uint input = (uint)flashBuffer[num2];
-                    num = MISR(num, input & 255);
+                    uint input = (uint)flashBuffer[index];
+                    checksum = MISR(checksum, input & 255);
                 }
-                m_Sections[i].ChecksumFromFile = (ushort)num;
+                m_Sections[i].ChecksumFromFile = (ushort)checksum;
             }
 
         }
 
         unsafe public uint CalcChecksumPkt(stDev2HostFlashPacket* p)
         {
-            uint num = 0u;
+            uint checksum = 0u;
             if (p == null)
             {
-                return num;
+                return checksum;
             }
-            uint num3 = (uint)((int)((byte*)p)[7] & 255 | ((int)((byte*)p)[8] & 255) << 8);
-            if (num3 > 18u)
+            uint length = (uint)((int)((byte*)p)[7] & 255 | ((int)((byte*)p)[8] & 255) << 8);
+            if (length > 18u)
             {
-                return num;
+                return checksum;
             }
-            byte* ptr = (byte*)((ulong)p + 5);
-            uint num5 = 4u;
-            num5 += num3;
-            for (uint num4 = 0u; num4 < num5; num4 += 1u)
+            byte* ptr = (byte*)p + 5;
+            uint count = 4u;
+            count += length;
+            for (uint index = 0u; index < count; index += 1u)
             {
-                num = MISR(num, *ptr & 255u);
+                checksum = MISR(checksum, *ptr & 255u);
                 ptr++;
             }
-            return num;
+            return checksum;
         }
 
         unsafe public uint CalcChecksumPkt(stHost2DevFlashPacket16* p)
         {
-            uint num = 0u;
+            uint checksum = 0u;
             if (p == null)
             {
-                return num;
+                return checksum;
             }
-            uint num2 = (uint)((int)((byte*)p)[7] & 255 | ((int)((byte*)p)[8] & 255) << 8);
-            if (num2 > 256u)
+            uint length = (uint)((int)((byte*)p)[7] & 255 | ((int)((byte*)p)[8] & 255) << 8);
+            if (length > 256u)
             {
-                return num;
+                return checksum;
             }
-            byte* ptr = (byte*)((ulong)p + 5);
-            uint num3 = 6u;
-            num3 += num2;
-            for (uint num4 = 0u; num4 < num3; num4 += 1u)
+            byte* ptr = (byte*)p + 5;
+            uint count = 6u;
+            count += length;
+            for (uint index = 0u; index < count; index += 1u)
             {
-                num = MISR(num, *ptr & 255u);
+                checksum = MISR(checksum, *ptr & 255u);
                 ptr++;
             }
-            return num;
+            return checksum;
         }
 
         unsafe public uint CalcChecksumPkt(stHost2DevFlashPacket* p)
         {
-            uint num = 0u;
+            uint checksum = 0u;
             if (p == null)
             {
-                return num;
+                return checksum;
             }
-            uint num2 = (uint)((int)((byte*)p)[7] & 255 | ((int)((byte*)p)[8] & 255) << 8);
-            if (num2 > 256u)
+            uint length = (uint)((int)((byte*)p)[7] & 255 | ((int)((byte*)p)[8] & 255) << 8);
+            if (length > 256u)
             {
-                return num;
+                return checksum;
             }
-            byte* ptr = (byte*)((ulong)p + 5);
-            uint num3 = 8u;
-            num3 += num2;
-            for (uint num4 = 0u; num4 < num3; num4 += 1u)
+            byte* ptr = (byte*)p + 5;
+            uint count = 8u;
+            count += length;
+            for (uint index = 0u; index < count; index += 1u)
             {
-                num = MISR(num, *ptr & 255u);
+                checksum = MISR(checksum, *ptr & 255u);
                 ptr++;
             }
-            return num;
+            return checksum;
         }
 
         public uint xor(uint i1, uint i2)
@@ -1132,7 +1109,7 @@ namespace flash
             if (this.m_isLegacy)
             {
                 Module1.memset(this.sHost2DevLegacy, 0, 1035u);
-                Module1.memset((byte*)((ulong)this.sHost2DevLegacy + 11u), -1, 1024u);
+                Module1.memset((byte*)this.sHost2DevLegacy + 11, -1, 1024u);
                 ((byte*)this.sHost2DevLegacy)[3] = 254;
                 ((byte*)this.sHost2DevLegacy)[4] = 255;
                 return;
@@ -1171,19 +1148,19 @@ namespace flash
 
         unsafe public int FlashInit(usbHidCommunication hHidComm)
         {
-            int num = 0;
+            int result = 0;
             if (this.flashInit == 0)
             {
                 this.flashInit = 1;
                 this.SetDefaultTxPacket();
                 ((sbyte*)this.sHost2DevLegacy)[5] = 6;
                 ((sbyte*)this.sHost2DevLegacy)[6] = 0;
-                num = this.TxPacket(hHidComm);
-                num = this.TxPacket(hHidComm);
-                num = this.TxPacket(hHidComm);
-                num = this.TxPacket(hHidComm);
+                result = this.TxPacket(hHidComm);
+                result = this.TxPacket(hHidComm);
+                result = this.TxPacket(hHidComm);
+                result = this.TxPacket(hHidComm);
             }
-            return num;
+            return result;
         }
 
         public bool isLegacy
@@ -1250,11 +1227,11 @@ namespace flash
             }
         }
 
-        protected virtual void Dispose(bool Dispose1)
+        protected virtual void Dispose(bool disposing)
         {
-            if (Dispose1)
+            if (disposing)
             {
-                this.crb();
+                this.FreeBuffers();
                 return;
             }
         }
