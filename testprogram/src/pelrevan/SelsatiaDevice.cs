@@ -1840,19 +1840,17 @@ namespace pelrevan
         {
             if (this.firmwareId / 65536u >= 4884U)
             {
-                *(short*)s = 241;
+                s->Code = 241;
             }
             else
             {
-                *(short*)s = 4;
+                s->Code = 4;
             }
 
-            *(short*)((byte*)s + 2) = 255;
-            *(short*)((byte*)s + 4) = 255;
-            for (int i = 0; i < 2; i++)
-            {
-                *(sbyte*)((byte*)s + 6 + i) = unchecked((sbyte)255);
-            }
+            s->Arg1 = 255;
+            s->Arg2 = 255;
+            s->Pad0 = -1;
+            s->Pad1 = -1;
         }
 
         public void ControllerSendCommand(byte cmd, ushort val)

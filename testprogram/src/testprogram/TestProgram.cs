@@ -1079,18 +1079,18 @@ namespace testprogram
 		public bool moveUpTestItem(TestItem p_TestItem)
 		{
 			LinkedListNode<TestItem> foundnode = null;
-			bool result2;
+			bool result;
 			LinkedListNode<TestItem> prenode = null;
 			foundnode = m_TestList.Find(p_TestItem);
 			if (foundnode == null || foundnode.Value == null)
 			{
-				result2 = false;
+				result = false;
 			}
 			else
 			{
 				if (foundnode.Previous == null)
 				{
-					result2 = false;
+					result = false;
 				}
 				else
 				{
@@ -1100,28 +1100,28 @@ namespace testprogram
 					// with its predecessor. Positions are not renumbered here.
 					m_TestList.Remove(foundnode.Value);
 					m_TestList.AddBefore(prenode, foundnode.Value);
-					result2 = true;
+					result = true;
 				}
 			}
-			return result2;
+			return result;
 
 		}
 
 		public bool moveDownTestItem(TestItem p_TestItem)
 		{
 			LinkedListNode<TestItem> foundnode = null;
-			bool result2;
+			bool result;
 			LinkedListNode<TestItem> nextnode = null;
 			foundnode = m_TestList.Find(p_TestItem);
 			if (foundnode == null || foundnode.Value == null)
 			{
-				result2 = false;
+				result = false;
 			}
 			else
 			{
 				if (foundnode.Next == null)
 				{
-					result2 = false;
+					result = false;
 				}
 				else
 				{
@@ -1130,10 +1130,10 @@ namespace testprogram
 					// next node, which swaps it with its successor.
 					m_TestList.Remove(foundnode.Value);
 					m_TestList.AddAfter(nextnode, foundnode.Value);
-					result2 = true;
+					result = true;
 				}
 			}
-			return result2;
+			return result;
 		}
 
 		public void clearTestList()

@@ -32,16 +32,14 @@ namespace testprogram.datalog
 		}
 		public bool Open()
 		{
-			Exception ex = null;
 			try
 			{
 				// The file is opened in append mode and written as ASCII, so characters outside
 				// ASCII are written as '?'.
 				this.m_DlogWriter = new StreamWriter(this.m_FileName, true, Encoding.ASCII);
 			}
-			catch (Exception ex2)
+			catch (Exception ex)
 			{
-				ex = ex2;
 				MessageBox.Show(ex.Message, "P-Tool: Error in opening datalog file", MessageBoxButtons.OK, MessageBoxIcon.Hand);
 				return false;
 			}

@@ -129,16 +129,16 @@ namespace testprogram.testitem
 			{
 			case 0:
 				BarCodeRead barCodeRead = null;
-				string[] array = null;
+				string[] fields = null;
 				char[] separator = new char[]
 				{
 					';'
 				};
-				array = this.StrValue.Split(separator);
+				fields = this.StrValue.Split(separator);
 				// A missing or non-numeric field falls back to 0.
-				if (array.Length > 0)
+				if (fields.Length > 0)
 				{
-					if (!int.TryParse(array[0], out this.m_BarCodeLength))
+					if (!int.TryParse(fields[0], out this.m_BarCodeLength))
 					{
 						this.m_BarCodeLength = 0;
 					}
@@ -147,9 +147,9 @@ namespace testprogram.testitem
 				{
 					this.m_BarCodeLength = 0;
 				}
-				if (array.Length > 1)
+				if (fields.Length > 1)
 				{
-					if (!int.TryParse(array[1], out this.m_UseCountdown))
+					if (!int.TryParse(fields[1], out this.m_UseCountdown))
 					{
 						this.m_UseCountdown = 0;
 					}

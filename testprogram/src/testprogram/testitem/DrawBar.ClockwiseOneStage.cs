@@ -115,10 +115,10 @@ namespace testprogram.testitem
                         for (int ii = 0; ii < m_NbOfFingerTest; ii++)
                         {
                             coordinate* coordinates;
-                            while (*(coordinate**)((byte*)line_head + ii * sizeof(coordinate*)) != null)
+                            while (line_head[ii] != null)
                             {
-                                coordinates = *(coordinate**)((byte*)line_head + ii * sizeof(coordinate*));
-                                *(coordinate**)((byte*)line_head + ii * sizeof(coordinate*)) = *(coordinate**)((byte*)coordinates + 8);
+                                coordinates = line_head[ii];
+                                line_head[ii] = coordinates->next;
                                 Module1.free((void*)coordinates);
                             }
                         }
@@ -285,10 +285,10 @@ namespace testprogram.testitem
                                     for (int ii = 0; ii < m_NbOfFingerTest; ii++)
                                     {
                                         coordinate* tmpnew_0;
-                                        while (*(coordinate**)((byte*)line_head + ii * sizeof(coordinate*)) != null)
+                                        while (line_head[ii] != null)
                                         {
-                                            tmpnew_0 = *(coordinate**)((byte*)line_head + ii * sizeof(coordinate*));
-                                            *(coordinate**)((byte*)line_head + ii * sizeof(coordinate*)) = *(coordinate**)((byte*)tmpnew_0 + 8);
+                                            tmpnew_0 = line_head[ii];
+                                            line_head[ii] = tmpnew_0->next;
                                             Module1.free((void*)tmpnew_0);
                                         }
                                     }
@@ -298,7 +298,7 @@ namespace testprogram.testitem
                                     while (crossline != null)
                                     {
                                         tmp1 = crossline;
-                                        crossline = *(coordinate**)((byte*)crossline + 8);
+                                        crossline = crossline->next;
                                         Module1.free((void*)tmp1);
                                     }
                                 }
@@ -307,24 +307,24 @@ namespace testprogram.testitem
                                 return;
                             }
 
-                            *(int*)tmp = ximage;
-                            *(int*)((byte*)tmp + 4) = yimage;
-                            *(coordinate**)((byte*)tmp + 8) = null;
+                            tmp->x = ximage;
+                            tmp->y = yimage;
+                            tmp->next = null;
 
                             // The new node is appended at the tail, so each list stays in touch
                             // order for the stage check.
-                            tmp1 = *(coordinate**)((byte*)line_head + i * sizeof(coordinate*));
-                            if (*(coordinate**)((byte*)line_head + i * sizeof(coordinate*)) == null)
+                            tmp1 = line_head[i];
+                            if (line_head[i] == null)
                             {
-                                *(coordinate**)((byte*)line_head + i * sizeof(coordinate*)) = tmp;
+                                line_head[i] = tmp;
                             }
                             else
                             {
-                                while (*(coordinate**)((byte*)tmp1 + 8) != null)
+                                while (tmp1->next != null)
                                 {
-                                    tmp1 = *(coordinate**)((byte*)tmp1 + 8);
+                                    tmp1 = tmp1->next;
                                 }
-                                *(coordinate**)((byte*)tmp1 + 8) = tmp;
+                                tmp1->next = tmp;
                             }
                             m_pointcount++;
                         }
@@ -431,10 +431,10 @@ namespace testprogram.testitem
                         for (int ii = 0; ii < m_NbOfFingerTest; ii++)
                         {
                             coordinate* tmpboth;
-                            while (*(coordinate**)((byte*)line_head + ii * sizeof(coordinate*)) != null)
+                            while (line_head[ii] != null)
                             {
-                                tmpboth = *(coordinate**)((byte*)line_head + ii * sizeof(coordinate*));
-                                *(coordinate**)((byte*)line_head + ii * sizeof(coordinate*)) = *(coordinate**)((byte*)tmpboth + 8);
+                                tmpboth = line_head[ii];
+                                line_head[ii] = tmpboth->next;
                                 Module1.free((void*)tmpboth);
                             }
                         }
@@ -467,10 +467,10 @@ namespace testprogram.testitem
                         for (int ii = 0; ii < m_NbOfFingerTest; ii++)
                         {
                             coordinate* tmpboth0;
-                            while (*(coordinate**)((byte*)line_head + ii * sizeof(coordinate*)) != null)
+                            while (line_head[ii] != null)
                             {
-                                tmpboth0 = *(coordinate**)((byte*)line_head + ii * sizeof(coordinate*));
-                                *(coordinate**)((byte*)line_head + ii * sizeof(coordinate*)) = *(coordinate**)((byte*)tmpboth0 + 8);
+                                tmpboth0 = line_head[ii];
+                                line_head[ii] = tmpboth0->next;
                                 Module1.free((void*)tmpboth0);
                             }
                         }
@@ -509,10 +509,10 @@ namespace testprogram.testitem
                         for (int ii = 0; ii < m_NbOfFingerTest; ii++)
                         {
                             coordinate* tmpboth1;
-                            while (*(coordinate**)((byte*)line_head + ii * sizeof(coordinate*)) != null)
+                            while (line_head[ii] != null)
                             {
-                                tmpboth1 = *(coordinate**)((byte*)line_head + ii * sizeof(coordinate*));
-                                *(coordinate**)((byte*)line_head + ii * sizeof(coordinate*)) = *(coordinate**)((byte*)tmpboth1 + 8);
+                                tmpboth1 = line_head[ii];
+                                line_head[ii] = tmpboth1->next;
                                 Module1.free((void*)tmpboth1);
                             }
                         }
@@ -543,10 +543,10 @@ namespace testprogram.testitem
                         for (int ii = 0; ii < m_NbOfFingerTest; ii++)
                         {
                             coordinate* tmpboth2;
-                            while (*(coordinate**)((byte*)line_head + ii * sizeof(coordinate*)) != null)
+                            while (line_head[ii] != null)
                             {
-                                tmpboth2 = *(coordinate**)((byte*)line_head + ii * sizeof(coordinate*));
-                                *(coordinate**)((byte*)line_head + ii * sizeof(coordinate*)) = *(coordinate**)((byte*)tmpboth2 + 8);
+                                tmpboth2 = line_head[ii];
+                                line_head[ii] = tmpboth2->next;
                                 Module1.free((void*)tmpboth2);
                             }
                         }
@@ -583,10 +583,10 @@ namespace testprogram.testitem
                         for (int ii = 0; ii < m_NbOfFingerTest; ii++)
                         {
                             coordinate* tmpboth3;
-                            while (*(coordinate**)((byte*)line_head + ii * sizeof(coordinate*)) != null)
+                            while (line_head[ii] != null)
                             {
-                                tmpboth3 = *(coordinate**)((byte*)line_head + ii * sizeof(coordinate*));
-                                *(coordinate**)((byte*)line_head + ii * sizeof(coordinate*)) = *(coordinate**)((byte*)tmpboth3 + 8);
+                                tmpboth3 = line_head[ii];
+                                line_head[ii] = tmpboth3->next;
                                 Module1.free((void*)tmpboth3);
                             }
                         }
@@ -619,10 +619,10 @@ namespace testprogram.testitem
                         for (int ii = 0; ii < m_NbOfFingerTest; ii++)
                         {
                             coordinate* tmpboth4;
-                            while (*(coordinate**)((byte*)line_head + ii * sizeof(coordinate*)) != null)
+                            while (line_head[ii] != null)
                             {
-                                tmpboth4 = *(coordinate**)((byte*)line_head + ii * sizeof(coordinate*));
-                                *(coordinate**)((byte*)line_head + ii * sizeof(coordinate*)) = *(coordinate**)((byte*)tmpboth4 + 8);
+                                tmpboth4 = line_head[ii];
+                                line_head[ii] = tmpboth4->next;
                                 Module1.free((void*)tmpboth4);
                             }
                         }
@@ -659,10 +659,10 @@ namespace testprogram.testitem
                         for (int ii = 0; ii < m_NbOfFingerTest; ii++)
                         {
                             coordinate* tmpboth5;
-                            while (*(coordinate**)((byte*)line_head + ii * sizeof(coordinate*)) != null)
+                            while (line_head[ii] != null)
                             {
-                                tmpboth5 = *(coordinate**)((byte*)line_head + ii * sizeof(coordinate*));
-                                *(coordinate**)((byte*)line_head + ii * sizeof(coordinate*)) = *(coordinate**)((byte*)tmpboth5 + 8);
+                                tmpboth5 = line_head[ii];
+                                line_head[ii] = tmpboth5->next;
                                 Module1.free((void*)tmpboth5);
                             }
                         }
@@ -693,10 +693,10 @@ namespace testprogram.testitem
                         for (int ii = 0; ii < m_NbOfFingerTest; ii++)
                         {
                             coordinate* tmpboth6;
-                            while (*(coordinate**)((byte*)line_head + ii * sizeof(coordinate*)) != null)
+                            while (line_head[ii] != null)
                             {
-                                tmpboth6 = *(coordinate**)((byte*)line_head + ii * sizeof(coordinate*));
-                                *(coordinate**)((byte*)line_head + ii * sizeof(coordinate*)) = *(coordinate**)((byte*)tmpboth6 + 8);
+                                tmpboth6 = line_head[ii];
+                                line_head[ii] = tmpboth6->next;
                                 Module1.free((void*)tmpboth6);
                             }
                         }
@@ -720,10 +720,10 @@ namespace testprogram.testitem
                 for (int ii = 0; ii < m_NbOfFingerTest; ii++)
                 {
                     coordinate* tmpboth7;
-                    while (*(coordinate**)((byte*)line_head + ii * sizeof(coordinate*)) != null)
+                    while (line_head[ii] != null)
                     {
-                        tmpboth7 = *(coordinate**)((byte*)line_head + ii * sizeof(coordinate*));
-                        *(coordinate**)((byte*)line_head + ii * sizeof(coordinate*)) = *(coordinate**)((byte*)tmpboth7 + 8);
+                        tmpboth7 = line_head[ii];
+                        line_head[ii] = tmpboth7->next;
                         Module1.free((void*)tmpboth7);
                     }
                 }

@@ -375,10 +375,6 @@ namespace testprogram.testitem {
             }
         }
 
-        private void csg()
-        {
-        }
-
 
         /// <summary>
         /// Sets the name, description and type text for sub-types 0 to 5. Any other value leaves
