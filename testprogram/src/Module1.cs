@@ -13,7 +13,7 @@ internal partial class Module1
 		}
 		else
 		{
-			double delay = (double)p_CpuSpeed * (double)(float)time * (float)AddMore;
+			double delay = p_CpuSpeed * (double)(float)time * AddMore;
 			Sleep((uint)delay);
 		}
 	}
@@ -131,11 +131,11 @@ internal partial class Module1
 		{
 			if (isdigit(ptr[i]) == 0)
 			{
-				Marshal.FreeHGlobal(new IntPtr((void*)ptr));
+				Marshal.FreeHGlobal(new IntPtr(ptr));
 				return false;
 			}
 		}
-		Marshal.FreeHGlobal(new IntPtr((void*)ptr));
+		Marshal.FreeHGlobal(new IntPtr(ptr));
 		return true;
 	}
 
@@ -152,7 +152,7 @@ internal partial class Module1
 			{
 				if ((ptr[i] != 46 || ++dots > 1) && (i != 0 || ptr[i] != 45))
 				{
-					Marshal.FreeHGlobal(new IntPtr((void*)ptr));
+					Marshal.FreeHGlobal(new IntPtr(ptr));
 					return false;
 				}
 			}
@@ -161,7 +161,7 @@ internal partial class Module1
 				digits++;
 			}
 		}
-		Marshal.FreeHGlobal(new IntPtr((void*)ptr));
+		Marshal.FreeHGlobal(new IntPtr(ptr));
 		return digits > 0;
 	}
 
@@ -424,7 +424,7 @@ internal partial class Module1
 		RNGCryptoServiceProvider random = new RNGCryptoServiceProvider();
 		byte[] trailer = new byte[512];
 		random.GetBytes(trailer);
-		index = (int)trailer[456];
+		index = trailer[456];
 		int i;
 		for (i = 0; i < 8; i++)
 		{
@@ -434,7 +434,7 @@ internal partial class Module1
 		uint[] words = new uint[128];
 		for (i = 0; i < 128; i++)
 		{
-			words[i] = (uint)((int)trailer[i * 4] << 24) | (uint)((int)trailer[i * 4 + 1] << 16) | (uint)((int)trailer[i * 4 + 2] << 8) | trailer[i * 4 + 3];
+			words[i] = (uint)(trailer[i * 4] << 24) | (uint)(trailer[i * 4 + 1] << 16) | (uint)(trailer[i * 4 + 2] << 8) | trailer[i * 4 + 3];
 			words[i] ^= (uint)mask;
 			trailer[i * 4] = (byte)(words[i] >> 24 & 0xFFu);
 			trailer[i * 4 + 1] = (byte)(words[i] >> 16 & 0xFFu);

@@ -619,7 +619,7 @@ namespace BriteFen
 			// NumericUpDown throws ArgumentOutOfRangeException when Value falls outside
 			// Minimum..Maximum. The control's range is 0 to int.MaxValue, so only positions below
 			// 0 fail here.
-			Decimal tempPos = (Decimal)p_Position;
+			Decimal tempPos = p_Position;
 
 			numericUpDown_position.Value = tempPos;
 		}

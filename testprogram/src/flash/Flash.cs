@@ -82,7 +82,7 @@ namespace flash
             {
                 int offset = i * 4;
                 checksum = (checksum << 1 | (((checksum & 2147483648u) >> 31) ^ (((checksum & 2097152u) >> 21) ^ ((checksum & 2u) >> 1))));
-                checksum ^= ((uint)buffer[offset + 3] << 24 | (uint)buffer[offset + 2] << 16 | (uint)buffer[offset + 1] << 8 | (uint)buffer[offset]);
+                checksum ^= ((uint)buffer[offset + 3] << 24 | (uint)buffer[offset + 2] << 16 | (uint)buffer[offset + 1] << 8 | buffer[offset]);
             }
             return checksum;
         }
@@ -183,7 +183,7 @@ namespace flash
             n = 0;
             if (Mode == 1)
             {
-                address = 237568u;
+                address = ParameterAddress;
                 n = 4;
             }
             else if (Mode == 2)
@@ -293,7 +293,7 @@ namespace flash
             }
             else if (Mode == 1)
             {
-                address = 237568;
+                address = (int)ParameterAddress;
             }
             else if (Mode == 2)
             {
@@ -384,7 +384,7 @@ namespace flash
             }
             else if (Mode == 1)
             {
-                address = 237568;
+                address = (int)ParameterAddress;
             }
             else if (Mode == 2)
             {
@@ -491,7 +491,7 @@ namespace flash
             checksumNibbles[8] = 0;
             for (digit = 0; digit < 8; digit++)
             {
-                headerChecksum += (uint)(checksumNibbles[digit] * (int)Module1.pow(16.0, (double)(7 - digit)));
+                headerChecksum += (uint)(checksumNibbles[digit] * (int)Module1.pow(16.0, 7 - digit));
             }
             *ChecksumFromHeader = headerChecksum;
             sizeBytes = (sbyte*)Module1.@new(5u);
@@ -511,7 +511,7 @@ namespace flash
             sizeNibbles[8] = 0;
             for (sizeDigit = 0; sizeDigit < 8; sizeDigit++)
             {
-                imageWords += (uint)((int)sizeNibbles[sizeDigit] * (int)Module1.pow(16.0, (double)(7 - sizeDigit)));
+                imageWords += (uint)(sizeNibbles[sizeDigit] * (int)Module1.pow(16.0, 7 - sizeDigit));
             }
             imageSize = imageWords * 28u;
             if (imageSize > 1044480u || imageWords > 1044480u)
@@ -582,7 +582,7 @@ namespace flash
             //
             for (uint index = 0; index < fileSize; index++)
             {
-                uint input = (uint)this.flashBuffer[index];
+                uint input = this.flashBuffer[index];
                 checksum = MISR(checksum, input & 255);
             }
             m_ComputedFileChecksum = checksum;
@@ -631,15 +631,15 @@ namespace flash
                 {
                     this.m_Sections = null;
                 }
-                if (this.m_FileSize >= 6u && ((int)this.flashBuffer[(int)this.m_FileSize - 1] == 38) && (
-                        ((int)this.flashBuffer[(int)this.m_FileSize - 2] == 25) && ((int)
-                            this.flashBuffer[(int)this.m_FileSize - 3] == 86) && ((int)
+                if (this.m_FileSize >= 6u && (this.flashBuffer[(int)this.m_FileSize - 1] == 38) && (
+                        (this.flashBuffer[(int)this.m_FileSize - 2] == 25) && (
+                            this.flashBuffer[(int)this.m_FileSize - 3] == 86) && (
                     this.flashBuffer[(int)this.m_FileSize - 4] == 16)))
                 {
                     byte targetType = this.flashBuffer[(int)this.m_FileSize - 5];
                     byte sectionCount = this.flashBuffer[(int)this.m_FileSize - 6];
-                    this.m_Sections = new FwSection[(int)sectionCount];
-                    if (this.m_FileSize < (uint)sectionCount * 9u + 6u)
+                    this.m_Sections = new FwSection[sectionCount];
+                    if (this.m_FileSize < sectionCount * 9u + 6u)
                     {
                         return 6;
                     }
@@ -668,16 +668,16 @@ namespace flash
                             return 6;
                         }
                     }
-                    for (int i = 0; i < (int)sectionCount; i++)
+                    for (int i = 0; i < sectionCount; i++)
                     {
                         this.m_Sections[i].Type = this.flashBuffer[(int)this.m_FileSize - i * 9 - 7];
                         uint address;
-                        address = (uint)this.flashBuffer[(int)this.m_FileSize - i * 9 - 11];
+                        address = this.flashBuffer[(int)this.m_FileSize - i * 9 - 11];
                         address += (uint)(this.flashBuffer[(int)this.m_FileSize - i * 9 - 10] << 8);
                         address += (uint)(this.flashBuffer[(int)this.m_FileSize - i * 9 - 9] << 16);
                         address += (uint)(this.flashBuffer[(int)this.m_FileSize - i * 9 - 8] << 24);
                         uint endAddress;
-                        endAddress = (uint)this.flashBuffer[(int)this.m_FileSize - i * 9 - 15];
+                        endAddress = this.flashBuffer[(int)this.m_FileSize - i * 9 - 15];
                         endAddress += (uint)(this.flashBuffer[(int)this.m_FileSize - i * 9 - 14] << 8);
                         endAddress += (uint)(this.flashBuffer[(int)this.m_FileSize - i * 9 - 13] << 16);
                         endAddress += (uint)(this.flashBuffer[(int)this.m_FileSize - i * 9 - 12] << 24);
@@ -686,7 +686,7 @@ namespace flash
                         this.m_Sections[i].Checked = false;
                         this.m_Sections[i].ChecksumFromFile = 0;
                     }
-                    this.firmwareSize = this.m_FileSize - ((uint)sectionCount * 9u + 6u);
+                    this.firmwareSize = this.m_FileSize - (sectionCount * 9u + 6u);
                 }
                 else
                 {
@@ -777,7 +777,7 @@ namespace flash
 						tx[12] = (byte)(address & 255u);
 						tx[7] = (byte)(length & 255u);
 						tx[8] = (byte)((length & 65280u) >> 8);
-						addressLow = (int)tx[12];
+						addressLow = tx[12];
 						txStatus = this.TxPacket(hHidComm);
 						result = txStatus;
 					}
@@ -791,7 +791,7 @@ namespace flash
 						if (rxStatus == 0)
 						{
 							byte* rx = (byte*)this.sDev2Host;
-							int echoedAddress = (int)(rx[9] & 255 | (rx[10] & 255) << 8);
+							int echoedAddress = rx[9] & 255 | (rx[10] & 255) << 8;
 							if (echoedAddress == (addressLow << 8 & 65280))
 							{
 								for (index = 0u; index < length; index += 1u)
@@ -1008,7 +1008,7 @@ namespace flash
             //
             for (uint index = 0; index < fileSize; index++)
             {
-                uint input = (uint)flashBuffer[index];
+                uint input = flashBuffer[index];
                 checksum = MISR(checksum, input & 255);
             }
             m_ComputedFileChecksum = checksum;
@@ -1022,7 +1022,7 @@ namespace flash
                 uint start = m_Sections[i].Address;
                 for (uint index = start; index < System.Math.Min(start + m_Sections[i].SizeInBytes, firmwareSize); index++)
                 {
-                    uint input = (uint)flashBuffer[index];
+                    uint input = flashBuffer[index];
                     checksum = MISR(checksum, input & 255);
                 }
                 m_Sections[i].ChecksumFromFile = (ushort)checksum;
@@ -1037,7 +1037,7 @@ namespace flash
             {
                 return checksum;
             }
-            uint length = (uint)((int)((byte*)p)[7] & 255 | ((int)((byte*)p)[8] & 255) << 8);
+            uint length = (uint)(((byte*)p)[7] & 255 | (((byte*)p)[8] & 255) << 8);
             if (length > 18u)
             {
                 return checksum;
@@ -1060,7 +1060,7 @@ namespace flash
             {
                 return checksum;
             }
-            uint length = (uint)((int)((byte*)p)[7] & 255 | ((int)((byte*)p)[8] & 255) << 8);
+            uint length = (uint)(((byte*)p)[7] & 255 | (((byte*)p)[8] & 255) << 8);
             if (length > 256u)
             {
                 return checksum;
@@ -1083,7 +1083,7 @@ namespace flash
             {
                 return checksum;
             }
-            uint length = (uint)((int)((byte*)p)[7] & 255 | ((int)((byte*)p)[8] & 255) << 8);
+            uint length = (uint)(((byte*)p)[7] & 255 | (((byte*)p)[8] & 255) << 8);
             if (length > 256u)
             {
                 return checksum;

@@ -104,11 +104,11 @@ namespace parameters
                         }
                         if (vAsHexa == true)
                         {
-                            Value = "0x" + ((Byte)buf[i]).ToString("X2");
+                            Value = "0x" + buf[i].ToString("X2");
                         }
                         else
                         {
-                            Value = ((Byte)buf[i]).ToString();
+                            Value = buf[i].ToString();
                         }
                         i++;
                         vNewParameters++;
@@ -195,7 +195,7 @@ namespace parameters
                         }
                         // The shift into bit 31 wraps to a negative value, so FF FF FF FF gives
                         // -1.
-                        Int32 tmp2 = (buf[i] << 24) + (((Int32)(buf[i + 1])) << 16) + (((Int32)(buf[i + 2])) << 8) + buf[i + 3];
+                        Int32 tmp2 = (buf[i] << 24) + (buf[i + 1] << 16) + (buf[i + 2] << 8) + buf[i + 3];
                         if (vAsHexa == true)
                         {
                             Value = "0x" + (tmp2).ToString("X8");
@@ -211,13 +211,13 @@ namespace parameters
                         {
                             // Types 7 and 8 skip their data and count as accepted, but continue
                             // bypasses the store below, so m_Parameters is not touched.
-                            i += (UInt16)vDataLen;
+                            i += vDataLen;
                             vNewParameters++;
                             continue;
                         }
                     case 8:
                         {
-                            i += (UInt16)vDataLen;
+                            i += vDataLen;
                             vNewParameters++;
                             continue;
                         }
@@ -229,7 +229,7 @@ namespace parameters
                         }
                         // Any non-zero 16-bit value is true; hex form always shows "0x0001" or
                         // "0x0000".
-                        Boolean vBit = Convert.ToBoolean(((Int32)(buf[i]) << 8) + buf[i + 1]);
+                        Boolean vBit = Convert.ToBoolean((buf[i] << 8) + buf[i + 1]);
                         if (vAsHexa == true)
                         {
                             if (vBit ==  true)
@@ -257,7 +257,7 @@ namespace parameters
                             Byte vData = buf[j + i];
                             Value += vData.ToString("X2");
                         }
-                        i += (UInt16)vDataLen;
+                        i += vDataLen;
                         vNewParameters++;
                         break;
                     case 26:
@@ -269,7 +269,7 @@ namespace parameters
                             // The first data byte is the text's byte count plus the 2-byte prefix,
                             // so 10 means 8 bytes, or 4 characters. Below 2 it wraps to 254 or
                             // 255, which is rejected unless the data is that long.
-                            Byte ASCIILength = (Byte)(((Int32)(buf[i]) - 2));
+                            Byte ASCIILength = (Byte)((buf[i] - 2));
                             // The second prefix byte is skipped without being checked.
                             i++;
                             i++;
@@ -299,7 +299,7 @@ namespace parameters
                                 Byte vData1 = System.Convert.ToByte(buf[k + i]);
                                 Value += vData1.ToString("X2");
                             }
-                            i += (UInt16)vDataLen;
+                            i += vDataLen;
                             vNewParameters++;
                             break;
                         }
@@ -628,7 +628,7 @@ namespace parameters
                     {
                         oResulStat = false;
                     }
-                    buf[bi++] = (Byte)BufferValue;
+                    buf[bi++] = BufferValue;
                 }
             }
             return buf;

@@ -136,9 +136,9 @@ namespace parameters
             // Copies length plus one byte, capped at 64: a 10-character name copies 11 bytes, and
             // a name of 64 or more copies exactly 64.
             NameLen = Math.Min(64u, string_length(&src->Name) + 1);
-            memcpy((void*)dst, (void*)string_data(&src->Name), NameLen);
+            memcpy(dst, string_data(&src->Name), NameLen);
             ValueLen = Math.Min(64u, string_length(&src->Value) + 1);
-            memcpy((void*)((byte*)dst + 64), (void*)string_data(&src->Value), ValueLen);
+            memcpy((byte*)dst + 64, string_data(&src->Value), ValueLen);
             *((Int32*)((byte*)dst + 128)) = src->LowThreshold;
             *((Int32*)((byte*)dst + 132)) = src->HighThreshold;
             *((Int32*)((byte*)dst + 136)) = src->SaveConfig;

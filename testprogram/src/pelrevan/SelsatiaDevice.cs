@@ -89,27 +89,27 @@ namespace pelrevan
         {
             if (this.m_HidTouch != null)
             {
-                ((IDisposable)this.m_HidTouch).Dispose();
+                this.m_HidTouch.Dispose();
             }
 
             if (this.m_HidCustom != null)
             {
-                ((IDisposable)this.m_HidCustom).Dispose();
+                this.m_HidCustom.Dispose();
             }
 
             if (this.m_HidParams != null)
             {
-                ((IDisposable)this.m_HidParams).Dispose();
+                this.m_HidParams.Dispose();
             }
 
             if (this.m_Parameters != null)
             {
-                ((IDisposable)this.m_Parameters).Dispose();
+                this.m_Parameters.Dispose();
             }
 
             if (this.m_Flash != null)
             {
-                ((IDisposable)this.m_Flash).Dispose();
+                this.m_Flash.Dispose();
             }
 
             if (this.m_inBuffer != null)
@@ -403,7 +403,7 @@ namespace pelrevan
             }
             set
             {
-                this.m_NTouchPerReport = (uint)value;
+                this.m_NTouchPerReport = value;
             }
         }
 
@@ -1571,7 +1571,7 @@ namespace pelrevan
                 this.m_DebugInterfaceOpen = true;
                 this.ControllerSendCommand(this.m_HidTouch, 5, 1);
                 Thread.Sleep(100);
-                this.ControllerSendCommand(this.m_HidTouch, 16, (ushort)(byte)this.currentImgSrc);
+                this.ControllerSendCommand(this.m_HidTouch, 16, (byte)this.currentImgSrc);
                 Thread.Sleep(100);
             }
             else
@@ -2215,7 +2215,7 @@ namespace pelrevan
                 return false;
             }
 
-            byte[] featureReport = new byte[(int)this.m_HidTouch.getFeatureByteLength()];
+            byte[] featureReport = new byte[this.m_HidTouch.getFeatureByteLength()];
             featureReport[0] = 194;
             featureReport[1] = 1;
             featureReport[2] = 159;
@@ -2311,7 +2311,7 @@ namespace pelrevan
                 return false;
             }
 
-            byte[] featureReport = new byte[(int)this.m_HidTouch.getFeatureByteLength()];
+            byte[] featureReport = new byte[this.m_HidTouch.getFeatureByteLength()];
             featureReport[0] = 194;
             featureReport[1] = 1;
             featureReport[2] = 159;
@@ -2410,7 +2410,7 @@ namespace pelrevan
                 return false;
             }
 
-            byte[] featureReport = new byte[(int)this.m_HidTouch.getFeatureByteLength()];
+            byte[] featureReport = new byte[this.m_HidTouch.getFeatureByteLength()];
             featureReport[0] = 194;
             featureReport[1] = 1;
             featureReport[2] = 159;

@@ -305,7 +305,7 @@ namespace pelrevan
                 // Each difference is computed in uint, so when R1 < R0 or C1 < C0 the result wraps
                 // to a large value instead of going negative. For example, R0=2, R1=5, C0=1, C1=4
                 // gives 3*3 = 9, but R0=5, R1=2 wraps the row difference to 4294967293.
-                return ((uint)m_R1 - (uint)m_R0) * ((uint)m_C1-(uint)m_C0);
+                return (m_R1 - (uint)m_R0) * (m_C1 - (uint)m_C0);
             }
         }//public
 

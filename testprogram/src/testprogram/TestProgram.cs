@@ -1952,17 +1952,17 @@ namespace testprogram
 
 			if (myBool)
 			{
-				((IDisposable)(ns)).Dispose();
-				((IDisposable)(os)).Dispose();
+				ns.Dispose();
+				os.Dispose();
 				return false;
 			}
 			else if (ns.NoiseGolden() == false)
 			{
                 if (ns != null)
                 {
-                    ((IDisposable)(ns)).Dispose();
+                    ns.Dispose();
                 }
-                ((IDisposable)(os)).Dispose();
+                os.Dispose();
                 return false;
             }
             else
@@ -1975,11 +1975,11 @@ namespace testprogram
                 {
                     if (ns != null)
                     {
-                        ((IDisposable)(ns)).Dispose();
+                        ns.Dispose();
                     }
                     if (os != null)
                     {
-                        ((IDisposable)(os)).Dispose();
+                        os.Dispose();
                     }
                     return false;
                 }
@@ -2115,11 +2115,11 @@ namespace testprogram
 
                 if (os != null)
                 {
-                    ((IDisposable)(os)).Dispose();
+                    os.Dispose();
                 }
                 if (ns != null)
                 {
-                    ((IDisposable)(ns)).Dispose();
+                    ns.Dispose();
                 }
             }
 

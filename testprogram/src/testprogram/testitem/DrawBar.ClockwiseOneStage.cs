@@ -119,7 +119,7 @@ namespace testprogram.testitem
                             {
                                 coordinates = line_head[ii];
                                 line_head[ii] = coordinates->next;
-                                Module1.free((void*)coordinates);
+                                Module1.free(coordinates);
                             }
                         }
 
@@ -168,20 +168,20 @@ namespace testprogram.testitem
                     // e.g. x 0.25 in an 800-wide window gives 200, or 600 when mirrored.
                     if (m_SelsatiaDevice.m_FullScreen.m_PressF1 == bTrue)
                     {
-                        ximage = touchWindowWidth - (int)((double)m_Touches.touches[idx].x * (float)touchWindowWidth);
+                        ximage = touchWindowWidth - (int)((double)m_Touches.touches[idx].x * touchWindowWidth);
                     }
                     else
                     {
-                        ximage = (int)((double)m_Touches.touches[idx].x * (float)touchWindowWidth);
+                        ximage = (int)((double)m_Touches.touches[idx].x * touchWindowWidth);
                     }
 
                     if (m_SelsatiaDevice.m_FullScreen.m_PressF2 == bTrue)
                     {
-                        yimage = touchWindowHeight - (int)((double)m_Touches.touches[idx].y * (float)touchWindowHeight);
+                        yimage = touchWindowHeight - (int)((double)m_Touches.touches[idx].y * touchWindowHeight);
                     }
                     else
                     {
-                        yimage = (int)((double)m_Touches.touches[idx].y * (float)touchWindowHeight);
+                        yimage = (int)((double)m_Touches.touches[idx].y * touchWindowHeight);
                     }
 
                     // The position is computed first but is drawn only while the tip is down.
@@ -245,21 +245,21 @@ namespace testprogram.testitem
                         int previmage;
                         if (m_SelsatiaDevice.m_FullScreen.m_PressF1 == bTrue)
                         {
-                            previmage = touchWindowWidth - (int)((double)m_prevTouches.touches[i].x * (float)touchWindowWidth);
+                            previmage = touchWindowWidth - (int)((double)m_prevTouches.touches[i].x * touchWindowWidth);
                         }
                         else
                         {
-                            previmage = (int)((double)m_prevTouches.touches[i].x * (float)touchWindowWidth);
+                            previmage = (int)((double)m_prevTouches.touches[i].x * touchWindowWidth);
                         }
 
                         int prevyimage;
                         if (m_SelsatiaDevice.m_FullScreen.m_PressF2 == bTrue)
                         {
-                            prevyimage = touchWindowHeight - (int)((double)m_prevTouches.touches[i].y * (float)touchWindowHeight);
+                            prevyimage = touchWindowHeight - (int)((double)m_prevTouches.touches[i].y * touchWindowHeight);
                         }
                         else
                         {
-                            prevyimage = (int)((double)m_prevTouches.touches[i].y * (float)touchWindowHeight);
+                            prevyimage = (int)((double)m_prevTouches.touches[i].y * touchWindowHeight);
                         }
 
                         int prevzimage = zimage;
@@ -289,7 +289,7 @@ namespace testprogram.testitem
                                         {
                                             tmpnew_0 = line_head[ii];
                                             line_head[ii] = tmpnew_0->next;
-                                            Module1.free((void*)tmpnew_0);
+                                            Module1.free(tmpnew_0);
                                         }
                                     }
                                 }
@@ -299,7 +299,7 @@ namespace testprogram.testitem
                                     {
                                         tmp1 = crossline;
                                         crossline = crossline->next;
-                                        Module1.free((void*)tmp1);
+                                        Module1.free(tmp1);
                                     }
                                 }
 
@@ -435,7 +435,7 @@ namespace testprogram.testitem
                             {
                                 tmpboth = line_head[ii];
                                 line_head[ii] = tmpboth->next;
-                                Module1.free((void*)tmpboth);
+                                Module1.free(tmpboth);
                             }
                         }
 
@@ -471,7 +471,7 @@ namespace testprogram.testitem
                             {
                                 tmpboth0 = line_head[ii];
                                 line_head[ii] = tmpboth0->next;
-                                Module1.free((void*)tmpboth0);
+                                Module1.free(tmpboth0);
                             }
                         }
 
@@ -513,7 +513,7 @@ namespace testprogram.testitem
                             {
                                 tmpboth1 = line_head[ii];
                                 line_head[ii] = tmpboth1->next;
-                                Module1.free((void*)tmpboth1);
+                                Module1.free(tmpboth1);
                             }
                         }
 
@@ -547,7 +547,7 @@ namespace testprogram.testitem
                             {
                                 tmpboth2 = line_head[ii];
                                 line_head[ii] = tmpboth2->next;
-                                Module1.free((void*)tmpboth2);
+                                Module1.free(tmpboth2);
                             }
                         }
 
@@ -587,7 +587,7 @@ namespace testprogram.testitem
                             {
                                 tmpboth3 = line_head[ii];
                                 line_head[ii] = tmpboth3->next;
-                                Module1.free((void*)tmpboth3);
+                                Module1.free(tmpboth3);
                             }
                         }
 
@@ -623,7 +623,7 @@ namespace testprogram.testitem
                             {
                                 tmpboth4 = line_head[ii];
                                 line_head[ii] = tmpboth4->next;
-                                Module1.free((void*)tmpboth4);
+                                Module1.free(tmpboth4);
                             }
                         }
 
@@ -663,7 +663,7 @@ namespace testprogram.testitem
                             {
                                 tmpboth5 = line_head[ii];
                                 line_head[ii] = tmpboth5->next;
-                                Module1.free((void*)tmpboth5);
+                                Module1.free(tmpboth5);
                             }
                         }
 
@@ -697,7 +697,7 @@ namespace testprogram.testitem
                             {
                                 tmpboth6 = line_head[ii];
                                 line_head[ii] = tmpboth6->next;
-                                Module1.free((void*)tmpboth6);
+                                Module1.free(tmpboth6);
                             }
                         }
 
@@ -724,7 +724,7 @@ namespace testprogram.testitem
                     {
                         tmpboth7 = line_head[ii];
                         line_head[ii] = tmpboth7->next;
-                        Module1.free((void*)tmpboth7);
+                        Module1.free(tmpboth7);
                     }
                 }
 

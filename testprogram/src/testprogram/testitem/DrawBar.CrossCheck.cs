@@ -57,8 +57,8 @@ namespace testprogram.testitem
                 // 3.779527559055 is pixels per millimetre at 96 DPI, so m_PathWidth in mm becomes
                 // pixels, then scaled by window size over maximum resolution. Example: 10 mm on a
                 // 1920-wide window with m_MaxResolutionWidth 1920 gives x1 = 37.
-                x1 = (int)((double)m_PathWidth * 3.779527559055 * ((double)touchWindowWidth / (double)m_MaxResolutionWidth));
-                y1 = (int)((double)m_PathWidth * 3.779527559055 * ((double)touchWindowHeight / (double)m_MaxResolutionHeight));
+                x1 = (int)(m_PathWidth * 3.779527559055 * (touchWindowWidth / (double)m_MaxResolutionWidth));
+                y1 = (int)(m_PathWidth * 3.779527559055 * (touchWindowHeight / (double)m_MaxResolutionHeight));
 
                 Point p0 = new Point(x1, y1);
                 Point p1 = new Point(touchWindowWidth - x1, y1);
@@ -81,19 +81,19 @@ namespace testprogram.testitem
                 Point ps7 = new Point(touchWindowWidth - x1, touchWindowHeight - y1 * 2);
 
                 // 直線 ps0 - ps6
-                m0 = (double)(ps0.Y - ps6.Y) / (double)(ps0.X - ps6.X);
+                m0 = (ps0.Y - ps6.Y) / (double)(ps0.X - ps6.X);
                 b0 = ps0.Y - m0 * ps0.X;
 
                 // 直線 ps1 - ps7
-                m1 = (double)(ps1.Y - ps7.Y) / (double)(ps1.X - ps7.X);
+                m1 = (ps1.Y - ps7.Y) / (double)(ps1.X - ps7.X);
                 b1 = ps1.Y - m1 * ps1.X;
 
                 // 直線 ps3 - ps4
-                m2 = (double)(ps3.Y - ps4.Y) / (double)(ps3.X - ps4.X);
+                m2 = (ps3.Y - ps4.Y) / (double)(ps3.X - ps4.X);
                 b2 = ps3.Y - m2 * ps3.X;
 
                 // 直線 ps2 - ps5
-                m3 = (double)(ps2.Y - ps5.Y) / (double)(ps2.X - ps5.X);
+                m3 = (ps2.Y - ps5.Y) / (double)(ps2.X - ps5.X);
                 b3 = ps2.Y - m3 * ps2.X;
 
                 // 各直線交點
@@ -122,7 +122,7 @@ namespace testprogram.testitem
                 myBrush = Brushes.Blue;
                 // Font size follows the path width; a path width under 2 pixels gives size 0,
                 // which Font rejects.
-                drawFont = new Font("Arial", (int)(sx * 2 / 3));
+                drawFont = new Font("Arial", sx * 2 / 3);
 
                 drawFormat = new StringFormat();
                 drawFormat.Alignment = StringAlignment.Center;
@@ -260,12 +260,12 @@ namespace testprogram.testitem
 
             // line_head is reinterpreted as one list head per tested finger; it must hold at least
             // m_NbOfFingerTest entries.
-            heads = (coordinate**)line_head;
+            heads = line_head;
 
             Module1.ConsoleShow("DrawBar::update_touches_cross_check_only()");
 
             pen_White = new Pen(Color.White, 3);
-            drawFont = new Font("Arial", (int)(m_horizontalPathWidth / 4));
+            drawFont = new Font("Arial", m_horizontalPathWidth / 4);
             stringFormat = new StringFormat();
             stringFormat.Alignment = StringAlignment.Center;
             stringFormat.LineAlignment = StringAlignment.Center;
@@ -368,20 +368,20 @@ namespace testprogram.testitem
                         // 750 when flipped.
                         if (m_SelsatiaDevice.m_FullScreen.m_PressF1 == bZ_flip_screen)// 翻y軸
                         {
-                            ximage = touchWindowWidth - (int)((double)m_Touches.touches[idx].x * (float)touchWindowWidth);
+                            ximage = touchWindowWidth - (int)((double)m_Touches.touches[idx].x * touchWindowWidth);
                         }
                         else
                         {
-                            ximage = (int)((double)m_Touches.touches[idx].x * (float)touchWindowWidth);
+                            ximage = (int)((double)m_Touches.touches[idx].x * touchWindowWidth);
                         }
 
                         if (m_SelsatiaDevice.m_FullScreen.m_PressF2 == bZ_flip_screen)// 翻x軸
                         {
-                            yimage = touchWindowHeight - (int)((double)m_Touches.touches[idx].y * (float)touchWindowHeight);
+                            yimage = touchWindowHeight - (int)((double)m_Touches.touches[idx].y * touchWindowHeight);
                         }
                         else
                         {
-                            yimage = (int)((double)m_Touches.touches[idx].y * (float)touchWindowHeight);
+                            yimage = (int)((double)m_Touches.touches[idx].y * touchWindowHeight);
                         }
 
                         if (m_Touches.touches[idx].tipsw == true)
@@ -442,20 +442,20 @@ namespace testprogram.testitem
                                         {
                                             if (m_SelsatiaDevice.m_FullScreen.m_PressF1 == bZ_flip_screen)// 翻y軸
                                             {
-                                                tempx = touchWindowWidth - (int)((double)m_prevTouches.touches[j].x * (float)touchWindowWidth);
+                                                tempx = touchWindowWidth - (int)((double)m_prevTouches.touches[j].x * touchWindowWidth);
                                             }
                                             else
                                             {
-                                                tempx = (int)((double)m_prevTouches.touches[j].x * (float)touchWindowWidth);
+                                                tempx = (int)((double)m_prevTouches.touches[j].x * touchWindowWidth);
                                             }
 
                                             if (m_SelsatiaDevice.m_FullScreen.m_PressF2 == bZ_flip_screen)// 翻x軸
                                             {
-                                                tempy = touchWindowHeight - (int)((double)m_prevTouches.touches[j].y * (float)touchWindowHeight);
+                                                tempy = touchWindowHeight - (int)((double)m_prevTouches.touches[j].y * touchWindowHeight);
                                             }
                                             else
                                             {
-                                                tempy = (int)((double)m_prevTouches.touches[j].y * (float)touchWindowHeight);
+                                                tempy = (int)((double)m_prevTouches.touches[j].y * touchWindowHeight);
                                             }
 
                                             tempWidth = zimage;

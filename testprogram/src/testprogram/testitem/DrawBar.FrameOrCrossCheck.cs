@@ -186,19 +186,19 @@ namespace testprogram.testitem
                             // 250, or to 750 when mirrored.
                             if (m_SelsatiaDevice.m_FullScreen.m_PressF1 == true)
                             {
-                                ximage = touchWindowWidth - (int)(m_Touches.touches[idx].x * (float)(touchWindowWidth));
+                                ximage = touchWindowWidth - (int)(m_Touches.touches[idx].x * touchWindowWidth);
                             }
                             else
                             {
-                                ximage = (int)(m_Touches.touches[idx].x * (float)(touchWindowWidth));
+                                ximage = (int)(m_Touches.touches[idx].x * touchWindowWidth);
                             }
                             if (m_SelsatiaDevice.m_FullScreen.m_PressF2 == true)
                             {
-                                yimage = touchWindowHeight - (int)(m_Touches.touches[idx].y * (float)(touchWindowHeight));
+                                yimage = touchWindowHeight - (int)(m_Touches.touches[idx].y * touchWindowHeight);
                             }
                             else
                             {
-                                yimage = (int)(m_Touches.touches[idx].y * (float)(touchWindowHeight));
+                                yimage = (int)(m_Touches.touches[idx].y * touchWindowHeight);
                             }
 
                             // The mapping above runs even for lifted fingers. Only contacts with
@@ -310,22 +310,22 @@ namespace testprogram.testitem
                                         // are in the same screen space.
                                         if (m_SelsatiaDevice.m_FullScreen.m_PressF1 == true)
                                         {
-                                            nouse_1 = touchWindowWidth - (int)(m_prevTouches.touches[n].x * (float)(touchWindowWidth));
+                                            nouse_1 = touchWindowWidth - (int)(m_prevTouches.touches[n].x * touchWindowWidth);
                                             m_PrevXForDirectionCheck[n] = nouse_1;
                                         }
                                         else
                                         {
-                                            nouse_1 = (int)(m_prevTouches.touches[n].x * (float)(touchWindowWidth));
+                                            nouse_1 = (int)(m_prevTouches.touches[n].x * touchWindowWidth);
                                             m_PrevXForDirectionCheck[n] = nouse_1;
                                         }
                                         if (m_SelsatiaDevice.m_FullScreen.m_PressF2 == true)
                                         {
-                                            nouse_0 = touchWindowHeight - (int)(m_prevTouches.touches[n].y * (float)(touchWindowHeight));
+                                            nouse_0 = touchWindowHeight - (int)(m_prevTouches.touches[n].y * touchWindowHeight);
                                             m_PrevYForDirectionCheck[n] = nouse_0;
                                         }
                                         else
                                         {
-                                            nouse_0 = (int)(m_prevTouches.touches[n].y * (float)(touchWindowHeight));
+                                            nouse_0 = (int)(m_prevTouches.touches[n].y * touchWindowHeight);
                                             m_PrevYForDirectionCheck[n] = nouse_0;
                                         }
 
@@ -982,7 +982,7 @@ namespace testprogram.testitem
                             {
                                 nouse_3 = 0 - touchWindowHeight;
                                 nouse_2 = touchWindowWidth;
-                                slope_line = (double)nouse_3 / (double)nouse_2;
+                                slope_line = nouse_3 / (double)nouse_2;
                                 L2 = 0 - slope_line * touchWindowWidth;
                                 slope_line_orthogonal = (-1) / slope_line;
                                 L1 = touchWindowHeight - slope_line_orthogonal * 0;
@@ -1110,7 +1110,7 @@ namespace testprogram.testitem
                                 // line passes through the origin.
                                 nouse_2 = 0 - touchWindowWidth;
                                 nouse_3 = 0 - touchWindowHeight;
-                                slope_line = (double)nouse_3 / (double)nouse_2;
+                                slope_line = nouse_3 / (double)nouse_2;
                                 L2 = 0 - slope_line * touchWindowWidth;
                                 slope_line_orthogonal = (-1) / slope_line;
                                 L1 = 0 - slope_line_orthogonal * 0;

@@ -100,7 +100,7 @@ namespace testprogram.testitem {
                 // strip's inner edge. For example, frame 20 and path 60 give y = 110, against a
                 // strip bottom at 80. The barbs go back to 9/10 of point_distance, so with width
                 // 1920 the tip is at 1280 and the barb ends are at 1216.
-                trackedTouchesGfxCopy.DrawLine(pen, touchWindowWidth / 3, (m_verticalFrameWidth) + (m_verticalPathWidth * 3 / 2), touchWindowWidth / 3 + point_distance, (Int32)((m_verticalFrameWidth) + (m_verticalPathWidth * 3 / 2)));
+                trackedTouchesGfxCopy.DrawLine(pen, touchWindowWidth / 3, (m_verticalFrameWidth) + (m_verticalPathWidth * 3 / 2), touchWindowWidth / 3 + point_distance, (m_verticalFrameWidth) + (m_verticalPathWidth * 3 / 2));
                 //The right of the arrow
                 trackedTouchesGfxCopy.DrawLine(pen, touchWindowWidth / 3 + point_distance, (m_verticalFrameWidth) + (m_verticalPathWidth * 3 / 2), (touchWindowWidth / 3 + (point_distance * 9 / 10)), m_verticalFrameWidth + m_verticalPathWidth);//右上
                 trackedTouchesGfxCopy.DrawLine(pen, touchWindowWidth / 3 + point_distance, (m_verticalFrameWidth) + (m_verticalPathWidth * 3 / 2), (touchWindowWidth / 3 + (point_distance * 9 / 10)), m_verticalFrameWidth + (m_verticalPathWidth * 2));//右下
@@ -113,32 +113,32 @@ namespace testprogram.testitem {
 
                 // line2
                 // n ===
-                trackedTouchesGfxCopy.DrawLine(pen, (Int32)(touchWindowWidth - ((m_horizontalPathWidth * 1.5) + m_horizontalFrameWidth)), Height_point_distance, (Int32)(touchWindowWidth - ((m_horizontalPathWidth * 1.5) + m_horizontalFrameWidth)), (Int32)(Height_point_distance + Height_point_distance));
+                trackedTouchesGfxCopy.DrawLine(pen, (Int32)(touchWindowWidth - ((m_horizontalPathWidth * 1.5) + m_horizontalFrameWidth)), Height_point_distance, (Int32)(touchWindowWidth - ((m_horizontalPathWidth * 1.5) + m_horizontalFrameWidth)), Height_point_distance + Height_point_distance);
                 //The arrow up of the arrow
-                trackedTouchesGfxCopy.DrawLine(pen, (Int32)(touchWindowWidth - ((m_horizontalPathWidth * 1.5) + m_horizontalFrameWidth)), (Int32)(Height_point_distance + Height_point_distance), (Int32)((touchWindowWidth - ((m_horizontalPathWidth * 1.5) + m_horizontalFrameWidth)) + m_horizontalPathWidth * 0.5), (Int32)(Height_point_distance + (Height_point_distance * 9 / 10)));//右上
-                trackedTouchesGfxCopy.DrawLine(pen, (Int32)(touchWindowWidth - ((m_horizontalPathWidth * 1.5) + m_horizontalFrameWidth)), (Int32)(Height_point_distance + Height_point_distance), (Int32)((touchWindowWidth - ((m_horizontalPathWidth * 1.5) + m_horizontalFrameWidth)) - m_horizontalPathWidth * 0.5), (Int32)(Height_point_distance + (Height_point_distance * 9 / 10)));//右下
+                trackedTouchesGfxCopy.DrawLine(pen, (Int32)(touchWindowWidth - ((m_horizontalPathWidth * 1.5) + m_horizontalFrameWidth)), Height_point_distance + Height_point_distance, (Int32)((touchWindowWidth - ((m_horizontalPathWidth * 1.5) + m_horizontalFrameWidth)) + m_horizontalPathWidth * 0.5), Height_point_distance + (Height_point_distance * 9 / 10));//右上
+                trackedTouchesGfxCopy.DrawLine(pen, (Int32)(touchWindowWidth - ((m_horizontalPathWidth * 1.5) + m_horizontalFrameWidth)), Height_point_distance + Height_point_distance, (Int32)((touchWindowWidth - ((m_horizontalPathWidth * 1.5) + m_horizontalFrameWidth)) - m_horizontalPathWidth * 0.5), Height_point_distance + (Height_point_distance * 9 / 10));//右下
                 //string
                 RectangleF Rec_4 = new RectangleF((float)(touchWindowWidth - ((m_horizontalPathWidth * 2.5) + m_horizontalFrameWidth)), ((touchWindowHeight / 2) - (m_verticalPathWidth / 2)), m_horizontalPathWidth, m_verticalPathWidth);
                 trackedTouchesGfxCopy.DrawString("2", font_stage, White_brush, Rec_4, StrFormat);
 
                 // line3
                 // n ===
-                trackedTouchesGfxCopy.DrawLine(pen, (Int32)((m_horizontalPathWidth * 3 / 2) + m_horizontalFrameWidth), Height_point_distance, (Int32)((m_horizontalPathWidth * 3 / 2) + m_horizontalFrameWidth), (Int32)(Height_point_distance + Height_point_distance));
+                trackedTouchesGfxCopy.DrawLine(pen, (m_horizontalPathWidth * 3 / 2) + m_horizontalFrameWidth, Height_point_distance, (m_horizontalPathWidth * 3 / 2) + m_horizontalFrameWidth, Height_point_distance + Height_point_distance);
                 //The arrow up of the arrow
-                trackedTouchesGfxCopy.DrawLine(pen, (Int32)((m_horizontalPathWidth * 3 / 2) + m_horizontalFrameWidth), (Int32)(Height_point_distance + Height_point_distance), (Int32)m_horizontalPathWidth + m_horizontalFrameWidth, (Int32)(Height_point_distance + (Height_point_distance * 9 / 10)));//左上
-                trackedTouchesGfxCopy.DrawLine(pen, (Int32)((m_horizontalPathWidth * 3 / 2) + m_horizontalFrameWidth), (Int32)(Height_point_distance + Height_point_distance), (Int32)(m_horizontalPathWidth * 2) + m_horizontalFrameWidth, (Int32)(Height_point_distance + (Height_point_distance * 9 / 10)));//the line2 of up
+                trackedTouchesGfxCopy.DrawLine(pen, (m_horizontalPathWidth * 3 / 2) + m_horizontalFrameWidth, Height_point_distance + Height_point_distance, m_horizontalPathWidth + m_horizontalFrameWidth, Height_point_distance + (Height_point_distance * 9 / 10));//左上
+                trackedTouchesGfxCopy.DrawLine(pen, (m_horizontalPathWidth * 3 / 2) + m_horizontalFrameWidth, Height_point_distance + Height_point_distance, m_horizontalPathWidth * 2 + m_horizontalFrameWidth, Height_point_distance + (Height_point_distance * 9 / 10));//the line2 of up
                 // The "3" label box is offset by 5/3 of the path width, and the "2" box on the
                 // right is offset by 2.5 path widths. This keeps both labels on the inner side of
                 // their arrows.
-                RectangleF Rec_3 = new RectangleF((Int32)((m_horizontalPathWidth * 5 / 3) + m_horizontalFrameWidth), ((touchWindowHeight / 2) - (m_verticalPathWidth / 2)), m_horizontalPathWidth, m_verticalPathWidth);
+                RectangleF Rec_3 = new RectangleF((m_horizontalPathWidth * 5 / 3) + m_horizontalFrameWidth, ((touchWindowHeight / 2) - (m_verticalPathWidth / 2)), m_horizontalPathWidth, m_verticalPathWidth);
                 trackedTouchesGfxCopy.DrawString("3", font_stage, White_brush, Rec_3, StrFormat);
 
                 // line4
                 // === n ==
                 trackedTouchesGfxCopy.DrawLine(pen, touchWindowWidth / 3, (Int32)(touchWindowHeight - ((m_verticalFrameWidth) + (m_verticalPathWidth * 1.5))), touchWindowWidth / 3 + point_distance, (Int32)(touchWindowHeight - ((m_verticalFrameWidth) + (m_verticalPathWidth * 1.5))));
                 //The right of the arrow
-                trackedTouchesGfxCopy.DrawLine(pen, (touchWindowWidth / 3 + point_distance), (Int32)(touchWindowHeight - ((m_verticalFrameWidth) + (m_verticalPathWidth * 1.5))), (touchWindowWidth / 3 + (point_distance * 9 / 10)), (Int32)(touchWindowHeight - m_verticalFrameWidth - m_verticalPathWidth));//右上
-                trackedTouchesGfxCopy.DrawLine(pen, (touchWindowWidth / 3 + point_distance), (Int32)(touchWindowHeight - ((m_verticalFrameWidth) + (m_verticalPathWidth * 1.5))), (touchWindowWidth / 3 + (point_distance * 9 / 10)), (Int32)(touchWindowHeight - ((m_verticalFrameWidth) + (m_verticalPathWidth * 2))));//右下
+                trackedTouchesGfxCopy.DrawLine(pen, (touchWindowWidth / 3 + point_distance), (Int32)(touchWindowHeight - ((m_verticalFrameWidth) + (m_verticalPathWidth * 1.5))), (touchWindowWidth / 3 + (point_distance * 9 / 10)), touchWindowHeight - m_verticalFrameWidth - m_verticalPathWidth);//右上
+                trackedTouchesGfxCopy.DrawLine(pen, (touchWindowWidth / 3 + point_distance), (Int32)(touchWindowHeight - ((m_verticalFrameWidth) + (m_verticalPathWidth * 1.5))), (touchWindowWidth / 3 + (point_distance * 9 / 10)), touchWindowHeight - ((m_verticalFrameWidth) + (m_verticalPathWidth * 2)));//右下
                 //string
                 RectangleF Rec_1 = new RectangleF(((touchWindowWidth / 2) - (m_horizontalPathWidth / 2)), (float)(touchWindowHeight - ((m_verticalPathWidth * 2.5) + (m_verticalFrameWidth))), m_horizontalPathWidth, m_verticalPathWidth);
                 trackedTouchesGfxCopy.DrawString("4", font_stage, White_brush, Rec_1, StrFormat);

@@ -107,13 +107,13 @@ namespace testprogram.testitem
                     // A flag equal to true mirrors the axis: x = 0.25 on a 1920-wide window maps
                     // to 480 normally and to 1440 when mirrored.
                     if (m_SelsatiaDevice.m_FullScreen.m_PressF1 == IniSelsatiaTouches)
-                        ximage = touchWindowWidth - (int)(m_Touches.touches[idx].x * (float)touchWindowWidth);
+                        ximage = touchWindowWidth - (int)(m_Touches.touches[idx].x * touchWindowWidth);
                     else
-                        ximage = (int)(m_Touches.touches[idx].x * (float)touchWindowWidth);
+                        ximage = (int)(m_Touches.touches[idx].x * touchWindowWidth);
                     if (m_SelsatiaDevice.m_FullScreen.m_PressF2 == IniSelsatiaTouches)
-                        yimage = touchWindowHeight - (int)(m_Touches.touches[idx].y * (float)touchWindowHeight);
+                        yimage = touchWindowHeight - (int)(m_Touches.touches[idx].y * touchWindowHeight);
                     else
-                        yimage = (int)(m_Touches.touches[idx].y * (float)touchWindowHeight);
+                        yimage = (int)(m_Touches.touches[idx].y * touchWindowHeight);
                     if (m_Touches.touches[idx].tipsw)
                     {
                         if (m_TestType == 0)
@@ -195,13 +195,13 @@ namespace testprogram.testitem
                                     // the same mirroring as the current point so both ends of the
                                     // line agree.
                                     if (m_SelsatiaDevice.m_FullScreen.m_PressF1 == IniSelsatiaTouches)
-                                        oy = touchWindowWidth - (int)((m_prevTouches.touches[j].x) * (float)(touchWindowWidth));
+                                        oy = touchWindowWidth - (int)((m_prevTouches.touches[j].x) * touchWindowWidth);
                                     else
-                                        oy = (int)(m_prevTouches.touches[j].x * (float)touchWindowWidth);
+                                        oy = (int)(m_prevTouches.touches[j].x * touchWindowWidth);
                                     if (m_SelsatiaDevice.m_FullScreen.m_PressF2 == IniSelsatiaTouches)
-                                        ox = touchWindowHeight - (int)((m_prevTouches.touches[j].y) * (float)touchWindowHeight);
+                                        ox = touchWindowHeight - (int)((m_prevTouches.touches[j].y) * touchWindowHeight);
                                     else
-                                        ox = (int)((m_prevTouches.touches[j].y) * (float)touchWindowHeight);
+                                        ox = (int)((m_prevTouches.touches[j].y) * touchWindowHeight);
                                     // A point is added only when the finger has moved, so a finger
                                     // held still does not fill the list with copies.
                                     if (ximage != oy || yimage != ox)

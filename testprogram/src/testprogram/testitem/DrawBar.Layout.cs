@@ -37,13 +37,13 @@ namespace testprogram.testitem
                 // size along the same axis. For example, a width of 10 on a 1920 px screen that is
                 // 300 physical units wide gives 10 * 6.4 = 64 px. The cast truncates, and the
                 // physical size must be nonzero.
-                m_horizontalPathWidth = (int)((double)m_PathWidth * ((double)touchWindowWidth / (double)(*m_physicalWidth)));
-                m_verticalPathWidth = (int)((double)m_PathWidth * ((double)touchWindowHeight / (double)(*m_physicalHeight)));
+                m_horizontalPathWidth = (int)(m_PathWidth * (touchWindowWidth / (double)(*m_physicalWidth)));
+                m_verticalPathWidth = (int)(m_PathWidth * (touchWindowHeight / (double)(*m_physicalHeight)));
 
                 // The frame width is scaled the same way, so the frame and the path share one
                 // unit.
-                m_horizontalFrameWidth = (int)((double)m_FrameWidth * ((double)touchWindowWidth / (double)(*m_physicalWidth)));
-                m_verticalFrameWidth = (int)((double)m_FrameWidth * ((double)touchWindowHeight / (double)(*m_physicalHeight)));
+                m_horizontalFrameWidth = (int)(m_FrameWidth * (touchWindowWidth / (double)(*m_physicalWidth)));
+                m_verticalFrameWidth = (int)(m_FrameWidth * (touchWindowHeight / (double)(*m_physicalHeight)));
 
                 // The outer corners sit one frame width in from each screen edge. The inner
                 // corners sit a further path width in, so the band between them is the path the
@@ -149,24 +149,24 @@ namespace testprogram.testitem
                 horizcrossY = m_pointCrossLTBY - m_pointCrossRBLY;
                 // The difference is divided as a double, so the slope keeps its fraction. With
                 // whole-number division, any shallow slope would become 0.
-                m_a1 = (double)(horizcrossY / (double)(horizcrossX));
+                m_a1 = horizcrossY / (double)(horizcrossX);
                 m_b1 = m_pointCrossLTBY - (m_a1) * m_pointCrossLTBX;
 
 
                 vercrossX = m_pointCrossLTRX - m_pointCrossRBTX;
                 vercrossY = m_pointCrossLTRY - m_pointCrossRBTY;
-                m_a2 = (double)vercrossY / (double)vercrossX;
+                m_a2 = vercrossY / (double)vercrossX;
                 m_b2 = m_pointCrossLTRY - m_a2 * m_pointCrossLTRX;
 
 
                 vercrossX = m_pointCrossRTLX - m_pointCrossLBTX;
                 vercrossY = m_pointCrossRTLY - m_pointCrossLBTY;
-                m_a3 = (double)vercrossY / (double)vercrossX;
+                m_a3 = vercrossY / (double)vercrossX;
                 m_b3 = m_pointCrossRTLY - m_a3 * m_pointCrossRTLX;
 
                 horizcrossX = m_pointCrossRTBX - m_pointCrossLBRX;
                 horizcrossY = m_pointCrossRTBY - m_pointCrossLBRY;
-                m_a4 = (double)horizcrossY / (double)horizcrossX;
+                m_a4 = horizcrossY / (double)horizcrossX;
                 m_b4 = m_pointCrossRTBY - m_a4 * m_pointCrossRTBX;
 
 
@@ -238,9 +238,9 @@ namespace testprogram.testitem
                     // n is the cosine of the angle between the unrotated arrow, which lies along
                     // +X, and the vector from the tail to the opposite screen corner. n must stay
                     // within [-1, 1] for Acos. A zero-length vector gives NaN.
-                    n = (linetailx * tx + linetaily * ty) / (Module1.sqrt(Module1.pow((double)linetailx, 2)
-                        + Module1.pow((double)linetaily, 2)) * Module1.sqrt(Module1.pow((double)tx, 2)
-                        + Module1.pow((double)ty, 2)));
+                    n = (linetailx * tx + linetaily * ty) / (Module1.sqrt(Module1.pow(linetailx, 2)
+                        + Module1.pow(linetaily, 2)) * Module1.sqrt(Module1.pow(tx, 2)
+                        + Module1.pow(ty, 2)));
                     // c is used only to get its sine. The pairs (n, p) then form the standard
                     // rotation matrix [cos -sin; sin cos]. With Y pointing down, a positive angle
                     // turns the arrow clockwise on screen, toward the bottom-right corner.
@@ -273,9 +273,9 @@ namespace testprogram.testitem
                     linetaily = 0;
                     tx = 0 - m_RTLB_rotate_tailx;
                     ty = touchWindowHeight - m_RTLB_rotate_taily;
-                    n = (linetailx * tx + linetaily * ty) / (Module1.sqrt(Module1.pow((double)linetailx, 2)
-                        + Module1.pow((double)linetaily, 2)) * Module1.sqrt(Module1.pow((double)tx, 2)
-                        + Module1.pow((double)ty, 2)));
+                    n = (linetailx * tx + linetaily * ty) / (Module1.sqrt(Module1.pow(linetailx, 2)
+                        + Module1.pow(linetaily, 2)) * Module1.sqrt(Module1.pow(tx, 2)
+                        + Module1.pow(ty, 2)));
                     c = Math.Acos(n);
                     // The angle is negated so the rotation turns the other way. n is recomputed
                     // from the same angle, and because cosine is even it keeps the same value.
@@ -310,10 +310,10 @@ namespace testprogram.testitem
                 // result is then scaled from the maximum resolution to the current screen.
                 // Example: 5 mm is about 18.9 px, and on a screen half the maximum width that
                 // becomes 9 px after truncation.
-                m_horizontalPathWidth = (int)(m_PathWidth * 3.779527559055 * ((double)touchWindowWidth / (double)m_MaxResolutionWidth));
-                m_verticalPathWidth = (int)(m_PathWidth * 3.779527559055 * ((double)touchWindowHeight / (double)m_MaxResolutionHeight));
-                m_horizontalFrameWidth = (int)(m_FrameWidth * 3.779527559055 * ((double)touchWindowWidth / (double)m_MaxResolutionWidth));
-                m_verticalFrameWidth = (int)(m_FrameWidth * 3.779527559055 * ((double)touchWindowHeight / (double)m_MaxResolutionHeight));
+                m_horizontalPathWidth = (int)(m_PathWidth * 3.779527559055 * (touchWindowWidth / (double)m_MaxResolutionWidth));
+                m_verticalPathWidth = (int)(m_PathWidth * 3.779527559055 * (touchWindowHeight / (double)m_MaxResolutionHeight));
+                m_horizontalFrameWidth = (int)(m_FrameWidth * 3.779527559055 * (touchWindowWidth / (double)m_MaxResolutionWidth));
+                m_verticalFrameWidth = (int)(m_FrameWidth * 3.779527559055 * (touchWindowHeight / (double)m_MaxResolutionHeight));
                 // Types 0, 1 and 3 share one layout, whose diagonals run inside the path band
                 // instead of from the screen edge.
                 if (p_TestType == 0 || p_TestType == 1 || p_TestType == 3)
@@ -352,26 +352,26 @@ namespace testprogram.testitem
                     horizcrossX =m_horizontalFrameWidth - (touchWindowWidth - (m_horizontalFrameWidth + m_horizontalPathWidth));
                     horizcrossY = m_verticalFrameWidth + m_verticalPathWidth - (touchWindowHeight - m_verticalFrameWidth);
 
-                    m_a1 = (double)(horizcrossY / (double)horizcrossX);
+                    m_a1 = horizcrossY / (double)horizcrossX;
                     m_b1 = m_verticalFrameWidth + m_verticalPathWidth - m_a1 * m_horizontalFrameWidth;
 
                     // Line 2 is the mirror of line 1. It runs from (frame + path, frame) down to
                     // (W - frame, H - frame - path).
                     vercrossX = m_horizontalFrameWidth + m_horizontalPathWidth - (touchWindowWidth - m_horizontalFrameWidth);
                     vercrossY = m_verticalFrameWidth - (touchWindowHeight - (m_verticalFrameWidth + m_verticalPathWidth));
-                    m_a2 = (double)vercrossY / (double)vercrossX;
+                    m_a2 = vercrossY / (double)vercrossX;
                     m_b2 = m_verticalFrameWidth - m_a2 * (m_horizontalFrameWidth + m_horizontalPathWidth);
 
                     // Line 3 crosses the other way, from the top-right toward the bottom-left, so
                     // its slope is negative.
                     vercrossX = touchWindowWidth - (m_horizontalFrameWidth + m_horizontalPathWidth) - m_horizontalFrameWidth;
                     vercrossY = m_verticalFrameWidth - (touchWindowHeight - (m_verticalFrameWidth + m_verticalPathWidth));
-                    m_a3 = (double)vercrossY / (double)vercrossX;
+                    m_a3 = vercrossY / (double)vercrossX;
                     m_b3 = m_verticalFrameWidth - m_a3 * (touchWindowWidth - (m_horizontalFrameWidth + m_horizontalPathWidth));
 
                     horizcrossX = touchWindowWidth - m_horizontalFrameWidth - (m_horizontalFrameWidth + m_horizontalPathWidth);
                     horizcrossY = m_verticalFrameWidth + m_verticalPathWidth - (touchWindowHeight - m_verticalFrameWidth);
-                    m_a4 = (double)horizcrossY / (double)horizcrossX;
+                    m_a4 = horizcrossY / (double)horizcrossX;
                     m_b4 = m_verticalFrameWidth + m_verticalPathWidth - m_a4 * (touchWindowWidth - m_horizontalFrameWidth);
 
                     // Each crossing point is where a diagonal meets an inner edge of the path. X
@@ -467,9 +467,9 @@ namespace testprogram.testitem
                     // b is the cosine of the angle between +X and the screen diagonal, W /
                     // sqrt(W^2 + H^2). On 1920x1080 that is about 0.872, roughly 29 degrees. The
                     // arrow then lies parallel to the top-left to bottom-right diagonal.
-                    b = (A * D + B * E) / (Module1.sqrt(Module1.pow((double)(A), 2)
-                        + Module1.pow((double)(B), 2)) * Module1.sqrt(Module1.pow((double)(D), 2)
-                        + Module1.pow((double)(E), 2)));
+                    b = (A * D + B * E) / (Module1.sqrt(Module1.pow(A, 2)
+                        + Module1.pow(B, 2)) * Module1.sqrt(Module1.pow(D, 2)
+                        + Module1.pow(E, 2)));
                     c = Math.Acos(b);
                     m = Math.Sin((double)(c));
                     m_LTRB_rotate_headx = (int)(lineheadx * b + lineheady * -(m)) + tz;
@@ -499,9 +499,9 @@ namespace testprogram.testitem
                     lineleftx = -(m_horizontalPathWidth * 3 + x * 9 / 10);
                     // These barbs are at 2 and 1 path widths down, which is half a path width
                     // either side of the 1.5 shaft line.
-                    lineleftys = (int)(m_verticalPathWidth * (2));
+                    lineleftys = m_verticalPathWidth * (2);
                     linerightx = -(m_horizontalPathWidth * 3 + x * 9 / 10);
-                    linerighty = (int)(m_verticalPathWidth * (1));
+                    linerighty = m_verticalPathWidth * (1);
 
                     A = -x;
                     B = 0;
@@ -511,9 +511,9 @@ namespace testprogram.testitem
                     // diagonal.
                     D = 0 - M;
                     E = touchWindowHeight - N;
-                    b = (A * D + B * E) / (Module1.sqrt(Module1.pow((double)(A), 2)
-                        + Module1.pow((double)(B), 2)) * Module1.sqrt(Module1.pow((double)(D), 2)
-                        + Module1.pow((double)(E), 2)));
+                    b = (A * D + B * E) / (Module1.sqrt(Module1.pow(A, 2)
+                        + Module1.pow(B, 2)) * Module1.sqrt(Module1.pow(D, 2)
+                        + Module1.pow(E, 2)));
                     c = Math.Acos(b);
                     m = Math.Sin((double)(-c));
                     b = Math.Cos((double)(-c));
@@ -585,23 +585,23 @@ namespace testprogram.testitem
                     // equal to the frame height.
                     vercrossX = 0 - (touchWindowWidth - m_horizontalFrameWidth);
                     vercrossY = m_verticalFrameWidth - touchWindowHeight;
-                    m_a1 = (double)vercrossY / (double)vercrossX;
+                    m_a1 = vercrossY / (double)vercrossX;
                     m_b1 = m_verticalFrameWidth - m_a1 * 0d;
 
                     vercrossX = m_horizontalFrameWidth - touchWindowWidth;
                     vercrossY = 0 - (touchWindowHeight - m_verticalFrameWidth);
-                    m_a2 = (double)vercrossY / (double)vercrossX;
+                    m_a2 = vercrossY / (double)vercrossX;
                     m_b2 = 0d - (m_a2) * m_horizontalFrameWidth;
 
                     vercrossX = touchWindowWidth - m_horizontalFrameWidth;
                     vercrossY = 0 - (touchWindowHeight - m_verticalFrameWidth);
-                    m_a3 = (double)vercrossY / (double)vercrossX;
+                    m_a3 = vercrossY / (double)vercrossX;
                     m_b3 = 0d - (m_a3) * (touchWindowWidth - m_horizontalFrameWidth);
 
 
                     horizcrossX = touchWindowWidth - m_horizontalFrameWidth;
                     horizcrossY = m_verticalFrameWidth - touchWindowHeight;
-                    m_a4 = (double)horizcrossY / (double)horizcrossX;
+                    m_a4 = horizcrossY / (double)horizcrossX;
                     m_b4 = m_verticalFrameWidth - m_a4 * touchWindowWidth;
 
                     // Same centre intersections as above, using the edge-based lines.
@@ -645,9 +645,9 @@ namespace testprogram.testitem
 
                     D = touchWindowWidth;
                     E = touchWindowHeight;
-                    b = (A * D + B * E) / (Module1.sqrt(Module1.pow((double)(A), 2)
-                        + Module1.pow((double)(B), 2)) * Module1.sqrt(Module1.pow((double)(D), 2)
-                        + Module1.pow((double)(E), 2)));
+                    b = (A * D + B * E) / (Module1.sqrt(Module1.pow(A, 2)
+                        + Module1.pow(B, 2)) * Module1.sqrt(Module1.pow(D, 2)
+                        + Module1.pow(E, 2)));
                     c = Math.Acos(b);
                     m = Math.Sin((double)(c));
                     m_LTRB_rotate_headx = (int)(lineheadx * b + lineheady * -(m)) + tz;
@@ -671,18 +671,18 @@ namespace testprogram.testitem
                     linetailx = -(m_horizontalPathWidth * 3);
                     linetaily = (int)(m_verticalPathWidth * (1.5));
                     lineleftx = -(m_horizontalPathWidth * 3 + x * 9 / 10);
-                    lineleftys = (int)(m_verticalPathWidth * (2));
+                    lineleftys = m_verticalPathWidth * (2);
                     linerightx = -(m_horizontalPathWidth * 3 + x * 9 / 10);
-                    linerighty = (int)(m_verticalPathWidth * (1));
+                    linerighty = m_verticalPathWidth * (1);
 
                     A = -x;
                     B = 0;
 
                     D = 0 - M;
                     E = touchWindowHeight - N;
-                    b = (A * D + B * E) / (Module1.sqrt(Module1.pow((double)(A), 2)
-                        + Module1.pow((double)(B), 2)) * Module1.sqrt(Module1.pow((double)(D), 2)
-                        + Module1.pow((double)(E), 2)));
+                    b = (A * D + B * E) / (Module1.sqrt(Module1.pow(A, 2)
+                        + Module1.pow(B, 2)) * Module1.sqrt(Module1.pow(D, 2)
+                        + Module1.pow(E, 2)));
                     c = Math.Acos(b);
                     m = Math.Sin((double)(-c));
                     b = Math.Cos((double)(-c));
@@ -705,8 +705,8 @@ namespace testprogram.testitem
             // All path and arrow fields keep their earlier values.
             if (p_SubType == 3)
             {
-                m_horizontalCircleWidth = (int)(m_PathWidth * 3.779527559055 * ((double)touchWindowWidth / (double)m_MaxResolutionWidth));
-                m_verticalCircleWidth = (int)(m_PathWidth * 3.779527559055 * ((double)touchWindowHeight / (double)m_MaxResolutionHeight));
+                m_horizontalCircleWidth = (int)(m_PathWidth * 3.779527559055 * (touchWindowWidth / (double)m_MaxResolutionWidth));
+                m_verticalCircleWidth = (int)(m_PathWidth * 3.779527559055 * (touchWindowHeight / (double)m_MaxResolutionHeight));
             }
         }
     }

@@ -24,13 +24,13 @@ namespace testprogram.testitem
             // Each margin is scaled by 3.779527559055 and by the touch-window-to-resolution ratio,
             // then truncated toward zero. For example, m_FrameWidth 5, touchWindowWidth 1000 and
             // m_MaxResolutionWidth 2000 give 5 * 3.7795 * 0.5 = 9.45, so nonCornerX is 9.
-            nonCornerX =(int)( m_FrameWidth * 3.779527559055 * ((double)touchWindowWidth / (double)m_MaxResolutionWidth));
+            nonCornerX =(int)( m_FrameWidth * 3.779527559055 * (touchWindowWidth / (double)m_MaxResolutionWidth));
             // A corner zone along X runs from nonCornerX to nonCornerX + cornerX from either edge.
             // For example, cornerX 30 and nonCornerX 9 give a left zone of 9..39 and a right zone
             // of touchWindowWidth-39..touchWindowWidth-9.
-            cornerX = (int)(m_PathWidth * 3.779527559055 * ((double)touchWindowWidth / (double)m_MaxResolutionWidth));
-            nonCornerY = (int)(m_FrameWidth * 3.779527559055 * ((double)touchWindowHeight / (double)m_MaxResolutionHeight));
-            cornerY = (int)(m_PathWidth * 3.779527559055 * ((double)touchWindowHeight / (double)m_MaxResolutionHeight));
+            cornerX = (int)(m_PathWidth * 3.779527559055 * (touchWindowWidth / (double)m_MaxResolutionWidth));
+            nonCornerY = (int)(m_FrameWidth * 3.779527559055 * (touchWindowHeight / (double)m_MaxResolutionHeight));
+            cornerY = (int)(m_PathWidth * 3.779527559055 * (touchWindowHeight / (double)m_MaxResolutionHeight));
             switch (Stage)
             {
                 case 0:     //Top Left 转到 Top Right 到  bot right
@@ -40,7 +40,7 @@ namespace testprogram.testitem
                     for (lineIndex = 0; lineIndex < m_NbOfFingerTest; lineIndex++)
                     {
                         cornerStatus = 0;
-                        p = (coordinate*)line_head[lineIndex];
+                        p = line_head[lineIndex];
                         if (p == null) return -1;
                         // The first point must lie inside the top-left corner zone, or the whole
                         // check fails at once.
@@ -97,7 +97,7 @@ namespace testprogram.testitem
                             {
                                 cornerStatus = 4;
                             }
-                            p = (coordinate*)p->next;
+                            p = p->next;
                         }
 
                         // return_value keeps the minimum over all lines. It starts at 10, so the
@@ -121,7 +121,7 @@ namespace testprogram.testitem
                     for (lineIndex = 0; lineIndex < m_NbOfFingerTest; lineIndex++)
                     { 
                         cornerStatus = 1;
-                        q = (coordinate*)line_head[lineIndex];
+                        q = line_head[lineIndex];
                         if (q == null) return -1;
                         // The first point must lie inside the top-right corner zone.
                         if ((q->x < touchWindowWidth - (nonCornerX + cornerX) || q->x > touchWindowWidth - nonCornerX) || (q->y < nonCornerY || q->y > cornerY + nonCornerY))
@@ -161,7 +161,7 @@ namespace testprogram.testitem
                                 cornerStatus = 4;
                             }
 
-                            q = (coordinate*)q->next;
+                            q = q->next;
                         }
 
                         if (cornerStatus <= return_value)
@@ -179,7 +179,7 @@ namespace testprogram.testitem
                     for (lineIndex = 0; lineIndex < m_NbOfFingerTest; lineIndex++)
                     {
                         cornerStatus = 2;
-                        w = (coordinate*)line_head[lineIndex];
+                        w = line_head[lineIndex];
                         if (w == null) return -1;
                         // The first point must lie inside the bottom-right corner zone.
                         if ((w->x < touchWindowWidth - (nonCornerX + cornerX) || w->x > touchWindowWidth - nonCornerX) || (w->y < touchWindowHeight - (nonCornerY + cornerY) || w->y > touchWindowHeight - nonCornerY))
@@ -214,7 +214,7 @@ namespace testprogram.testitem
                             {
                                 cornerStatus = 4;
                             }
-                            w = (coordinate*)w->next;
+                            w = w->next;
                         }
 
                         if (cornerStatus <= return_value)
@@ -232,7 +232,7 @@ namespace testprogram.testitem
                     for (lineIndex = 0; lineIndex < m_NbOfFingerTest; lineIndex++)
                     {
                         cornerStatus = 3;
-                        p = (coordinate*)line_head[lineIndex];
+                        p = line_head[lineIndex];
                         if (p == null) return -1;
                         // The first point must lie inside the bottom-left corner zone.
                         if ((p->x < nonCornerX || p->x > cornerX + nonCornerX) || (p->y < touchWindowHeight - (nonCornerY + cornerY) || p->y > touchWindowHeight - nonCornerY))
@@ -262,7 +262,7 @@ namespace testprogram.testitem
                             {
                                 cornerStatus = 4;
                             }
-                            p = (coordinate*)p->next;
+                            p = p->next;
                         }
 
                         if (cornerStatus <= return_value)
@@ -307,43 +307,43 @@ namespace testprogram.testitem
                 // factor. For example, m_PathWidth 10, touchWindowWidth 1000 and a physical width
                 // of 200 give cornerX 50. The physical size is read through pointers, which must
                 // be valid here.
-                cornerX = (int)(this.m_PathWidth * ((double)touchWindowWidth / (double)(*m_physicalWidth)));
-                cornerY = (int)(this.m_PathWidth * ((double)touchWindowHeight / (double)(*m_physicalHeight)));
-                nonCornerX = (int)(this.m_FrameWidth * ((double)touchWindowWidth / (double)(*m_physicalWidth)));
-                nonCornerY = (int)(this.m_FrameWidth * ((double)touchWindowHeight / (double)(*m_physicalHeight)));
+                cornerX = (int)(this.m_PathWidth * (touchWindowWidth / (double)(*m_physicalWidth)));
+                cornerY = (int)(this.m_PathWidth * (touchWindowHeight / (double)(*m_physicalHeight)));
+                nonCornerX = (int)(this.m_FrameWidth * (touchWindowWidth / (double)(*m_physicalWidth)));
+                nonCornerY = (int)(this.m_FrameWidth * (touchWindowHeight / (double)(*m_physicalHeight)));
             }
             else if (SubType == 2)//用客户分辨率测
             {
                 // Resolution mode uses the same formula as check_cloclwise_one_stage, so both
                 // agree on zone sizes.
-                cornerX = (int)(this.m_PathWidth * 3.779527559055 * ((double)touchWindowWidth / (double)m_MaxResolutionWidth));
-                cornerY = (int)(this.m_PathWidth * 3.779527559055 * ((double)touchWindowHeight / (double)m_MaxResolutionHeight));
-                nonCornerX = (int)(this.m_FrameWidth * 3.779527559055 * ((double)touchWindowWidth / (double)m_MaxResolutionWidth));
-                nonCornerY = (int)(this.m_FrameWidth * 3.779527559055 * ((double)touchWindowHeight / (double)m_MaxResolutionHeight));
+                cornerX = (int)(this.m_PathWidth * 3.779527559055 * (touchWindowWidth / (double)m_MaxResolutionWidth));
+                cornerY = (int)(this.m_PathWidth * 3.779527559055 * (touchWindowHeight / (double)m_MaxResolutionHeight));
+                nonCornerX = (int)(this.m_FrameWidth * 3.779527559055 * (touchWindowWidth / (double)m_MaxResolutionWidth));
+                nonCornerY = (int)(this.m_FrameWidth * 3.779527559055 * (touchWindowHeight / (double)m_MaxResolutionHeight));
             }
  
             if (SubType == 1)//物理位置
             {
                 coordinate* finger_Start, p;
-                finger_Start = (coordinate*)line_head[LineIndex];
+                finger_Start = line_head[LineIndex];
                 if (finger_Start == null)
                 {
                     return_value = false;
                 }
                 else
                 {
-                    p = (coordinate*)line_head[LineIndex];
+                    p = line_head[LineIndex];
                     // BotLeft_X/Y holds the line's first point and TopRight_X/Y its last point,
                     // whatever the direction.
-                    BotLeft_X = (int)p->x;
-                    BotLeft_Y = (int)p->y;
+                    BotLeft_X = p->x;
+                    BotLeft_Y = p->y;
                     // The last point is the node whose next is 0.
                     while (p->next != null)
                     {
-                        p = (coordinate*)p->next;
+                        p = p->next;
                     }
-                    TopRight_X = (int)p->x;
-                    TopRight_Y = (int)p->y;
+                    TopRight_X = p->x;
+                    TopRight_Y = p->y;
 
                     if (TestType == 0)//首尾点检测
                     {
@@ -388,7 +388,7 @@ namespace testprogram.testitem
                         Head_Status = false;
                         first = false; second = false; third = false; forth = false;
 
-                        p = (coordinate*)line_head[LineIndex];
+                        p = line_head[LineIndex];
                         // The corner sequence only starts if the first point lies in the top-left
                         // zone.
                         if (BotLeft_X >= nonCornerX && BotLeft_X <= (nonCornerX + cornerX) && BotLeft_Y >= nonCornerY && BotLeft_Y <= (nonCornerY + cornerY)) //boundary 1
@@ -437,7 +437,7 @@ namespace testprogram.testitem
                                     break;
                                 }
                             }
-                            p = (coordinate*)p->next;
+                            p = p->next;
                         }
 
                         // The last point must be back in the top-left zone, and only after
@@ -473,22 +473,22 @@ namespace testprogram.testitem
             {
                 coordinate* finger_Start, p;
                 int startX, startY, endX, endY;
-                finger_Start = (coordinate*)line_head[LineIndex];
+                finger_Start = line_head[LineIndex];
                 if (finger_Start == null)
                 {
                     return_value = false;
                 }
                 else
                 {
-                    p = (coordinate*)line_head[LineIndex];
-                    startX = (int)p->x;
-                    startY = (int)p->y;
+                    p = line_head[LineIndex];
+                    startX = p->x;
+                    startY = p->y;
                     while (p->next != null)
                     {
-                        p = (coordinate*)p->next;
+                        p = p->next;
                     }
-                    endX = (int)p->x;
-                    endY = (int)p->y;
+                    endX = p->x;
+                    endY = p->y;
 
                     // TestType 0 and 1 share the same start and end zone checks, with diagonal
                     // strokes allowed as stages 4 and 5.

@@ -643,22 +643,22 @@ namespace testprogram.testitem {
                         // When F1 is pressed the X axis is mirrored. Touch x is a 0..1 fraction,
                         // so with a 1000 px wide panel, x = 0.25 lands at 1000 - 250 = 750 instead
                         // of 250.
-                        ximage = touchWindowWidth - (int)(m_Touches.touches[idx].x * ((float)touchWindowWidth));
+                        ximage = touchWindowWidth - (int)(m_Touches.touches[idx].x * touchWindowWidth);
                     }
                     else
                     {
-                        ximage = (int)(m_Touches.touches[idx].x * ((float)touchWindowWidth));
+                        ximage = (int)(m_Touches.touches[idx].x * touchWindowWidth);
                     }
 
                     if (m_SelsatiaDevice.m_FullScreen.m_PressF2 == true)
                     {
                         // When F2 is pressed the Y axis is mirrored the same way, so y = 0.1 on a
                         // 600 px high panel lands at 600 - 60 = 540.
-                        yimage = touchWindowHeight - (int)(m_Touches.touches[idx].y * ((float)touchWindowHeight));
+                        yimage = touchWindowHeight - (int)(m_Touches.touches[idx].y * touchWindowHeight);
                     }
                     else
                     {
-                        yimage = (int)(m_Touches.touches[idx].y * ((float)touchWindowHeight));
+                        yimage = (int)(m_Touches.touches[idx].y * touchWindowHeight);
                     }
 
                     // The position is computed before this check, but nothing is drawn for a
@@ -727,20 +727,20 @@ namespace testprogram.testitem {
                                     // The previous point gets the same F1 and F2 mirroring as the
                                     // current one; otherwise a line would cross the panel whenever
                                     // either key is pressed.
-                                    xprev = touchWindowWidth - (int)(m_prevTouches.touches[i].x * ((float)touchWindowWidth));
+                                    xprev = touchWindowWidth - (int)(m_prevTouches.touches[i].x * touchWindowWidth);
                                 }
                                 else
                                 {
-                                    xprev = (int)(m_prevTouches.touches[i].x * ((float)touchWindowWidth));
+                                    xprev = (int)(m_prevTouches.touches[i].x * touchWindowWidth);
                                 }
 
                                 if (m_SelsatiaDevice.m_FullScreen.m_PressF2 == true)
                                 {
-                                    yprev = touchWindowHeight - (int)(m_prevTouches.touches[i].y * ((float)touchWindowHeight));
+                                    yprev = touchWindowHeight - (int)(m_prevTouches.touches[i].y * touchWindowHeight);
                                 }
                                 else
                                 {
-                                    yprev = (int)(m_prevTouches.touches[i].y * ((float)touchWindowHeight));
+                                    yprev = (int)(m_prevTouches.touches[i].y * touchWindowHeight);
                                 }
 
                                 // draw from (yprev, xprev) to (yimage, ximage), draw direction from P1 to P2, direaction to up, down, left, right

@@ -17,7 +17,7 @@ namespace testprogram.testitem
 		{
 			try
 			{
-				this.SetupDesc((uint)p_TestItem.SubType);
+				this.SetupDesc(p_TestItem.SubType);
 			}
 			catch
 			{

@@ -56,7 +56,7 @@ namespace testprogram.testitem
 		{
 			try
 			{
-				this.SetupDesc((uint)p_TestItem.SubType);
+				this.SetupDesc(p_TestItem.SubType);
 			}
 			catch
 			{
@@ -339,7 +339,7 @@ namespace testprogram.testitem
 					}
 					if (this.m_PSEdgeForm != null)
 					{
-						((IDisposable)this.m_PSEdgeForm).Dispose();
+						this.m_PSEdgeForm.Dispose();
 					}
 					Application.DoEvents();
 				}
@@ -394,15 +394,15 @@ namespace testprogram.testitem
 					{
 						// Millimetres are converted to device units. For example, 1.5 mm on a 100
 						// mm wide panel gives 1.5*32768/100, about 492 units.
-						dx = (float)(dx * 32768.0 / (float)this.m_TP_Width);
-						dy = (float)(dy * 32768.0 / (float)this.m_TP_Height);
-						this.m_ReceivedXY[0].X = this.m_TargetedXY[(int)p_SpotIndex].X + Convert.ToInt32(dx);
-						this.m_ReceivedXY[0].Y = this.m_TargetedXY[(int)p_SpotIndex].Y + Convert.ToInt32(dy);
+						dx = (float)(dx * 32768.0 / m_TP_Width);
+						dy = (float)(dy * 32768.0 / m_TP_Height);
+						this.m_ReceivedXY[0].X = this.m_TargetedXY[p_SpotIndex].X + Convert.ToInt32(dx);
+						this.m_ReceivedXY[0].Y = this.m_TargetedXY[p_SpotIndex].Y + Convert.ToInt32(dy);
 					}
 					catch (Exception)
 					{
-						this.m_ReceivedXY[0].X = this.m_TargetedXY[(int)p_SpotIndex].X;
-						this.m_ReceivedXY[0].Y = this.m_TargetedXY[(int)p_SpotIndex].Y;
+						this.m_ReceivedXY[0].X = this.m_TargetedXY[p_SpotIndex].X;
+						this.m_ReceivedXY[0].Y = this.m_TargetedXY[p_SpotIndex].Y;
 					}
 				}
 				else
@@ -413,7 +413,7 @@ namespace testprogram.testitem
 			}
 			this.m_FullScreen.trackedTouchesGfx.Clear(Color.Empty);
 			Application.DoEvents();
-			this.m_FullScreen.drawCross(this.m_TargetedXY[(int)p_SpotIndex]);
+			this.m_FullScreen.drawCross(this.m_TargetedXY[p_SpotIndex]);
 			this.m_TouchesReceived = 0;
 			this.m_SelsatiaDevice.m_HidTouch.EventNewData += this.CatchTouch;
 			// The first value is a 10 s collection timeout. The second is the end of the prepare
@@ -427,7 +427,7 @@ namespace testprogram.testitem
 			}
 			while (!this.m_TestCanceled && !this.m_SequenceFinished)
 			{
-				if ((int)this.m_TouchesReceived >= (int)(this.m_NbOfTouchPerSpot * 6))
+				if (m_TouchesReceived >= this.m_NbOfTouchPerSpot * 6)
 				{
 					this.m_SequenceFinished = true;
 				}
@@ -547,27 +547,27 @@ namespace testprogram.testitem
 			}
 			// targets holds the target points as [all X, all Y], measured holds the measured points as a
 			// 3xN matrix with a row of ones, and measuredT is its transpose.
-			double[] targets = new double[(int)(spotCount * 2)];
-			double[] measured = new double[(int)(spotCount * 3)];
-			double[] measuredT = new double[(int)(spotCount * 3)];
+			double[] targets = new double[(spotCount * 2)];
+			double[] measured = new double[(spotCount * 3)];
+			double[] measuredT = new double[(spotCount * 3)];
 			double[] normalInverse = new double[9];
 			double[] normal = new double[9];
-			double[] pseudoInverse = new double[(int)(spotCount * 3)];
+			double[] pseudoInverse = new double[(spotCount * 3)];
 			double[] coefficients = new double[6];
-			for (int i = 0; i < (int)spotCount; i++)
+			for (int i = 0; i < spotCount; i++)
 			{
-				targets[i] = Convert.ToDouble(this.m_TargetedXY[i].X) / 32767.0 * (double)this.m_TP_Width;
-				targets[(int)(spotCount + i)] = Convert.ToDouble(this.m_TargetedXY[i].Y) / 32767.0 * (double)this.m_TP_Height;
+				targets[i] = Convert.ToDouble(this.m_TargetedXY[i].X) / 32767.0 * m_TP_Width;
+				targets[spotCount + i] = Convert.ToDouble(this.m_TargetedXY[i].Y) / 32767.0 * m_TP_Height;
 			}
-			for (int i = 0; i < (int)spotCount; i++)
+			for (int i = 0; i < spotCount; i++)
 			{
-				measured[i] = this.m_AveragedXY[i, 0] / 32767.0 * (double)this.m_TP_Width;
-				measured[(int)(i + spotCount)] = this.m_AveragedXY[i, 1] / 32767.0 * (double)this.m_TP_Height;
-				measured[(int)(i + spotCount * 2)] = 1.0;
+				measured[i] = this.m_AveragedXY[i, 0] / 32767.0 * m_TP_Width;
+				measured[i + spotCount] = this.m_AveragedXY[i, 1] / 32767.0 * m_TP_Height;
+				measured[i + spotCount * 2] = 1.0;
 			}
 			for (int j = 0; j < 3; j++)
 			{
-				for (int k = 0; k < (int)spotCount; k++)
+				for (int k = 0; k < spotCount; k++)
 				{
 					measuredT[j + k * 3] = measured[j * spotCount + k];
 				}
@@ -579,7 +579,7 @@ namespace testprogram.testitem
 				for (int k = 0; k < 3; k++)
 				{
 					normal[k + j * 3] = 0.0;
-					for (int i = 0; i < (int)spotCount; i++)
+					for (int i = 0; i < spotCount; i++)
 					{
 						normal[k + j * 3] += measured[i + j * spotCount] * measuredT[k + i * 3];
 					}
@@ -592,7 +592,7 @@ namespace testprogram.testitem
 			}
 			else
 			{
-				for (int j = 0; j < (int)spotCount; j++)
+				for (int j = 0; j < spotCount; j++)
 				{
 					for (int k = 0; k < 3; k++)
 					{
@@ -608,7 +608,7 @@ namespace testprogram.testitem
 					for (int n = 0; n < 3; n++)
 					{
 						coefficients[n + m * 3] = 0.0;
-						for (int i = 0; i < (int)spotCount; i++)
+						for (int i = 0; i < spotCount; i++)
 						{
 							coefficients[n + m * 3] += targets[i + m * spotCount] * pseudoInverse[n + i * 3];
 						}
@@ -620,7 +620,7 @@ namespace testprogram.testitem
 				this.m_A11 = Convert.ToSingle(coefficients[4]);
 				// The offsets are converted back to device units and clamped to the short range,
 				// so an extreme fit saturates instead of throwing.
-				coefficients[2] = Convert.ToInt32(coefficients[2] * 32767.0 / (double)this.m_TP_Width);
+				coefficients[2] = Convert.ToInt32(coefficients[2] * 32767.0 / m_TP_Width);
 				if (coefficients[2] > 32767.0)
 				{
 					this.m_B0 = 32767;
@@ -633,7 +633,7 @@ namespace testprogram.testitem
 				{
 					this.m_B0 = Convert.ToInt16(coefficients[2]);
 				}
-				coefficients[5] = Convert.ToInt32(coefficients[5] * 32767.0 / (double)this.m_TP_Height);
+				coefficients[5] = Convert.ToInt32(coefficients[5] * 32767.0 / m_TP_Height);
 				if (coefficients[5] > 32767.0)
 				{
 					this.m_B1 = 32767;
@@ -648,7 +648,7 @@ namespace testprogram.testitem
 				}
 				// 57.2958 converts radians to degrees. If A11 is 0, Atan receives ±infinity and
 				// gives ±90°.
-				this.m_Angle = Convert.ToSingle(57.29577951308232 * Math.Atan((double)this.m_A10 / (double)this.m_A11));
+				this.m_Angle = Convert.ToSingle(57.29577951308232 * Math.Atan(m_A10 / (double)this.m_A11));
 				result = true;
 			}
 			return result;

@@ -943,7 +943,7 @@ namespace testprogram.testitem
 
             // "X8" always gives 8 hex digits, so the first 4 form the upper 16 bits and the length
             // check always passes. For example 0x05320C2 gives "0053".
-            lsFWDate = m_SelsatiaDevice.firmwareId.ToString("X8").Substring((int)0, (int)4);
+            lsFWDate = m_SelsatiaDevice.firmwareId.ToString("X8").Substring(0, 4);
             if (lsFWDate.Length > 0)
             {
                 lwProjID = Convert.ToInt32(lsFWDate, 16); // Get Ptool Rxxx
