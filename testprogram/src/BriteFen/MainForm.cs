@@ -117,7 +117,7 @@ namespace BriteFen
 			Application.DoEvents();
 		}
 
-		private void ctg()
+		private void CleanUp()
 		{
             // A non-empty p_FilePath is deleted before shutdown. The 200 ms pause happens whenever
             // the path is not null.
@@ -1911,14 +1911,14 @@ namespace BriteFen
         private ProgressBar progressBar_Main;
 
         /// <summary>
-        /// ctg runs only on an explicit dispose, and base.Dispose still runs if ctg throws.
+        /// CleanUp runs only on an explicit dispose, and base.Dispose still runs if it throws.
         /// </summary>
         protected override void Dispose(bool disposing)
 		{
 			if(disposing)
 			{
 				try {
-					ctg();
+					CleanUp();
 				} finally {
 					base.Dispose(true);
 				}

@@ -301,9 +301,9 @@ namespace testprogram.testitem
             return;
         }
         #region IDisposable 成员
-        protected override void Dispose(bool Ap)
+        protected override void Dispose(bool disposing)
         {
-            if (Ap) // True: being call by user or system, need to clean resource
+            if (disposing) // True: being call by user or system, need to clean resource
             {
                 try
                 {

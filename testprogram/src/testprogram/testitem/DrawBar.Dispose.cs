@@ -17,12 +17,12 @@ namespace testprogram.testitem
         }
 
         /// <summary>
-        /// Ap true runs CleanUp before the base releases its resources; the finally makes sure the
+        /// disposing true runs CleanUp before the base releases its resources; the finally makes sure the
         /// base still disposes if CleanUp throws.
         /// </summary>
-        protected override void Dispose(bool Ap)
+        protected override void Dispose(bool disposing)
         {
-            if (Ap) // True: being call by user or system, need to clean resource
+            if (disposing) // True: being call by user or system, need to clean resource
             {
                 try
                 {
