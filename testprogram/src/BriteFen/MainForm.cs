@@ -809,7 +809,7 @@ namespace BriteFen
                 ThreadRun();
                 function_GetXMLID();
                 
-                if (m_TestProgram.getState() == tPState.PASS)
+                if (m_TestProgram.getState() == tPState.PS_StatePass)
                 {
                     refreshWindow(0);
                 }

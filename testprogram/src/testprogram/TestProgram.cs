@@ -184,7 +184,7 @@ namespace testprogram
 
 			if (m_WorkerThread == null)
 			{
-				m_ProgramState = tPState.PS_Fail;
+				m_ProgramState = tPState.PS_StateFail;
 			}
 			else
 			{

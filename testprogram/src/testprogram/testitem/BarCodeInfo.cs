@@ -174,12 +174,12 @@ namespace testprogram.testitem
 					this.m_Result = 999.0;
 					this.m_ErrorCode = 1000u;
 					this.m_ErrorMsg = "Get Barcode Error";
-					this.m_TestState = t_TState.FAILED;
+					this.m_TestState = t_TState.TS_Fail;
 				}
 				else
 				{
 					this.m_Result = 100.0;
-					this.m_TestState = t_TState.PASSED;
+					this.m_TestState = t_TState.TS_Pass;
 				}
 				this.FullProgress();
 				this.raise_EventStopRun(this, EventArgs.Empty);

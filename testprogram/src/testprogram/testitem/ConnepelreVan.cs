@@ -284,11 +284,11 @@ namespace testprogram.testitem
 
                         if (m_Result == 100)
                         {
-                            m_TestState = t_TState.TStatePass;
+                            m_TestState = t_TState.TS_Pass;
                         }
                         else
                         {
-                            m_TestState = t_TState.TStateFail;
+                            m_TestState = t_TState.TS_Fail;
                         }
                     }
 

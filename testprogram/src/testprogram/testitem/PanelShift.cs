@@ -224,11 +224,11 @@ namespace testprogram.testitem
 				}
 				if (this.m_Result == 100.0)
 				{
-					this.m_TestState = t_TState.PASSED;
+					this.m_TestState = t_TState.TS_Pass;
 				}
 				else
 				{
-					this.m_TestState = t_TState.FAILED;
+					this.m_TestState = t_TState.TS_Fail;
 				}
 				// The pass or fail state is already stored, so the numeric result is reset to zero
 				// before reporting.

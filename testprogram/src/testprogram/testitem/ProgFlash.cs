@@ -232,9 +232,9 @@ namespace testprogram.testitem
 
         // If UART Write Before Done Return Falut
         if (m_Result == 100.0d)
-            m_TestState = t_TState.STATE_PASS;
+            m_TestState = t_TState.TS_Pass;
         else
-            m_TestState = t_TState.STATE_FAIL;
+            m_TestState = t_TState.TS_Fail;
         // The result only reports the outcome and is cleared once the state is set, so the number
         // is not shown as a measurement.
         m_Result = 0.0d;
@@ -318,9 +318,9 @@ namespace testprogram.testitem
 
             // If UART Write Before Done Return Falut
             if (m_Result == 100.0d)
-                m_TestState = t_TState.STATE_PASS;
+                m_TestState = t_TState.TS_Pass;
             else
-                m_TestState = t_TState.STATE_FAIL;
+                m_TestState = t_TState.TS_Fail;
             m_Result = 0.0d;
 
             // The debug interface is stopped only when IsOpened was false at the start, so an

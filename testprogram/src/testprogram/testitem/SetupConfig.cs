@@ -314,9 +314,9 @@ namespace testprogram.testitem
 
             // If UART Write Before Done Return Falut
             if (m_Result == 100.0d)
-                m_TestState = t_TState.STATE_PASS;
+                m_TestState = t_TState.TS_Pass;
             else
-                m_TestState = t_TState.STATE_FAIL;
+                m_TestState = t_TState.TS_Fail;
             // Cleared after judging, as in ProgFlash.
             m_Result = 0.0d;
 
@@ -413,9 +413,9 @@ namespace testprogram.testitem
 
         // If UART Write Before Done Return Falut
         if (m_Result == 100.0d)
-            m_TestState = t_TState.STATE_PASS;
+            m_TestState = t_TState.TS_Pass;
         else
-            m_TestState = t_TState.STATE_FAIL;
+            m_TestState = t_TState.TS_Fail;
         m_Result = 0.0d;
 
         // The interface is stopped only when the captured flag was false.

@@ -4,33 +4,25 @@ using pelrevan;
 
 namespace testprogram
 {
-    /// <summary>State of the whole test program; PASS and PS_Fail name the same states.</summary>
+    /// <summary>State of the whole test program.</summary>
     public enum tPState
     {
         PS_StateInit,
         PS_StateRun,
         PS_StatePause,
         PS_StatePass,
-        PS_StateFail,
-        PASS = PS_StatePass,
-        PS_Fail = PS_StateFail
+        PS_StateFail
     }
 }
 
 namespace testprogram.testitem
 {
-    /// <summary>State of one item: init, pass or fail, under each spelling the items use.</summary>
+    /// <summary>State of one item: init, pass or fail.</summary>
     public enum t_TState
     {
         TS_Init,
         TS_Pass,
-        TS_Fail,
-        TStatePass = TS_Pass,
-        TStateFail = TS_Fail,
-        STATE_PASS = TS_Pass,
-        STATE_FAIL = TS_Fail,
-        PASSED = TS_Pass,
-        FAILED = TS_Fail
+        TS_Fail
     }
 
     /// <summary>Sub types of ProgFlash (0-3) and SetupConfig (0-3), as PTool_ItemList numbers them.</summary>

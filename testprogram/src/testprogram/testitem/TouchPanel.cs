@@ -374,11 +374,11 @@ namespace testprogram.testitem
                     // stored outcome is m_TestState and not the value that came back.
                     if (m_Result == 100)
                     {
-                        m_TestState = t_TState.TStatePass;
+                        m_TestState = t_TState.TS_Pass;
                     }
                     else
                     {
-                        m_TestState = t_TState.TStateFail;
+                        m_TestState = t_TState.TS_Fail;
                     }
                     m_Result = 0;
 
