@@ -176,11 +176,7 @@ namespace flash
             int busyPolls = 0;
             int page = 0;
             bool running = true;
-            isBusy = false;
-            step = 0;
-            busyPolls = 0;
             isComSuccess = true;
-            n = 0;
             if (Mode == 1)
             {
                 address = ParameterAddress;
@@ -367,16 +363,11 @@ namespace flash
             int address = 0;
             int busyPolls = 0;
             sbyte* readBuffer = null;
-            int size = 0;
+            int size = (int)this.firmwareSize;
             int loops = 0;
-            bool isBusy;
+            bool isBusy = false;
             int step = 0;
             bool running = true;
-            isBusy = false;
-            busyPolls = 0;
-            step = 0;
-            readBuffer = null;
-            size = (int)this.firmwareSize;
             isComSuccess = true;
             if (Mode == 0)
             {
